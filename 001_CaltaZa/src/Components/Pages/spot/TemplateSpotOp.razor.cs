@@ -1,0 +1,1115 @@
+using System.ComponentModel.DataAnnotations;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using CaltaZa.Components.CustomComponents;
+using CaltaZa.Components.CustomDialogs;
+using CaltaZa.DTO;
+using CaltaZa.Security.Services;
+using CaltaZa.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Localization;
+using MudBlazor;
+using static MudBlazor.CategoryTypes;
+
+namespace CaltaZa.Components.Pages.spot
+{
+    [Route("/spot/templatespotop")]
+    public partial class TemplateSpotOp : ProtectedPageBase
+    {
+        /// <summary>
+        /// Server payload for a spot template. Property names on the wire come from
+        /// JsonPropertyName. The DataAnnotations attributes carry fixed English error messages,
+        /// separate from the localized RequiredText used by the inputs.
+        /// </summary>
+        public class TemplateModel
+        {
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("templateName")]
+            public string TemplateName { get; set; } = null!;
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("coinsName")]
+            public string CoinsName { get; set; } = null!;
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("tradeInstType")]
+            public int TradeInstType { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("openType")]
+            public int OpenType { get; set; }
+            /// <summary>
+            /// The Range minimum is 1, so a monitoring duration of 0 seconds fails validation.
+            /// </summary>
+            [Required(ErrorMessage = "This field is required")]
+            [Range(1, int.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("openTimeLimit")]
+            public int OpenTimeLimit { get; set; } = 1;//sec
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, int.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("openDirect")]
+            public int OpenDirect { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("indicatorGID")]
+            public string IndicatorGID { get; set; } = null!;
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("openPercentLimit")]
+            public decimal OpenPercentLimit { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("openPercentBack")]
+            public decimal OpenPercentBack { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("openAmt")]
+            public decimal OpenAmt { get; set; }
+            /// <summary>
+            /// The minimum is 1, so the initializer's value of 0 fails validation until the user
+            /// changes it.
+            /// </summary>
+            [Required(ErrorMessage = "This field is required")]
+            [Range(1, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("maxReinforceAmount")]
+            public decimal MaxReinforceAmount { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("abnormalRange")]
+            public int AbnormalRange { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("abnormalAmplitude")]
+            public decimal AbnormalAmplitude { get; set; }
+
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("closeOption")]
+            public int CloseOption { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("closeIndicatorGID")]
+            public string CloseIndicatorGID { get; set; } = null!;
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("closePercentLimit")]
+            public decimal ClosePercentLimit { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("closePercentBack")]
+            public decimal ClosePercentBack { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("minClosePercentLimit")]
+            public decimal MinClosePercentLimit { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("maxClosePercentLimit")]
+            public decimal MaxClosePercentLimit { get; set; }//0是全局配置
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("maxClosePercentBack")]
+            public decimal MaxClosePercentBack { get; set; }//0是全局配置
+
+
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("dropOption")]
+            public int DropOption { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("dropIndicatorGID")]
+            public string DropIndicatorGID { get; set; } = null!;
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("dropPercent")]
+            public decimal DropPercent { get; set; }
+            /// <summary>
+            /// The class default is 0.0001, but the page initializer below overrides it with 0.
+            /// </summary>
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("dropAmt")]
+            public decimal DropAmt { get; set; } = 0.0001m;
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("absLossDrop")]
+            public decimal AbsLossDrop { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("stopLoopAfterLoss")]
+            public int StopLoopAfterLoss { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("stopOpenTimeAfterLoss")]
+            public int StopOpenTimeAfterLoss { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("fullPositionDropFirst")]
+            public int FullPositionDropFirst { get; set; }
+
+
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("marketOrderEnabled")]
+            public int MarketOrderEnabled { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("loopStop")]
+            public int LoopStop { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("profitSettleType")]
+            public int ProfitSettleType { get; set; }
+            /// <summary>
+            /// This property has no Required attribute, so null or "" passes, and null is left out
+            /// on save.
+            /// </summary>
+            [JsonPropertyName("constraintIndicatorGID")]
+            public string? ConstraintIndicatorGID { get; set; }// 允许为空
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("indicatorFloatRate")]
+            public decimal IndicatorFloatRate { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("holdTimeLimit")]
+            public int HoldTimeLimit { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("holdAmtLimit")]
+            public decimal HoldAmtLimit { get; set; }
+            /// <summary>
+            /// The wire name starts with an uppercase H, unlike the other properties. Serialization
+            /// writes exactly this name.
+            /// </summary>
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("HoldTimeOption")]
+            public int HoldTimeOption { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("limitDepthOption")]
+            public int LimitDepthOption { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("limitPriceOption")]
+            public int LimitPriceOption { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("cancelExpireKeepDepth")]
+            public int CancelExpireKeepDepth { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("cancelExpireLen")]
+            public int CancelExpireLen { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("amendPercentBack")]
+            public decimal AmendPercentBack { get; set; }
+            [JsonPropertyName("feeSolutionGID")]
+            public string? FeeSolutionGID { get; set; }// 允许为空
+
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("isSuperReInforce")]
+            public int IsSuperReInforce { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("reinforceType")]
+            public int ReinforceType { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("reinforceFeeType")]
+            public int ReinforceFeeType { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("reinforceRate")]
+            public decimal ReinforceRate { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("reinforcePercent")]
+            public decimal ReinforcePercent { get; set; }
+            [Required(ErrorMessage = "This field is required")]
+            [Range(0, Double.MaxValue, ErrorMessage = "This field is required")]
+            [JsonPropertyName("reinforcePercentBack")]
+            public decimal ReinforcePercentBack { get; set; }
+            /// <summary>
+            /// Required only rejects null. An empty list passes.
+            /// </summary>
+            [Required(ErrorMessage = "This field is required")]
+            [JsonPropertyName("reinforceConfig")]
+            public List<ReinforceItemInfo> ReinforceConfig { get; set; } = null!;
+            /// <summary>
+            /// This list is not marked Required, but the page initializer gives it an empty list.
+            /// </summary>
+            [JsonPropertyName("resistanceConfig")]
+            public List<ResistanceItemInfo> ResistanceConfig { get; set; } = null!;
+        }
+        /// <summary>
+        /// Starting values for a new template. The indicator and fee IDs start as null, so the
+        /// selects show nothing chosen, and nulls are omitted when serialized.
+        /// </summary>
+        public TemplateModel model { get; set; } = new TemplateModel
+        {
+            TemplateName = "",
+            CoinsName = "",
+            TradeInstType = 0,
+            OpenType = 1,
+            OpenTimeLimit = 1,
+            OpenDirect = 0,
+            IndicatorGID = null!,
+            OpenPercentLimit = 0,
+            OpenPercentBack = 0,
+            OpenAmt = 0,
+            MaxReinforceAmount = 0,
+            AbnormalRange = 0,
+            AbnormalAmplitude = 0,
+
+            CloseOption = 1,
+            CloseIndicatorGID = null!,
+            ClosePercentLimit = 0,
+            ClosePercentBack = 0,
+            MinClosePercentLimit = 0,
+            MaxClosePercentLimit = 0,
+            MaxClosePercentBack = 0,
+
+
+            DropOption = 1,
+            DropIndicatorGID = null!,
+            DropPercent = 0,
+            DropAmt = 0,
+            AbsLossDrop = 0,
+            StopLoopAfterLoss = 0,
+            StopOpenTimeAfterLoss = 0,
+            FullPositionDropFirst = 0,
+
+            MarketOrderEnabled = 0,
+            LoopStop = 0,
+            ProfitSettleType = 0,
+            ConstraintIndicatorGID = null!,
+            IndicatorFloatRate = 0,
+            HoldTimeLimit = 0,
+            HoldAmtLimit = 0,
+            HoldTimeOption = 0,
+            LimitDepthOption = 0,
+            LimitPriceOption = 0,
+            CancelExpireKeepDepth = 0,
+            CancelExpireLen = 1,
+            AmendPercentBack = 0,
+            FeeSolutionGID = null!,
+
+            IsSuperReInforce = 0,
+            ReinforceType = 0,
+            ReinforceFeeType = 0,
+            ReinforceRate = 0,
+            ReinforcePercent = 0,
+            ReinforcePercentBack = 0,
+            ReinforceConfig = new List<ReinforceItemInfo>() { },
+            ResistanceConfig = new List<ResistanceItemInfo>() { }
+        };
+
+        /// <summary>
+        /// Assigned by the component reference capture during render, so it is null before the
+        /// first render.
+        /// </summary>
+        private MudForm form = null!;
+        private void GoBack()
+        {
+            NavigationManager.NavigateTo(RouteConfig.ROUTE_SPOT_TEMPLATESPOTOPLIST);
+        }
+
+        private async Task SaveTpl()
+        {
+            // Validation must finish before IsValid is read; otherwise the result can be stale.
+            await form.Validate();
+
+            // form is only set by the reference capture in BuildRenderTree, so this method depends
+            // on the page having rendered at least once.
+            if (!form.IsValid)
+                return;
+
+            // When SL works only by change, the activation amount is forced to
+            // ConstUtils.MIN_TICKER, whatever the user typed. This runs before the absolute-loss
+            // check below, so the model keeps the forced value even when that check rejects the
+            // save.
+            if (model.DropOption == 0)
+            {
+                model.DropAmt = ConstUtils.MIN_TICKER;
+            }
+
+            // With single-sided SL (DropOption 0), the absolute-loss field must be exactly 0. Any
+            // other value blocks the save with this message, and nothing is sent.
+            if (model.DropOption == 0 && model.AbsLossDrop != 0)
+            {
+                Snackbar.ShowMessageBar("单边SL时,[△(左侧)EntryトリガーSL设置] 栏位需设置为0才可保存", Severity.Error);
+                return;
+            }
+
+
+            // The template is serialized to a JSON string first and then placed in the outer
+            // dictionary. The request body therefore carries TemplateInfo as a JSON-encoded
+            // string, not as a nested object. WhenWritingNull leaves out properties that are null,
+            // such as an unset FeeSolutionGID or ConstraintIndicatorGID.
+            // PropertyNameCaseInsensitive only affects reading, so it has no effect on this
+            // output.
+            Dictionary<string, object> reqInfo = new Dictionary<string, object> {
+                { "TemplateInfo",  JsonSerializer.Serialize(
+                    model
+                    , new JsonSerializerOptions
+                    {
+                        DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+                        PropertyNameCaseInsensitive = true
+                    })
+                },
+                { "TemplateType", "0" }
+            };
+
+            // This second serialization wraps the already-encoded TemplateInfo string together
+            // with TemplateType "0". The inner quotes are escaped, so the server has to decode
+            // TemplateInfo a second time.
+            string reqBody = JsonSerializer.Serialize(reqInfo, new JsonSerializerOptions
+            {
+                DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+                PropertyNameCaseInsensitive = true
+            });
+
+            // 创建请求
+            var request = new HttpRequestMessage(
+                HttpMethod.Post,
+                CommonApiRouteConfig.TemplateAddApiRoute)
+            {
+                Content = new StringContent(reqBody)
+            };
+
+            // 发送请求
+            var response = await TalletorTotalAmountHttpClient.SendAsync(request);
+
+            // Only the HTTP status is checked here; the response body is never read.
+            if (response.IsSuccessStatusCode)
+            {
+                Snackbar.Add(L["Saved_successfully"], Severity.Success);
+                // On success, leave for the template list. On failure, stay on the page so the
+                // user's input is not lost.
+                GoBack();
+            }
+            else
+                Snackbar.Add(L["Save_failed"], Severity.Error);
+        }
+
+        /// <summary>
+        /// These lists start empty, so the selects render before loading finishes and simply have
+        /// no items yet.
+        /// </summary>
+        private List<CaltaZa.DTO.Indicator> IndicatorList = new List<CaltaZa.DTO.Indicator>();
+        List<FeeSolution> FeeSolutionList = new List<FeeSolution>();
+
+        private async Task GetIndicatorList()
+        {
+            try
+            {
+                // IndicatorAPI is a relative route, so it is resolved against the page's own base
+                // URI. The base address is assigned on every call.
+                TalletorTotalAmountHttpClient.BaseAddress = new Uri(NavigationManager.BaseUri);
+                // An empty or null JSON body becomes an empty list, so the indicator selects
+                // render with no items instead of failing.
+                IndicatorList = await TalletorTotalAmountHttpClient.GetFromJsonAsync<List<CaltaZa.DTO.Indicator>>
+                    (CommonApiRouteConfig.IndicatorAPI) ?? new List<CaltaZa.DTO.Indicator>();
+            }
+            catch (Exception ex)
+            {
+                Snackbar.Add(ex.Message, Severity.Error);
+                return;
+            }
+        }
+
+        private async Task GetFeeSolutionList()
+        {
+            try
+            {
+                var request = new HttpRequestMessage(
+                HttpMethod.Post,
+                CommonApiRouteConfig.FeeSolutionListApiRoute)
+                {
+                    Content = JsonContent.Create(new Dictionary<string, string> {
+                        { "TotalAmountType", ConstUtils.CEFI_SPOT },
+                    })
+                };
+
+                // 发送请求
+                var response = await TalletorTotalAmountHttpClient.SendAsync(request);
+                // On a failed status the previous FeeSolutionList is kept (empty at first), and
+                // the fee select simply offers no plans.
+                if (!response.IsSuccessStatusCode)
+                {
+                    Snackbar.Add(L["Load_Failed"], Severity.Error);
+                    return;
+                }
+
+                var resultStr = await response.Content.ReadAsStringAsync();
+
+                // Fee plans are requested for ConstUtils.CEFI_SPOT only. A null deserialization
+                // result becomes an empty list.
+                FeeSolutionList = JsonSerializer.Deserialize<List<FeeSolution>>(resultStr, new JsonSerializerOptions
+                {
+                    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+                    PropertyNameCaseInsensitive = true
+                }) ?? new List<FeeSolution>();
+            }
+            catch (Exception ex)
+            {
+                Snackbar.Add(ex.Message, Severity.Error);
+                return;
+            }
+        }
+
+        private async Task SelectTemplate()
+        {
+            DialogParameters<SelectTemplateDialog.SelectTemplateDialogParam> param = new DialogParameters<SelectTemplateDialog.SelectTemplateDialogParam>();
+
+            param.Add(x => x.Param,
+
+                new SelectTemplateDialog.SelectTemplateDialogParam()
+                {
+                    ParentDepTreeId = AuthUserInfo.UserTree.ParentId ?? Guid.Empty,
+                    TemplateType = ConstUtils.CEFI_SPOT
+                }
+            );
+
+            // The dialog title depends on currentTemplateGID being exactly "". Once a template has
+            // been applied, the dialog offers to switch instead.
+            var dialog = await DialogService.ShowAsync<SelectTemplateDialog>(
+                (currentTemplateGID == "") ? "Apply Paramter Template" : "Switch Paramter Template", param,
+                new DialogOptions
+                {
+                    CloseButton = true,
+                    MaxWidth = MaxWidth.Medium,
+                    Position = DialogPosition.TopCenter,
+                    BackdropClick = false,
+                    NoHeader = false
+                });
+            var results = await dialog.Result;
+
+            if (!results!.Canceled)
+            {
+                // Data is cast with "as", so a non-string result gives null. The request below
+                // then sends an empty TemplateGID.
+                currentTemplateGID = (results.Data as string);
+
+                var request = new HttpRequestMessage(
+                HttpMethod.Post,
+                CommonApiRouteConfig.TemplateByIdApiRoute)
+                {
+                    Content = JsonContent.Create(new Dictionary<string, string> {
+                        { "TemplateGID", currentTemplateGID ?? "" },
+                    })
+                };
+
+                // 发送请求
+                var response = await TalletorTotalAmountHttpClient.SendAsync(request);
+
+                if (response.IsSuccessStatusCode)
+                {
+                    // The whole model is replaced with the server's copy, and MudForm is re-bound
+                    // on the next render. The lists inside it are the deserialized ones, so
+                    // earlier table edits are dropped.
+                    model = await response.Content.ReadFromJsonAsync<TemplateModel>();
+                    StateHasChanged();
+                    // A null body still gets a render first. The error is only reported after
+                    // that.
+                    if (model == null)
+                        Snackbar.Add(L["Load_Failed"], Severity.Error);
+                }
+                else
+                {
+                    Snackbar.Add(L["Load_Failed"], Severity.Error);
+                    // A failed load sends the user back to the list page, unlike a null body,
+                    // which keeps the user here.
+                    NavigationManager.NavigateTo(RouteConfig.ROUTE_SPOT_TEMPLATESPOTOPLIST);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Values are copied into param1 just before the dialog opens, so the calculator sees the
+        /// current form values. ReinforceConfig is passed by reference, so the dialog works on the
+        /// same list the table shows.
+        /// </summary>
+        private async Task ReinforceCalc()
+        {
+            param1.ReinforceFeeType = model.ReinforceFeeType;
+            param1.MaxReinforceAmount = model.MaxReinforceAmount;
+            param1.ReinforceRate = model.ReinforceRate;
+            param1.ReinforcePercent = model.ReinforcePercent;
+            param1.ReinforcePercentBack = model.ReinforcePercentBack;
+            param1.ReinforceConfig = model.ReinforceConfig;
+
+
+            DialogParameters<ReinforceCalcDialog.ReinforceCalcDialogParam> param = new DialogParameters<ReinforceCalcDialog.ReinforceCalcDialogParam>();
+
+            param.Add(x => x.Param, param1);
+
+            var dialog = await DialogService.ShowAsync<ReinforceCalcDialog>(
+                "Reinforce calculate", param,
+                new DialogOptions
+                {
+                    CloseButton = true,
+                    MaxWidth = MaxWidth.Medium,
+                    Position = DialogPosition.TopCenter,
+                    BackdropClick = false,
+                    NoHeader = false
+                });
+            // The result is awaited only to keep this handler open until the dialog closes; its
+            // value is not used.
+            await dialog.Result;
+        }
+
+        private const string BackIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M11.67 3.87L9.9 2.1 0 12l9.9 9.9 1.77-1.77L3.54 12z\"/>";
+        private const string FillIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M16 1H4c-1.1 0-2 .9-2 2v14h2V3h12V1zm-1 4l6 6v10c0 1.1-.9 2-2 2H7.99C6.89 23 6 22.1 6 21l.01-14c0-1.1.89-2 1.99-2h7zm-1 7h5.5L14 6.5V12z\"/>";
+        private const string SaveIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm-5 16c-1.66 0-3-1.34-3-3s1.34-3 3-3 3 1.34 3 3-1.34 3-3 3zm3-10H5V5h10v4z\"/>";
+        private const string CopyIcon = "<rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M18,2H9C7.9,2,7,2.9,7,4v12c0,1.1,0.9,2,2,2h9c1.1,0,2-0.9,2-2V4C20,2.9,19.1,2,18,2z M18,16H9V4h9V16z M3,15v-2h2v2H3z M3,9.5h2v2H3V9.5z M10,20h2v2h-2V20z M3,18.5v-2h2v2H3z M5,22c-1.1,0-2-0.9-2-2h2V22z M8.5,22h-2v-2h2V22z M13.5,22L13.5,22l0-2h2 v0C15.5,21.1,14.6,22,13.5,22z M5,6L5,6l0,2H3v0C3,6.9,3.9,6,5,6z\"/>";
+        private const string EditIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14.06 9.02l.92.92L5.92 19H5v-.92l9.06-9.06M17.66 3c-.25 0-.51.1-.7.29l-1.83 1.83 3.75 3.75 1.83-1.83c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.2-.2-.45-.29-.71-.29zm-3.6 3.19L3 17.25V21h3.75L17.81 9.94l-3.75-3.75z\"/>";
+        private const string DeleteIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 9v10H8V9h8m-1.5-6h-5l-1 1H5v2h14V4h-3.5l-1-1zM18 7H6v12c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7z\"/>";
+
+        /// <summary>
+        /// A localized message shared by every required input on the page.
+        /// </summary>
+        private string RequiredText => L["This_field_is_required"];
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenElement(0, "div");
+            builder.OpenComponent<MudAppBar>(1);
+            builder.AddAttribute(2, "Elevation", 0);
+            builder.AddAttribute(3, "Color", Color.Transparent);
+            builder.AddAttribute(4, "Fixed", false);
+            // The bar sticks just below the main app bar. The negative top margin cancels the
+            // container's vertical padding so no gap shows above it.
+            builder.AddAttribute(5, "Style", "position: sticky; top: var(--mud-appbar-height); z-index: 1000; margin-top: calc(-1 * var(--mud-container-spacing-vertical-1, 16px));");
+            builder.AddAttribute(6, "ChildContent", (RenderFragment)BuildAppBarContent);
+            builder.CloseComponent();
+            builder.OpenComponent<MudForm>(7);
+            builder.AddAttribute(8, "Model", model);
+            builder.AddAttribute(9, "Style", "margin:10px;");
+            builder.AddAttribute(10, "ChildContent", (RenderFragment)BuildFormContent);
+            // The captured MudForm is assigned during rendering. SaveTpl uses this reference to
+            // validate.
+            builder.AddComponentReferenceCapture(11, value => form = (MudForm)value);
+            builder.CloseComponent();
+            builder.CloseElement();
+        }
+
+        private void BuildAppBarContent(RenderTreeBuilder builder)
+        {
+            AddBarButton(builder, 0, BackIcon, null, GoBackAsync, L["Back"]);
+            builder.OpenComponent<MudSpacer>(1);
+            builder.CloseComponent();
+            builder.OpenComponent<MudText>(2);
+            builder.AddAttribute(3, "Typo", Typo.h6);
+            builder.AddAttribute(4, "ChildContent", (RenderFragment)(b => b.AddContent(0, ActionName)));
+            builder.CloseComponent();
+            builder.OpenComponent<MudSpacer>(5);
+            builder.CloseComponent();
+            AddBarButton(builder, 6, FillIcon, Variant.Outlined, SelectTemplate, L["Fill"]);
+            builder.AddMarkupContent(7, "&nbsp;");
+            AddBarButton(builder, 8, SaveIcon, Variant.Outlined, SaveTpl, L["Save"]);
+        }
+
+        /// <summary>
+        /// Section order here is the on-screen order. Sequence numbers stay unique even when the
+        /// advanced section (12 and 13) is skipped.
+        /// </summary>
+        private void BuildFormContent(RenderTreeBuilder builder)
+        {
+            AddSection(builder, 0, "Basic_Settings");
+            AddGrid(builder, 1, BuildBasicSettings);
+            AddSection(builder, 2, "Entry_Strategy");
+            AddGrid(builder, 3, BuildEntryStrategy);
+            AddSection(builder, 4, "Close_Strategy");
+            AddGrid(builder, 5, BuildCloseStrategy);
+            AddSection(builder, 6, "Risk_Control_And_Stop_Loss");
+            AddGrid(builder, 7, BuildRiskControl);
+            AddSection(builder, 8, "Additional_Settings");
+            AddGrid(builder, 9, BuildAdditionalSettings);
+            AddSection(builder, 10, "Additional_Entry_Settings");
+            AddGrid(builder, 11, BuildAdditionalEntrySettings);
+            // The advanced table depends on the page-level IsSuperReInforce, not on
+            // model.IsSuperReInforce. Changing the select shows or hides the section without
+            // touching the saved field.
+            if (IsSuperReInforce == 1)
+            {
+                AddSection(builder, 12, "Advanced_Entry");
+                // Reinforce rows are not striped, while the take-profit table below is.
+                AddTable(builder, 13, model.ReinforceConfig, false, BuildReinforceHeader, BuildReinforceRow, BuildReinforceFooter);
+            }
+            AddSection(builder, 14, "Tiered_TP_Config");
+            AddTable(builder, 15, model.ResistanceConfig, true, BuildResistanceHeader, BuildResistanceRow, BuildResistanceFooter);
+        }
+
+        private void BuildBasicSettings(RenderTreeBuilder builder)
+        {
+            AddColumn(builder, 0, b => AddTextField(b, 0, L["Template_Name"], L["Please_enter_template_name"], model.TemplateName, v => model.TemplateName = v));
+            AddColumn(builder, 1, b => AddTextField(b, 0, L["Target_Currency"], L["Please_fill_in_the_applicable_currency"], model.CoinsName, v => model.CoinsName = v));
+            AddColumn(builder, 2, b => AddSelect(b, 0, L["Position_Direction"], true, model.OpenType, v => model.OpenType = v,
+                Options((0, L["Long"]), (1, L["Short"]))));
+        }
+
+        private void BuildEntryStrategy(RenderTreeBuilder builder)
+        {
+            AddColumn(builder, 0, b => AddNumericField(b, 0, $"{L["Monitoring_Duration"]}(s)", RequiredText, 1, 1, model.OpenTimeLimit, v => model.OpenTimeLimit = v));
+            AddColumn(builder, 1, b => AddGrid(b, 0, g =>
+            {
+                // The indicator select appears only for OpenDirect 2. The method select then
+                // halves to width 6 so both fit on one row; otherwise it spans 12.
+                AddCell(g, 0, model.OpenDirect == 2 ? 6 : 12, c => AddSelect(c, 0, L["Entry_Method"], true, model.OpenDirect, v => model.OpenDirect = v,
+                    Options((0, L["Rebound"]), (1, L["Trend"]), (2, L["Technical_Indicators"]))));
+                if (model.OpenDirect == 2)
+                    AddCell(g, 1, 6, c => AddSelect(c, 0, L["Entry_Technical_Indicators"], true, model.IndicatorGID, v => model.IndicatorGID = v, IndicatorOptions(false)));
+            }));
+            AddPair(builder, 2,
+                b => AddNumericField(b, 0, $"{L["Entry_Change"]}(%)", RequiredText, 0m, 0.0001m, model.OpenPercentLimit, v => model.OpenPercentLimit = v),
+                b => AddNumericField(b, 0, $"{L["Callback"]}(%)", RequiredText, 0m, 0.0001m, model.OpenPercentBack, v => model.OpenPercentBack = v));
+            AddPair(builder, 3,
+                b => AddNumericField(b, 0, L["Initial_Entry_Amount"], RequiredText, 0m, 0.00000001m, model.OpenAmt, v => model.OpenAmt = v),
+                b => AddNumericField(b, 0, L["Max_Position_Amount"], RequiredText, 0m, 0.00000001m, model.MaxReinforceAmount, v => model.MaxReinforceAmount = v));
+            // The AbnormalRange values are minutes: for example, 60 is 1 hour and 2880 is 48
+            // hours. 0 disables the check.
+            AddPair(builder, 4,
+                b => AddSelect(b, 0, L["AbnormalRange"], true, model.AbnormalRange, v => model.AbnormalRange = v,
+                    Options((0, L["Disabled"]),
+                        (5, L["minute_n", 5]), (10, L["minute_n", 10]), (30, L["minute_n", 30]),
+                        (60, L["hour_n", 1]), (120, L["hour_n", 2]), (240, L["hour_n", 4]), (360, L["hour_n", 6]),
+                        (480, L["hour_n", 8]), (720, L["hour_n", 12]), (1440, L["hour_n", 24]), (2160, L["hour_n", 36]),
+                        (2880, L["hour_n", 48]))),
+                b => AddNumericField(b, 0, L["AbnormalAmplitude"], RequiredText, 0m, 0.0001m, model.AbnormalAmplitude, v => model.AbnormalAmplitude = v));
+        }
+
+        private void BuildCloseStrategy(RenderTreeBuilder builder)
+        {
+            AddColumn(builder, 0, b => AddGrid(b, 0, g =>
+            {
+                // Exit method 0 uses change only, so the indicator select is hidden and the method
+                // select spans the full width of 12.
+                AddCell(g, 0, model.CloseOption == 0 ? 12 : 6, c => AddSelect(c, 0, L["Exit_Method"], true, model.CloseOption, v => model.CloseOption = v,
+                    Options((0, L["Exit_Only_Change"]), (1, L["Exit_Only_by_Indicator"]), (2, L["Both_Conditions"]), (3, L["Either_Condition"]))));
+                if (model.CloseOption != 0)
+                    AddCell(g, 1, 6, c => AddSelect(c, 0, L["Exit_Indicators"], true, model.CloseIndicatorGID, v => model.CloseIndicatorGID = v, IndicatorOptions(false)));
+            }));
+            AddPair(builder, 1,
+                b => AddNumericField(b, 0, $"{L["Exit_Change"]}(%)", RequiredText, 0m, 0.0001m, model.ClosePercentLimit, v => model.ClosePercentLimit = v),
+                b => AddNumericField(b, 0, $"{L["Callback"]}(%)", RequiredText, 0m, 0.0001m, model.ClosePercentBack, v => model.ClosePercentBack = v));
+            AddColumn(builder, 2, b => AddNumericField(b, 0, $"{L["Min_Exit_Change"]}(%)", RequiredText, 0m, 0.0001m, model.MinClosePercentLimit, v => model.MinClosePercentLimit = v));
+            AddPair(builder, 3,
+                b => AddNumericField(b, 0, $"{L["Global_Max_Exit_Change"]}(%)", RequiredText, 0m, 0.0001m, model.MaxClosePercentLimit, v => model.MaxClosePercentLimit = v),
+                b => AddNumericField(b, 0, $"{L["Callback"]}(%)", RequiredText, 0m, 0.0001m, model.MaxClosePercentBack, v => model.MaxClosePercentBack = v));
+        }
+
+        private void BuildRiskControl(RenderTreeBuilder builder)
+        {
+            AddColumn(builder, 0, b => AddGrid(b, 0, g =>
+            {
+                // Same layout rule as the exit section: the SL indicator select appears for any
+                // DropOption other than 0.
+                AddCell(g, 0, model.DropOption == 0 ? 12 : 6, c => AddSelect(c, 0, L["SL_Method"], true, model.DropOption, v => model.DropOption = v,
+                    Options((0, L["SL_Only_Change"]), (1, L["Indicator_Only_SL"]), (2, L["Both_Conditions"]), (3, L["Either_Condition"]))));
+                if (model.DropOption != 0)
+                    AddCell(g, 1, 6, c => AddSelect(c, 0, L["SL_Indicator"], true, model.DropIndicatorGID, v => model.DropIndicatorGID = v, IndicatorOptions(false)));
+            }));
+            AddPair(builder, 1,
+                b => AddNumericField(b, 0, $"{L["SL_Change"]}(%)", RequiredText, 0m, 0.0001m, model.DropPercent, v => model.DropPercent = v),
+                b => AddNumericField(b, 0, L["SL_Activation_Amount"], RequiredText, 0m, 0.00000001m, model.DropAmt, v => model.DropAmt = v));
+            AddColumn(builder, 2, b => AddNumericField(b, 0, L["SL_Absolute_Loss"], L["SL_at_Absolute_Loss_Amount"], 0m, 0.00000001m, model.AbsLossDrop, v => model.AbsLossDrop = v));
+            AddColumn(builder, 3, b => AddSelect(b, 0, L["Stop_Loop_After_SL"], true, model.StopLoopAfterLoss, v => model.StopLoopAfterLoss = v,
+                Options((0, L["Disabled"]), (1, L["Enabled"]))));
+            AddColumn(builder, 4, b => AddNumericField(b, 0, $"{L["Cooling_off_Period_After_SL"]}(min)", L["Unit_min"], 0, 1, model.StopOpenTimeAfterLoss, v => model.StopOpenTimeAfterLoss = v));
+            AddColumn(builder, 5, b => AddSelect(b, 0, L["SL_First_Entry_at_Full_Position"], false, model.FullPositionDropFirst, v => model.FullPositionDropFirst = v,
+                Options((0, L["Disabled"]), (1, L["Enabled"]))));
+        }
+
+        private void BuildAdditionalSettings(RenderTreeBuilder builder)
+        {
+            AddColumn(builder, 0, b => AddSelect(b, 0, L["Order_Type"], true, model.MarketOrderEnabled, v => model.MarketOrderEnabled = v,
+                Options((0, L["Limit_Only"]), (1, L["Market_Only"]), (2, L["Market_Entry"]), (3, L["Market_Exit"]))));
+            AddColumn(builder, 1, b => AddSelect(b, 0, L["Stop_After_Loop"], true, model.LoopStop, v => model.LoopStop = v,
+                Options((0, L["Disabled"]), (1, L["Enabled"]))));
+            AddColumn(builder, 2, b => AddSelect(b, 0, L["Profit_Calc_Logic"], true, model.ProfitSettleType, v => model.ProfitSettleType = v,
+                Options((0, L["By_Position_Average_Price"]), (1, L["By_Overall_Average_Price"]))));
+            AddPair(builder, 3,
+                b => AddSelect(b, 0, L["Trend_Constraint"], false, model.ConstraintIndicatorGID, v => model.ConstraintIndicatorGID = v, IndicatorOptions(true)),
+                b => AddNumericField(b, 0, $"{L["Trend_Entry_Multiplier"]}(%)", RequiredText, 0m, 0.01m, model.IndicatorFloatRate, v => model.IndicatorFloatRate = v));
+            AddColumn(builder, 4, b => AddNumericField(b, 0, $"{L["Position_Timeout"]}(min)", L["Unit_min"], 0, 1, model.HoldTimeLimit, v => model.HoldTimeLimit = v));
+            AddColumn(builder, 5, b => AddNumericField(b, 0, L["Timeout_Exit_Amount"], L["Unit_Quote_Currency_Qty"], 0m, 0.00000001m, model.HoldAmtLimit, v => model.HoldAmtLimit = v));
+            AddColumn(builder, 6, b => AddSelect(b, 0, L["Timeout_Exit_Options"], false, model.HoldTimeOption, v => model.HoldTimeOption = v,
+                Options((0, L["Exit_Regardless_of_PnL"]), (1, L["Only_Profit_Exit"]), (2, L["Only_Loss_Exit"]))));
+            AddColumn(builder, 7, b => AddSelect(b, 0, L["Price_Reference"], false, model.LimitDepthOption, v => model.LimitDepthOption = v,
+                Options((0, L["Mid_Price"]), (1, L["Opponent_Price"]), (2, L["Owner_Price"]))));
+            AddColumn(builder, 8, b => AddSelect(b, 0, L["Order_Book_Level"], false, model.LimitPriceOption, v => model.LimitPriceOption = v,
+                Options((0, L["Level__Price", "1"]), (1, L["Level__Price", "1-2"]), (2, L["Level__Price", "1-3"]), (3, L["Level__Price", "1-4"]), (4, L["Level__Price", "1-5"]))));
+            AddColumn(builder, 9, b => AddSelect(b, 0, L["Maintain_Level"], false, model.CancelExpireKeepDepth, v => model.CancelExpireKeepDepth = v,
+                Options((0, L["Disabled"]), (1, L["Enabled"]))));
+            // Immediate makes the value update on every keystroke rather than on blur. The helper
+            // text is null, so none is shown.
+            AddColumn(builder, 10, b => AddNumericField(b, 0, $"{L["Order_Timeout"]}(s)", null, 0, 1, model.CancelExpireLen, v => model.CancelExpireLen = v, immediate: true));
+            AddColumn(builder, 11, b => AddNumericField(b, 0, $"{L["Callback_Multiplier"]}(%)", null, 0m, 0.01m, model.AmendPercentBack, v => model.AmendPercentBack = v, immediate: true));
+            AddColumn(builder, 12, b => AddSelect(b, 0, L["Fee_Settings"], false, model.FeeSolutionGID, v => model.FeeSolutionGID = v, items =>
+            {
+                foreach (var item in FeeSolutionList)
+                    AddSelectItem(items, 0, item.GID, item.SolutionName);
+            }));
+        }
+
+        private void BuildAdditionalEntrySettings(RenderTreeBuilder builder)
+        {
+            AddColumn(builder, 0, b => AddSelect(b, 0, L["Additional_Entry_Type"], false, IsSuperReInforce, v => IsSuperReInforce = v,
+                Options((0, L["Regular_Entry"]), (1, L["Advanced_Entry"]))));
+            AddColumn(builder, 1, b => AddSelect(b, 0, L["Additional_Entry_Reference_Price"], false, model.ReinforceType, v => model.ReinforceType = v,
+                Options((0, L["Last_Entry_Price"]), (1, L["Average_Cost"]), (2, L["Initial_Entry_Price"]))));
+            // The regular add-position fields appear only in regular mode. In advanced mode the
+            // per-row settings in the table take their place.
+            if (IsSuperReInforce == 0)
+            {
+                AddPair(builder, 2,
+                    b => AddSelect(b, 0, L["Additional_Entry_Basis"], false, model.ReinforceFeeType, v => model.ReinforceFeeType = v,
+                        Options((0, L["Based_on_Initial_Entry_Amount"]), (1, L["Based_on_Total_Position_Value"]))),
+                    b => AddNumericField(b, 0, $"{L["Additional_Entry_Multiplier"]}(%)", $"{L["Unit"]}: %", 0m, 0.0001m, model.ReinforceRate, v => model.ReinforceRate = v));
+                // No Min is set for the change field, so negative values can be entered here,
+                // unlike the neighbouring fields that start at 0.
+                AddPair(builder, 3,
+                    b => AddNumericField(b, 0, $"{L["Additional_Entry_Change"]}(%)", RequiredText, null, 0.0001m, model.ReinforcePercent, v => model.ReinforcePercent = v),
+                    b => AddNumericField(b, 0, $"{L["Callback"]}(%)", RequiredText, 0m, 0.0001m, model.ReinforcePercentBack, v => model.ReinforcePercentBack = v));
+            }
+        }
+
+        private void BuildReinforceHeader(RenderTreeBuilder builder)
+        {
+            AddTableCell<MudTh>(builder, 0, false, b => b.AddContent(0, L["Additional_Entry_Method"]));
+            AddTableCell<MudTh>(builder, 1, false, b => b.AddContent(0, $"{L["Multiplier"]}/{L["Change"]}/{L["Callback"]}"));
+            AddTableCell<MudTh>(builder, 2, true, b => b.AddContent(0, L["Action"]));
+        }
+
+        private RenderFragment BuildReinforceRow(ReinforceItemInfo context) => builder =>
+        {
+            AddTableCell<MudTd>(builder, 0, false, b =>
+            {
+                // The label shows Initial_Amount when ReinforceFeeType is 0; any other value shows
+                // Total_Position.
+                b.AddContent(0, context.ReinforceFeeType == 0 ? (string)L["Initial_Amount"] : L["Total_Position"]);
+                b.AddContent(1, " \u00A0No.");
+                // The row number comes from IndexOf on every render. It is the position of the
+                // first matching element, plus 1.
+                b.AddContent(2, model.ReinforceConfig.IndexOf(context) + 1);
+                b.AddMarkupContent(3, "<br>");
+                // IndicatorOption values above 2 all fall back to Either_Condition.
+                string conditionText = context.IndicatorOption switch
+                {
+                    0 => L["Additional_Entry_Change"],
+                    1 => L["Indicators_Only"],
+                    2 => L["Both_Conditions"],
+                    _ => L["Either_Condition"]
+                };
+                b.AddContent(4, conditionText);
+            });
+            AddTableCell<MudTd>(builder, 1, false, b => b.AddContent(0, $"{context.ReinforceRate}/{context.ReinforcePercent}/{context.ReinforcePercentBack}"));
+            AddTableCell<MudTd>(builder, 2, true, b =>
+            {
+                AddIconButton(b, 0, CopyIcon, Color.Info, () => CopyReinforceItem(context));
+                b.AddMarkupContent(1, "&nbsp;");
+                // The edit index is looked up when the button is clicked, so it reflects the list
+                // order at that moment.
+                AddIconButton(b, 2, EditIcon, Color.Primary, () => EditReinforceItemDialog(model.ReinforceConfig.IndexOf(context), context));
+                b.AddMarkupContent(3, "&nbsp;");
+                AddIconButton(b, 4, DeleteIcon, Color.Error, () => DeleteReinforceItem(context));
+            });
+        };
+
+        private void BuildReinforceFooter(RenderTreeBuilder builder)
+        {
+            AddButtonRow(builder, 0, b =>
+            {
+                // Index -1 with a null item tells the edit dialog to add a new row rather than
+                // edit one.
+                AddTableButton(b, 0, L["Add"], Color.Primary, () => EditReinforceItemDialog(-1, null));
+                AddTableButton(b, 1, L["Reinforce_calculate"], Color.Info, ReinforceCalc);
+            });
+        }
+
+        private void BuildResistanceHeader(RenderTreeBuilder builder)
+        {
+            AddTableCell<MudTh>(builder, 0, false, b => b.AddContent(0, L["TP_Method"]));
+            AddTableCell<MudTh>(builder, 1, false, b => b.AddContent(0, $"{L["Exit_Position"]}/{L["Callback"]}/{L["Min_Exit_Change_s"]}"));
+            AddTableCell<MudTh>(builder, 2, true, b => b.AddContent(0, L["Action"]));
+        }
+
+        private RenderFragment BuildResistanceRow(ResistanceItemInfo context) => builder =>
+        {
+            AddTableCell<MudTd>(builder, 0, false, b =>
+            {
+                // ResistanceType 0 is labelled Total_TP; every other value is labelled Single_TP.
+                b.AddContent(0, context.ResistanceType == 0 ? (string)L["Total_TP"] : L["Single_TP"]);
+                b.AddContent(1, " \u00A0No.");
+                b.AddContent(2, model.ResistanceConfig.IndexOf(context) + 1);
+                b.AddMarkupContent(3, "<br>");
+                // In take-profit rows, values above 3 all map to Either_Met_and_In_Profit.
+                string conditionText = context.IndicatorOption switch
+                {
+                    0 => L["Exit_Only_Change"],
+                    1 => L["Indicators_Only"],
+                    2 => L["Both_Conditions"],
+                    3 => L["Either_Condition"],
+                    _ => L["Either_Met_and_In_Profit"]
+                };
+                b.AddContent(4, conditionText);
+            });
+            AddTableCell<MudTd>(builder, 1, false, b => b.AddContent(0, $"{context.ResistancePercent}/{context.ResistancePercentBack}/{context.MinResistancePercent}"));
+            AddTableCell<MudTd>(builder, 2, true, b =>
+            {
+                AddIconButton(b, 0, CopyIcon, Color.Info, () => CopyResistanceItem(context));
+                b.AddMarkupContent(1, "&nbsp;");
+                AddIconButton(b, 2, EditIcon, Color.Primary, () => EditResistanceItemDialog(model.ResistanceConfig.IndexOf(context), context));
+                b.AddMarkupContent(3, "&nbsp;");
+                AddIconButton(b, 4, DeleteIcon, Color.Warning, () => DeleteResistanceItem(context));
+            });
+        };
+
+        private void BuildResistanceFooter(RenderTreeBuilder builder)
+        {
+            // Index -1 with a null item opens the dialog in add mode.
+            AddButtonRow(builder, 0, b => AddTableButton(b, 0, L["Add"], Color.Primary, () => EditResistanceItemDialog(-1, null)));
+        }
+
+        private void AddSection(RenderTreeBuilder builder, int sequence, string titleKey)
+        {
+            // Each helper opens a region so it can number its own frames from 0. Callers only need
+            // distinct sequence numbers among siblings.
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<FormSection>(0);
+            builder.AddAttribute(1, "Title", (string)L[titleKey]);
+            builder.AddAttribute(2, "Centered", true);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// A grid wrapper with no spacing options; the content supplies its own items.
+        /// </summary>
+        private static void AddGrid(RenderTreeBuilder builder, int sequence, RenderFragment content)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudGrid>(0);
+            builder.AddAttribute(1, "ChildContent", content);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// A responsive column: full width on xs, half on md, a third on lg and a quarter on xl.
+        /// </summary>
+        private static void AddColumn(RenderTreeBuilder builder, int sequence, RenderFragment content)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudItem>(0);
+            builder.AddAttribute(1, "xs", 12);
+            builder.AddAttribute(2, "md", 6);
+            builder.AddAttribute(3, "lg", 4);
+            builder.AddAttribute(4, "xl", 3);
+            builder.AddAttribute(5, "ChildContent", content);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private static void AddCell(RenderTreeBuilder builder, int sequence, int xs, RenderFragment content)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudItem>(0);
+            builder.AddAttribute(1, "xs", xs);
+            builder.AddAttribute(2, "ChildContent", content);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// Two half-width cells (6 + 6 = 12) inside one responsive column.
+        /// </summary>
+        private static void AddPair(RenderTreeBuilder builder, int sequence, RenderFragment left, RenderFragment right)
+        {
+            AddColumn(builder, sequence, b => AddGrid(b, 0, g =>
+            {
+                AddCell(g, 0, 6, left);
+                AddCell(g, 1, 6, right);
+            }));
+        }
+
+        private void AddTextField(RenderTreeBuilder builder, int sequence, string label, string helperText, string value, Action<string> setValue)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudTextField<string>>(0);
+            builder.AddAttribute(1, "Label", label);
+            builder.AddAttribute(2, "HelperText", helperText);
+            builder.AddAttribute(3, "Margin", Margin.Dense);
+            builder.AddAttribute(4, "Required", true);
+            builder.AddAttribute(5, "RequiredError", RequiredText);
+            builder.AddAttribute(6, "Variant", Variant.Outlined);
+            builder.AddAttribute(7, "Value", value);
+            builder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create(this, setValue));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// A null min leaves Min unset entirely, and a null helperText leaves HelperText unset.
+        /// Required is always set for numeric fields.
+        /// </summary>
+        private void AddNumericField<T>(RenderTreeBuilder builder, int sequence, string label, string? helperText, T? min, T step, T value, Action<T> setValue, bool immediate = false) where T : struct
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudNumericField<T>>(0);
+            builder.AddAttribute(1, "Label", label);
+            if (helperText != null)
+                builder.AddAttribute(2, "HelperText", helperText);
+            builder.AddAttribute(3, "Margin", Margin.Dense);
+            // Min only limits what the spin control allows. The Range attributes on the model are
+            // what MudForm validation checks.
+            if (min.HasValue)
+                builder.AddAttribute(4, "Min", min.Value);
+            builder.AddAttribute(5, "Step", step);
+            builder.AddAttribute(6, "Required", true);
+            if (immediate)
+                builder.AddAttribute(7, "Immediate", true);
+            builder.AddAttribute(8, "Variant", Variant.Outlined);
+            builder.AddAttribute(9, "Value", value);
+            builder.AddAttribute(10, "ValueChanged", EventCallback.Factory.Create(this, setValue));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// When required is false, neither Required nor RequiredError is added, so the field can be
+        /// left at its default value.
+        /// </summary>
+        private void AddSelect<T>(RenderTreeBuilder builder, int sequence, string label, bool required, T value, Action<T> setValue, RenderFragment items)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudSelect<T>>(0);
+            if (required)
+            {
+                builder.AddAttribute(1, "Required", true);
+                builder.AddAttribute(2, "RequiredError", RequiredText);
+            }
+            builder.AddAttribute(3, "Variant", Variant.Outlined);
+            builder.AddAttribute(4, "Margin", Margin.Dense);
+            builder.AddAttribute(5, "Label", label);
+            builder.AddAttribute(6, "Value", value);
+            builder.AddAttribute(7, "ValueChanged", EventCallback.Factory.Create(this, setValue));
+            builder.AddAttribute(8, "ChildContent", items);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private static void AddSelectItem<T>(RenderTreeBuilder builder, int sequence, T value, string text)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudSelectItem<T>>(0);
+            builder.AddAttribute(1, "Value", value);
+            builder.AddAttribute(2, "ChildContent", (RenderFragment)(b => b.AddContent(0, text)));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// Every option uses sequence 0 inside the loop. Blazor accepts repeated sequence numbers
+        /// from a loop, but it diffs them by position.
+        /// </summary>
+        private static RenderFragment Options(params (int Value, string Text)[] options) => builder =>
+        {
+            foreach (var option in options)
+                AddSelectItem(builder, 0, option.Value, option.Text);
+        };
+
+        /// <summary>
+        /// With withDisabled, an item with value "" comes first and stands for no indicator. This
+        /// is used for the constraint indicator, which is allowed to be empty.
+        /// </summary>
+        private RenderFragment IndicatorOptions(bool withDisabled) => builder =>
+        {
+            if (withDisabled)
+                AddSelectItem(builder, 0, "", L["Disabled"]);
+            foreach (var item in IndicatorList)
+                AddSelectItem(builder, 1, item.GID, item.IndicatorName);
+        };
+
+        private void AddTable<TItem>(RenderTreeBuilder builder, int sequence, IEnumerable<TItem> items, bool striped, RenderFragment header, RenderFragment<TItem> row, RenderFragment pager)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudTable<TItem>>(0);
+            builder.AddAttribute(1, "Items", items);
+            builder.AddAttribute(2, "Hover", true);
+            builder.AddAttribute(3, "Elevation", 3);
+            builder.AddAttribute(4, "Breakpoint", Breakpoint.None);
+            builder.AddAttribute(5, "Dense", true);
+            if (striped)
+                builder.AddAttribute(6, "Striped", true);
+            // Setting RowsPerPage to int.MaxValue puts every row on one page. That lets the pager
+            // slot hold the Add/Calculate buttons instead of paging controls.
+            builder.AddAttribute(7, "RowsPerPage", int.MaxValue);
+            builder.AddAttribute(8, "HeaderContent", header);
+            builder.AddAttribute(9, "RowTemplate", row);
+            builder.AddAttribute(10, "NoRecordsContent", (RenderFragment)(b =>
+            {
+                b.OpenComponent<MudText>(0);
+                b.AddAttribute(1, "ChildContent", (RenderFragment)(t => t.AddContent(0, L["No_records"])));
+                b.CloseComponent();
+            }));
+            builder.AddAttribute(11, "PagerContent", pager);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// TCell is MudTh or MudTd. alignRight is used for the action column.
+        /// </summary>
+        private static void AddTableCell<TCell>(RenderTreeBuilder builder, int sequence, bool alignRight, RenderFragment content) where TCell : IComponent
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<TCell>(0);
+            if (alignRight)
+                builder.AddAttribute(1, "Style", "text-align:right");
+            builder.AddAttribute(2, "ChildContent", content);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private static void AddButtonRow(RenderTreeBuilder builder, int sequence, RenderFragment content)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudStack>(0);
+            builder.AddAttribute(1, "Row", true);
+            builder.AddAttribute(2, "Justify", (Justify?)Justify.FlexEnd);
+            builder.AddAttribute(3, "Class", "pa-1");
+            builder.AddAttribute(4, "ChildContent", content);
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        /// <summary>
+        /// A null variant leaves Variant unset, so the back button uses the MudButton default while
+        /// Fill and Save are outlined.
+        /// </summary>
+        private void AddBarButton(RenderTreeBuilder builder, int sequence, string icon, Variant? variant, Func<Task> onClick, string text)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudButton>(0);
+            builder.AddAttribute(1, "StartIcon", icon);
+            if (variant.HasValue)
+                builder.AddAttribute(2, "Variant", variant.Value);
+            builder.AddAttribute(3, "Color", Color.Inherit);
+            builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
+            builder.AddAttribute(5, "ChildContent", (RenderFragment)(b => b.AddContent(0, text)));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private void AddTableButton(RenderTreeBuilder builder, int sequence, string text, Color color, Func<Task> onClick)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudButton>(0);
+            builder.AddAttribute(1, "Variant", Variant.Filled);
+            builder.AddAttribute(2, "Size", Size.Small);
+            builder.AddAttribute(3, "Color", color);
+            builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
+            builder.AddAttribute(5, "ChildContent", (RenderFragment)(b => b.AddContent(0, text)));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+
+        private void AddIconButton(RenderTreeBuilder builder, int sequence, string icon, Color color, Func<Task> onClick)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenComponent<MudIconButton>(0);
+            builder.AddAttribute(1, "Variant", Variant.Filled);
+            builder.AddAttribute(2, "Icon", icon);
+            builder.AddAttribute(3, "Size", Size.Small);
+            builder.AddAttribute(4, "Color", color);
+            builder.AddAttribute(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
+            builder.CloseComponent();
+            builder.CloseRegion();
+        }
+    }
+}
