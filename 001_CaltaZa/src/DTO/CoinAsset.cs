@@ -1,4 +1,3 @@
-using CaltaZa.BO;
 
 namespace CaltaZa.DTO
 {

@@ -1,4 +1,3 @@
-using CaltaZa.BO;
 using System;
 
 namespace CaltaZa.DTO

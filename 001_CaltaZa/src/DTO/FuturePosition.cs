@@ -1,5 +1,4 @@
 using System;
-using CaltaZa.BO;
 using System.Text.Json;
 
 namespace CaltaZa.DTO

@@ -112,7 +112,7 @@ namespace CaltaZa.Services
                        , bool IgnoreHttpStatus
                        , string userAgent
                        , string[] HeaderArr
-                       , int timeout)
+                       , int timeout = 0)
         {
             try
             {

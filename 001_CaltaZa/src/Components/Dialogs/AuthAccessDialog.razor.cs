@@ -1,5 +1,4 @@
 using Blazored.LocalStorage;
-using CaltaZa.Configuration;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;

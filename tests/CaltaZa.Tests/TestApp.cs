@@ -1,0 +1,29 @@
+using Bunit;
+using IxdeTo;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+
+namespace CaltaZa.Tests;
+
+/// <summary>
+/// The app's own services, built by MauiProgram, behind a bUnit context whose browser is
+/// <see cref="BrowserStorage"/>. The services that talk to the page's JavaScript are made per
+/// context, as the web view makes them per page; everything else comes from MauiProgram.
+/// </summary>
+public static class TestApp
+{
+    private static readonly Lazy<IServiceProvider> MauiServices = new(() => MauiProgram.CreateMauiApp().Services);
+
+    public static BunitContext Create(BrowserStorage storage)
+    {
+        var context = new BunitContext();
+        context.Services.AddSingleton<IJSRuntime>(storage);
+        context.Services.AddBlazoredLocalStorage();
+        context.Services.AddMudServices();
+        context.Services.AddLocalization();
+        context.Services.AddScoped<LayoutService>();
+        context.Services.AddScoped<FileDownloadService>();
+        context.Services.AddFallbackServiceProvider(MauiServices.Value);
+        return context;
+    }
+}
