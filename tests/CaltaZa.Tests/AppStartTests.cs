@@ -11,7 +11,7 @@ public class AppStartTests
     {
         await using var context = TestApp.Create(new BrowserStorage());
 
-        var app = context.Render<App>();
+        var app = context.RenderAt("/");
 
         app.WaitForAssertion(() => Assert.Contains("Enter system", app.Markup));
         Assert.EndsWith("/login", context.Services.GetRequiredService<NavigationManager>().Uri);

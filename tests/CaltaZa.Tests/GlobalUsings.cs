@@ -3,3 +3,6 @@ global using CaltaZa.Services;
 global using MudBlazor.Services;
 global using Microsoft.Extensions.DependencyInjection;
 global using Blazored.LocalStorage;
+
+// The app's services are singletons of one MauiProgram, as in the app: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]

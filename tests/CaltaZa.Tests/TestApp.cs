@@ -1,5 +1,6 @@
 using Bunit;
-using IxdeTo;
+using CaltaZa.Components;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 
@@ -12,7 +13,7 @@ namespace CaltaZa.Tests;
 /// </summary>
 public static class TestApp
 {
-    private static readonly Lazy<IServiceProvider> MauiServices = new(() => MauiProgram.CreateMauiApp().Services);
+    private static readonly Lazy<IServiceProvider> MauiServices = new(() => IxdeTo.MauiProgram.CreateMauiApp().Services);
 
     public static BunitContext Create(BrowserStorage storage)
     {
@@ -25,5 +26,14 @@ public static class TestApp
         context.Services.AddScoped<FileDownloadService>();
         context.Services.AddFallbackServiceProvider(MauiServices.Value);
         return context;
+    }
+
+    /// <summary>
+    /// Starts the app as the web view does, at the given path.
+    /// </summary>
+    public static IRenderedComponent<App> RenderAt(this BunitContext context, string path)
+    {
+        context.Services.GetRequiredService<NavigationManager>().NavigateTo(path);
+        return context.Render<App>();
     }
 }
