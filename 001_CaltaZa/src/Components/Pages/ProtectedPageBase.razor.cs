@@ -101,7 +101,7 @@ namespace CaltaZa.Components.Pages
             }
             return strRt;
         }
-        public async Task<(string DefaultAccount, string DefaultSmsCode, string AddedModuleCodeList)?> OpenCreateModuleDialog(string DefaultAccount, string DefaultSmsCode, string AddedModuleCodeList, bool isFullWidth, Color color)
+        public async Task<(string DefaultAccount, string DefaultSmsCode, string AddedModuleCodeList)?> OpenCreateModuleDialog(string DefaultAccount, string DefaultSmsCode, string AddedModuleCodeList, bool isFullWidth = false, Color color = Color.Default)
         {
             var parameters = new DialogParameters
             {
@@ -131,7 +131,7 @@ namespace CaltaZa.Components.Pages
             }
             return null;
         }
-        public async Task<bool> ActionConfirmDialog(string BtnConfirmText, string TitleName, string ContentText, bool isFullWidth, Color color)
+        public async Task<bool> ActionConfirmDialog(string BtnConfirmText, string TitleName, string ContentText, bool isFullWidth = false, Color color = Color.Default)
         {
             var parameters = new DialogParameters
             {
