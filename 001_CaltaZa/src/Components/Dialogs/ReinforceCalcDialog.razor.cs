@@ -2,11 +2,6 @@ using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;
-using CaltaZa.Services.Community;
-using CaltaZa.Services.Dragon;
-using CaltaZa.Services.Index;
-using CaltaZa.Services.Market;
-using CaltaZa.Services.Order;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 
@@ -14,6 +9,8 @@ namespace CaltaZa.Components.Dialogs;
 public partial class ReinforceCalcDialog
 {
     [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = default!;
+    [Inject] private ISnackbar snackbar { get; set; } = default!;
+    [Inject] private IStringLocalizer<AppStrings> L { get; set; } = default!;
 
     [Parameter]
     public string ActionName { get; set; } = "";
