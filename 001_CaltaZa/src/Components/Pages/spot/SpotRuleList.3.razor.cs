@@ -1,8 +1,5 @@
 using CaltaZa.DTO;
-using CaltaZa.Interface;
-using CaltaZa.Model;
 using CaltaZa.Services;
-using CaltaZa.Tools;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System.Collections.Concurrent;

@@ -4,7 +4,6 @@ using CaltaZa.DTO;
 
 namespace CaltaZa.Components.Pages.spot
 {
-	[Route("/spot/spotruleop")]
 	public partial class SpotRuleOp : ProtectedPageBase
 	{
 

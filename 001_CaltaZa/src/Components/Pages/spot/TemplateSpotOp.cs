@@ -36,8 +36,8 @@ public partial class TemplateSpotOp : ProtectedPageBase
     bool loadIndicatorSuccess = false;
     bool loadFeeSolutionSuccess = false;
     SpotTemplate model = new SpotTemplate();
-    IEnumerable<Indicator> IndicatorList;
-    IEnumerable<FeeSolution> FeeSolutionList;
+    IEnumerable<Indicator> IndicatorList = new List<Indicator>();
+    IEnumerable<FeeSolution> FeeSolutionList = new List<FeeSolution>();
     string ActionName = "";
 
     protected override async Task OnInitializedAsync()
