@@ -21,7 +21,7 @@ namespace CaltaZa.Components.Dialogs;
 /// fixed-size container. The chart itself lives in JavaScript; this class only builds its inputs
 /// and tears it down.
 /// </summary>
-public class KLineChartDialog : ComponentBase
+public class KLineChartDialog : ComponentBase, IDisposable
 {
     private bool isInitialized = false;
     private DotNetObjectReference<ApiService>? dotNetRef;
