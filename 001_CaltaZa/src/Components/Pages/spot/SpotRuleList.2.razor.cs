@@ -598,11 +598,11 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
 
     private async Task OpenImportOldVerPosDialog()
     {
-        // This dialog is opened with the ActionType value "future", even though this page handles
-        // spot rules.
+        // The dialog's ActionType picks the template list and the endpoint: this page imports spot
+        // positions.
         var dialogParameters = new DialogParameters
         {
-            { "ActionType", "future" }
+            { "ActionType", "spot" }
         };
         
         var options = new DialogOptions
