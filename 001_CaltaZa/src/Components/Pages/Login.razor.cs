@@ -15,7 +15,7 @@ namespace CaltaZa.Components.Pages
 {
     [Route("/login")]
     [Layout(typeof(Layout.LoginLayout))]
-    public partial class Login : ProtectedPageBase
+    public partial class Login : ProtectedPageBase, IDisposable
     {
         [Inject] private ISnackbar Snackbar { get; set; }
         [Inject] private IPreferenceService PreferenceService { get; set; }
@@ -49,6 +49,8 @@ namespace CaltaZa.Components.Pages
         {
             AuthService.OnLogin += OnLogin;
         }
+
+        public void Dispose() => AuthService.OnLogin -= OnLogin;
 
         private async void OnLogin(string serverip, int serverport, string key, bool keyOK, string authMsg)
         {
