@@ -1,3 +1,4 @@
+using Bunit;
 using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 
@@ -28,5 +29,21 @@ public class SpotTests
         // The template's getters decide: no entry indicator below OpenDirect 2, 10 for an unset timeout.
         Assert.Equal(("", "close", 10), (rule.IndicatorGID, rule.CloseIndicatorGID, rule.CancelExpireLen));
         Assert.Same(rows, rule.ReinforceConfig);
+    }
+
+    [Fact]
+    public async Task RuleList_ActionWithoutSelection_Warns()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+
+        app.WaitForAssertion(() => Assert.Contains("Trade - Crypto spot", app.Markup));
+        app.FindAll(".mud-menu-icon-button-activator").Last().Click();
+        app.WaitForAssertion(() => app.FindAll(".mud-menu-item").First(e => e.TextContent.Contains("Stop selected")).Click());
+
+        app.WaitForAssertion(() => Assert.Contains("Select at least one rule", app.Markup));
     }
 }
