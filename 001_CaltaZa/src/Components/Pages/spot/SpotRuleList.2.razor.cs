@@ -361,7 +361,7 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
             return;
         }
         
-        string ActionName = L["Select_Contract_Template"];
+        string ActionName = L["Select_Spot_Template"];
         
         var dialogParameters = new DialogParameters
         {

@@ -276,7 +276,7 @@ public partial class SpotRuleOp : ProtectedPageBase
     }
     
     private async Task SelectTemplate(){
-        string ActionName = L["Select_Contract_Template"];
+        string ActionName = L["Select_Spot_Template"];
         
         var parameters = new DialogParameters();
         parameters.Add("ActionName",ActionName);
