@@ -16,6 +16,15 @@
 // - Where the caller reads ApiResponse<string> as its data, data is null; messages are null
 //   or real text.
 // - The admin key lives in memory: a change lasts until the program stops.
+// - Seed times: an order's createTime in the seed counts seconds before the start (so "today"
+//   has orders whatever the day); candles are one-minute [open, high, low, close, volume] rows
+//   per data source ("ba_BTC_USDT"), the last one closing at the start; longer K-line types
+//   merge them. Today's profit counts filled and partly filled orders, net of fees.
+// - Exchanges carry the rule product types they serve (ProductCode filter) and whether they are
+//   crypto exchanges (the Crypto… lists); futures symbols carry their time type in Category.
+// - A bulk action on rules answers with how many rules it changed; an old-version position
+//   file is a JSON array of {apiCode, accountGID, coinsName, equalCoinName, positions}.
+// - The licence calls are refused: this is no licence server.
 using System.Security.Cryptography;
 using System.Text;
 using CaltaZa.DTO;
