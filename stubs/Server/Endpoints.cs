@@ -18,9 +18,13 @@ namespace Server
             // Settings and system
             app.MapGet("/api/GetSysInfo", () =>
             {
-                lock (s) return Reply.Ok(new SysInfo { Profits = SumProfits(s.Orders.Where(o => IsToday(o.CreateTime))), IsSimulated = s.MainConfig.WorkType == "simulation", Usage = Usage() });
+                lock (s) return Reply.Ok(new SysInfo { Profits = SumProfits(s.Orders.Where(o => IsToday(o.CreateTime))), IsSimulated = s.MainConfig.WorkType == "simulation", ServerHasNewVersion = s.ServerHasNewVersion, Usage = Usage() });
             });
-            app.MapGet("/api/Restart", () => Done);
+            app.MapGet("/api/Restart", () =>
+            {
+                lock (s) s.ServerHasNewVersion = false;
+                return Done;
+            });
             app.MapGet("/api/SupportedLngList", () => Reply.Ok(s.Languages));
             app.MapGet("/api/GetMainConfig", () => Reply.Ok(s.MainConfig));
             app.MapPost("/api/SaveMainConfig", (MainConfig config) =>

@@ -25,6 +25,8 @@
 // - A bulk action on rules answers with how many rules it changed; an old-version position
 //   file is a JSON array of {apiCode, accountGID, coinsName, equalCoinName, positions}.
 // - The licence calls are refused: this is no licence server.
+// - Restart restarts nothing: it clears the seeded "new server version" flag, the update that
+//   the home page offers a restart for.
 using System.Security.Cryptography;
 using System.Text;
 using CaltaZa.DTO;

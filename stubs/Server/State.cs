@@ -13,6 +13,8 @@ namespace Server
 
         public string Key { get; set; } = "";
         public MainConfig MainConfig { get; set; } = new();
+        /// <summary>Whether the home page offers a restart for an update; a restart clears it.</summary>
+        public bool ServerHasNewVersion { get; set; }
         public List<LngType> Languages { get; set; } = [];
         public List<Exchange> Exchanges { get; set; } = [];
         public List<ApiAccount> Accounts { get; set; } = [];

@@ -21,7 +21,7 @@ namespace CaltaZa.Components.Pages
     /// active connection.
     /// </summary>
     [Route("/switchserver")]
-    public class SwitchServer : ProtectedPageBase
+    public class SwitchServer : ProtectedPageBase, IDisposable
     {
         [Inject]
         private ISnackbar Snackbar { get; set; } = null!;
@@ -55,9 +55,8 @@ namespace CaltaZa.Components.Pages
         private bool _isLogining = false;
 
         /// <summary>
-        /// Subscribes to the shared AuthService login event before the list loads. The handler is
-        /// never removed in the code shown, so it stays attached to AuthService after the page goes
-        /// away.
+        /// Subscribes to the shared AuthService login event before the list loads; Dispose removes
+        /// the handler when the page goes away.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
@@ -70,6 +69,8 @@ namespace CaltaZa.Components.Pages
 
             await LoadServerConnectionList();
         }
+
+        public void Dispose() => AuthService.OnLogin -= OnLogin;
 
         /// <summary>
         /// Async void because it matches the event signature. A fault after the first await is not
