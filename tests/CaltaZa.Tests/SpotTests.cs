@@ -1,6 +1,7 @@
 using Bunit;
 using CaltaZa.Components;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
 using MudBlazor;
 using CaltaZa.DataProcess;
@@ -91,12 +92,167 @@ public class SpotTests
         }));
     }
 
+    [Theory]
+    [InlineData("OK incl qty", 100)]
+    [InlineData("OK excl qty", 80)]
+    public async Task RuleList_SwitchTemplate_CopiesItWithOrWithoutQuantities(string choice, decimal openAmt)
+    {
+        await using var server = await StandIn.StartAsync();
+        var rule = server.State.SpotRules.Single(r => r.GID == "rule-spot-2");
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+
+        Select(app, "0ETH");
+        app.Find(".mud-main-content .mud-toolbar button.mud-icon-button").Click();
+        app.WaitForAssertion(() => app.FindAll(".mud-dialog tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelector("button")!.Click());
+        DialogButton(app, choice);
+
+        app.WaitForAssertion(() => Assert.Equal((1.5m, openAmt), (rule.OpenPercentLimit, rule.OpenAmt)));
+    }
+
+    [Fact]
+    public async Task RuleList_KlineChart_StartsTheScriptThatReadsCandles()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+
+        app.WaitForAssertion(() => app.FindAll("tbody tr").First(r => r.TextContent.Contains("(Main)")).QuerySelectorAll("td")[2].QuerySelector("button")!.Click());
+
+        var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
+        app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "klineHelper.initChart"));
+        var args = js.Calls.Last(c => c.Identifier == "klineHelper.initChart").Args;
+        Assert.Equal(["talletor-kline-chart", "ba", "BTC", "USDT", "USDT"], args.Take(5));
+        Assert.Equal(4, ((List<object>)args[6]).Count);
+        // What the script asks through the registered ApiService (wwwroot/js/kline.js).
+        var reply = await context.Services.GetRequiredService<ApiService>().JsGetAsync("/api/KlineList", "ApiCode=ba&CoinName=BTC&EqualCoinName=USDT&TimeLen=5");
+        Assert.Contains("\"timestamp\"", reply);
+    }
+
+    [Fact]
+    public async Task RuleOp_Create_MakesOneRulePerCoin()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotruleop?ProductType=garrovel_spot");
+
+        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains("Fill")).Click());
+        app.WaitForAssertion(() => app.FindAll(".mud-dialog tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelector("button")!.Click());
+        Pick(app, "Exchange", "BA Exchange");
+        Pick(app, "Account", "BA main");
+        Pick(app, "Quote currency", "USDT");
+        app.WaitForAssertion(() => app.FindAll(".mud-main-content .mud-menu").First(m => m.TextContent.Contains("Instrument")).QuerySelector("div[style*=pointer]")!.Click());
+        foreach (var coin in new[] { "ETH", "SOL" })
+            app.WaitForAssertion(() => app.FindAll(".custom-virtual-item").First(e => e.TextContent.Trim() == coin).Click());
+        Pick(app, "Account type", "Cash");
+        Save(app);
+
+        app.WaitForAssertion(() => Assert.Equal(["ETH", "SOL"], server.State.SpotRules.Skip(4).Select(r => r.CoinsName)));
+        Assert.All(server.State.SpotRules.Skip(4), r => Assert.Equal(("ba", "acc-ba-1", 100m), (r.ApiCode, r.AccountGID, r.OpenAmt)));
+    }
+
+    [Fact]
+    public async Task RuleOp_Edit_ChecksTheMaxAmount_SavesReinforceRows_Calculates()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotruleop?GID=rule-spot-2&ProductType=garrovel_spot");
+
+        app.WaitForAssertion(() => Assert.Contains("Edit", app.Find(".mud-main-content h6").TextContent));
+        Pick(app, "Additional entry type", "Advanced entry");
+        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Trim() == "Add").Click());
+        Field(app, ".mud-dialog", "Additional entry multiplier", "50");
+        Field(app, ".mud-dialog", "Additional entry change", "2");
+        DialogButton(app, "Save");
+        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains("Reinforce calculate")).Click());
+        Field(app, ".mud-dialog", "Initial entry price", "100");
+        Field(app, ".mud-dialog", "Initial entry amount", "10");
+        Field(app, ".mud-dialog", "Max position amount", "100");
+        DialogButton(app, "开始计算");
+        app.WaitForAssertion(() => Assert.Contains("98.00/99.32", app.Find(".mud-dialog").TextContent));
+        DialogButton(app, "Close");
+        Save(app);
+        app.WaitForAssertion(() => Assert.Contains("Please enter max holding quantity", app.Markup));
+        Field(app, ".mud-main-content", "Max position amount", "1000");
+        Save(app);
+
+        var saved = () => server.State.SpotRules.Single(r => r.GID == "rule-spot-2");
+        app.WaitForAssertion(() => Assert.Equal((1000m, 1, 50m), (saved().MaxReinforceAmount, saved().ReinforceConfig.Count, saved().ReinforceConfig[0].ReinforceRate)));
+    }
+
+    [Fact]
+    public async Task Positions_EditThroughDialog_Export()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotpositionlist?RuleGID=rule-spot-1&ApiCode=ba&CoinName=BTC&EqualCoinName=USDT");
+
+        app.WaitForAssertion(() => Assert.Contains("97500", app.Find(".mud-main-content tbody").TextContent));
+        Press(app, "Export");
+        var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
+        app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "eval" && ((string)c.Args[0]!).Contains(".pos")));
+        Press(app, "Edit");
+        DialogButton(app, "Add");
+        DialogButton(app, "Save");
+        DialogButton(app, "Confirm");
+
+        app.WaitForAssertion(() => Assert.Equal(3, server.State.SpotPositions.Count(p => p.RuleRecordGID == "rule-spot-1")));
+    }
+
+    [Fact]
+    public async Task Templates_CreateThenDelete()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/templatespotop");
+
+        Field(app, ".mud-main-content", "Template name", "Mine");
+        Field(app, ".mud-main-content", "Target currency", "BTC");
+        foreach (var (label, value) in new[] { ("Initial entry amount", "10"), ("Max position amount", "100"), ("Additional entry multiplier", "50"), ("Additional entry change", "2") })
+            Field(app, ".mud-main-content", label, value);
+        Save(app);
+        app.WaitForAssertion(() => Assert.Contains("Mine", app.Find(".mud-main-content tbody").TextContent));
+        Assert.Equal(3, server.State.SpotTemplates.Count);
+        app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Mine")).QuerySelectorAll("button").Last().Click();
+        DialogButton(app, "Confirm");
+
+        app.WaitForAssertion(() => Assert.DoesNotContain("Mine", app.Find(".mud-main-content tbody").TextContent));
+        Assert.Equal(2, server.State.SpotTemplates.Count);
+    }
+
+    [Theory]
+    [InlineData("spot", "Action successful", 3)]
+    [InlineData("future", "The current file is not a valid spot template", 2)]
+    public async Task Templates_ExportToTpf_ImportsBackOnlyASpotTemplate(string type, string message, int templates)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/templatespot");
+
+        app.WaitForAssertion(() => app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelectorAll("button")[0].Click());
+        DialogButton(app, "Export");
+        var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
+        app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "downloadFileFromBase64"));
+        var download = js.Calls.Single(c => c.Identifier == "downloadFileFromBase64").Args;
+        Assert.Equal("Spot steady.tpf", download[0]);
+        var file = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)download[2]!)).Replace("\"spot\"", $"\"{type}\"");
+        var input = app.FindComponents<InputFile>().Last();
+        // The upload's handler waits for the import dialog, so it runs beside the clicks.
+        var upload = Task.Run(() => input.UploadFiles(InputFileContent.CreateFromText(file, "Spot steady.tpf")));
+        DialogButton(app, "Import");
+        await upload;
+
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
+        Assert.Equal(templates, server.State.SpotTemplates.Count);
+    }
+
     [Fact]
     public async Task RuleList_ActionWithoutSelection_Warns()
     {
         await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
         server.LogIn(storage);
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         await using var context = TestApp.Create(storage);
         var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
 
@@ -111,6 +267,7 @@ public class SpotTests
     {
         var storage = new BrowserStorage();
         server.LogIn(storage);
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         var context = TestApp.Create(storage);
         context.Services.AddSingleton<IJSRuntime>(new WideScreen(storage, () => context.Renderer.Dispatcher));
         return context;
@@ -122,10 +279,13 @@ public class SpotTests
     /// </summary>
     private sealed class WideScreen(BrowserStorage storage, Func<Microsoft.AspNetCore.Components.Dispatcher> dispatcher) : IJSRuntime
     {
+        public List<(string Identifier, object?[] Args)> Calls { get; } = [];
+
         public ValueTask<T> InvokeAsync<T>(string identifier, object?[]? args) => InvokeAsync<T>(identifier, CancellationToken.None, args);
 
         public ValueTask<T> InvokeAsync<T>(string identifier, CancellationToken cancellationToken, object?[]? args)
         {
+            lock (Calls) Calls.Add((identifier, args ?? []));
             if (identifier == "mudResizeListener.getBrowserWindowSize")
                 return ValueTask.FromResult((T)(object)new BrowserWindowSize { Width = 1400, Height = 900 });
             if (identifier == "Blazor._internal.Virtualize.init" && args?[0] is { } reference)
@@ -148,6 +308,15 @@ public class SpotTests
             .QuerySelector(".mud-input-control")!.MouseDown());
         app.WaitForAssertion(() => app.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains(item)).Click());
     }
+
+    private static void Field(IRenderedComponent<App> app, string scope, string label, string value) =>
+        app.WaitForAssertion(() => app.FindAll($"{scope} .mud-input-control").First(e => e.QuerySelector("label")?.TextContent.Contains(label) == true)
+            .QuerySelector("input")!.Change(value));
+
+    private static void Save(IRenderedComponent<App> app) => Press(app, "Save");
+
+    private static void Press(IRenderedComponent<App> app, string text) =>
+        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains(text)).Click());
 
     private static void Select(IRenderedComponent<App> app, string rowText) =>
         app.WaitForAssertion(() => app.FindAll("tbody tr").First(r => r.TextContent.Contains(rowText)).QuerySelector("input[type=checkbox]")!.Change(true));
