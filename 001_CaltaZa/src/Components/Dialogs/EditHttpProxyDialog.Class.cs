@@ -1,6 +1,5 @@
 using CaltaZa.DTO;
 using CaltaZa.Languages;
-using CaltaZa.Models;
 using CaltaZa.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

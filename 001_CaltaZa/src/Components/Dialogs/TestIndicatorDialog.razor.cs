@@ -11,12 +11,11 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
 using System.Threading;
-using static CaltaZa.DTO.Enums;
 
 
 namespace CaltaZa.Components.Dialogs;
 
-public class TestIndicatorDialog : ProtectedPageBase
+public class TestIndicatorDialog : ProtectedPageBase, IDisposable
 {
     [Inject] private ISnackbar snackbar { get; set; }
     [Inject] private IPreferenceService PreferenceService { get; set; }

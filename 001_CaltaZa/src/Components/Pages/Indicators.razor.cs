@@ -1,7 +1,6 @@
 using Blazored.LocalStorage;
 using CaltaZa.DataProcess;
 using CaltaZa.DTO;
-using CaltaZa.Models;
 using CaltaZa.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
