@@ -71,7 +71,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
         // nothing to test.
         if (string.IsNullOrEmpty(SymbolPairCode))
         {
-            snackbar.Add("请指定行情数据来源", Severity.Error);
+            snackbar.Add(L["Please_specify_the_market_data_source"], Severity.Error);
             return;
         }
 

@@ -12,7 +12,7 @@ using System.Collections;
 namespace CaltaZa.Components.Pages
 {
     [Route("/coordinatorlist")]
-    public partial class CoordinatorList : ProtectedPageBase
+    public partial class CoordinatorList : ProtectedPageBase, IDisposable
     {
         [Inject] private ISnackbar Snackbar { get; set; } = null!;
         [Inject] private IPreferenceService PreferenceService { get; set; } = default!;
@@ -32,8 +32,11 @@ namespace CaltaZa.Components.Pages
 
         CancellationTokenSource _cts = new CancellationTokenSource();
         bool _loading;
+        bool _polling;
 
-        protected override async Task OnInitializedAsync()
+        // Runs again when the query changes (the menu's spot and future entries reuse this page),
+        // so the title and the list follow CoorType.
+        protected override async Task OnParametersSetAsync()
         {
             base.OnInitialized();
             // CoorType comes from the query string and is compared case-sensitively. Only "spot"
@@ -57,7 +60,10 @@ namespace CaltaZa.Components.Pages
 
             await LoadList();
             // Not awaited, so initialization completes after the first load while polling keeps
-            // running in the background.
+            // running in the background; started once, later CoorType values reuse the loop.
+            if (_polling)
+                return;
+            _polling = true;
             StartPollingLoop();
         }
 
@@ -95,6 +101,9 @@ namespace CaltaZa.Components.Pages
             }
             catch { }
         }
+
+        // Leaving the page ends the polling loop.
+        public void Dispose() => _cts.Cancel();
 
         private async Task SetCoorinatorStatus(CoordinatorInfo ci, int Status)
         {
