@@ -1,7 +1,6 @@
 using CaltaZa.Components.Pages;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
-using CaltaZa.Transport;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 

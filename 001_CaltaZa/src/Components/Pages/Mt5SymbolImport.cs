@@ -71,11 +71,25 @@ public class Mt5SymbolImport : ProtectedPageBase
                 {
                     // This is a two-way binding. _CoinName holds the display name typed here, and
                     // it is sent as CoinName.
-                    __Blazor.CaltaZa.Components.Pages.Mt5SymbolImport.TypeInference.CreateMudTextField_0(__builder4, 11, 12, (string)(L["Instrument_Name"]), 13, (string)(L["The_symbol_name_displayed_e_g_XAU"]), 14, MudBlazor.Variant.Outlined, 15, MudBlazor.Margin.Dense, 16, _CoinName, 17, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _CoinName = __value, _CoinName)));
+                    __builder4.OpenComponent<MudBlazor.MudTextField<string>>(11);
+                    __builder4.AddComponentParameter(12, "Label", (string)(L["Instrument_Name"]));
+                    __builder4.AddComponentParameter(13, "HelperText", (string)(L["The_symbol_name_displayed_e_g_XAU"]));
+                    __builder4.AddComponentParameter(14, "Variant", MudBlazor.Variant.Outlined);
+                    __builder4.AddComponentParameter(15, "Margin", MudBlazor.Margin.Dense);
+                    __builder4.AddComponentParameter(16, "Value", _CoinName);
+                    __builder4.AddComponentParameter(17, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _CoinName = __value, _CoinName)));
+                    __builder4.CloseComponent();
                     __builder4.AddMarkupContent(18, "\r\n            ");
                     // This is a two-way binding. _TokenAddress holds the MT5 symbol name, and it
                     // is sent as TokenAddress.
-                    __Blazor.CaltaZa.Components.Pages.Mt5SymbolImport.TypeInference.CreateMudTextField_1(__builder4, 19, 20, (string)(L["Symbol_name_in_MT5"]), 21, (string)(L["Enter_the_symbol_name_from_MT5_standard_accounts_typically_end_with_m"]), 22, MudBlazor.Variant.Outlined, 23, MudBlazor.Margin.Dense, 24, _TokenAddress, 25, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _TokenAddress = __value, _TokenAddress)));
+                    __builder4.OpenComponent<MudBlazor.MudTextField<string>>(19);
+                    __builder4.AddComponentParameter(20, "Label", (string)(L["Symbol_name_in_MT5"]));
+                    __builder4.AddComponentParameter(21, "HelperText", (string)(L["Enter_the_symbol_name_from_MT5_standard_accounts_typically_end_with_m"]));
+                    __builder4.AddComponentParameter(22, "Variant", MudBlazor.Variant.Outlined);
+                    __builder4.AddComponentParameter(23, "Margin", MudBlazor.Margin.Dense);
+                    __builder4.AddComponentParameter(24, "Value", _TokenAddress);
+                    __builder4.AddComponentParameter(25, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _TokenAddress = __value, _TokenAddress)));
+                    __builder4.CloseComponent();
                     __builder4.AddMarkupContent(26, "\r\n            ");
                     __builder4.OpenComponent<MudBlazor.MudButton>(27);
                     __builder4.AddComponentParameter(28, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled));
