@@ -1,6 +1,8 @@
 using Bunit;
-using CaltaZa.DataProcess;
+using CaltaZa.Components;
 using CaltaZa.DTO;
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
 
 namespace CaltaZa.Tests;
 
@@ -9,6 +11,185 @@ namespace CaltaZa.Tests;
 /// </summary>
 public class SymbolsAndDataTests
 {
+    [Theory]
+    [InlineData("", "", "", "Please select an exchange")]
+    [InlineData("ba", "", "", "BTCUSDTBTC|ETHUSDTETH|SOLUSDTSOL|ETHBTCETH|BTCUSDCBTC")]
+    [InlineData("ba", "USDT", "", "BTCUSDTBTC|ETHUSDTETH|SOLUSDTSOL")]
+    [InlineData("ok", "", "eth", "ETHUSDTETH")]
+    [InlineData("ba", "XYZ", "", "")]
+    public async Task TradingSymbols_FilterByExchangeAndCurrency(string apiCode, string currency, string coin, string expected)
+    {
+        var (server, context, app) = await Open("/tradingsymbols");
+        await using var _ = server;
+        await using var __ = context;
+
+        if (apiCode != "") await Pick(app, "Exchange", apiCode);
+        await Type(app, "Settle cur", currency);
+        await Type(app, "Instrument", coin);
+        await Click(app, "Search");
+
+        AssertShows(app, expected, 1);
+    }
+
+    [Fact]
+    public async Task Mt5Import_AddsSymbolThatTheMt5ListShows()
+    {
+        var (server, context, app) = await Open("/mt5tradingsymbols");
+        await using var _ = server;
+        await using var __ = context;
+        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count));
+
+        await Click(app, "Add MT5 instrument");
+        app.WaitForAssertion(() => Assert.Contains("Symbol name in MT5", app.Markup));
+        await Type(app, "Instrument name", "XAGUSD");
+        await Type(app, "Symbol name in MT5", "XAGUSDm");
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-dialog button")));
+        await Click(app, "Confirm");
+
+        app.WaitForAssertion(() => Assert.Equal(3, app.FindAll("tbody tr").Count));
+        Assert.EndsWith("/mt5tradingsymbols", context.Services.GetRequiredService<NavigationManager>().Uri);
+        Assert.Contains("XAGUSD", app.FindAll("tbody tr")[2].TextContent);
+        Assert.Contains(server.State.Symbols, p => p.ApiCode == "mt5" && p.CoinName == "XAGUSD" && p.TokenAddress == "XAGUSDm");
+    }
+
+    [Theory]
+    [InlineData("", "XAGUSDm", "Please select a instrument")]
+    [InlineData("XAGUSD", "", "Symbol name in MT5 is required")]
+    public async Task Mt5Import_RefusesAnEmptyField(string name, string mt5Name, string message)
+    {
+        var (server, context, app) = await Open("/mt5symbolimport");
+        await using var _ = server;
+        await using var __ = context;
+        var count = server.State.Symbols.Count;
+
+        await Type(app, "Instrument name", name);
+        await Type(app, "Symbol name in MT5", mt5Name);
+        await Click(app, "Save");
+
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
+        Assert.Empty(app.FindAll(".mud-dialog"));
+        Assert.Equal(count, server.State.Symbols.Count);
+    }
+
+    [Fact]
+    public async Task IbQuery_FindsContracts_AndTheAddedOneShowsInTheIbkrList()
+    {
+        var (server, context, app) = await Open("/ibsymbolimport");
+        await using var _ = server;
+        await using var __ = context;
+
+        await Type(app, "Instrument", "AM");
+        await Click(app, "Search");
+        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count));
+        await app.InvokeAsync(() => { });
+        app.FindAll("tbody tr").Single(r => r.TextContent.Contains("AMD")).QuerySelector("button")!.Click();
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-dialog button")));
+        await Click(app, "Confirm");
+        app.WaitForAssertion(() => Assert.Contains("Action successful", app.Markup));
+
+        context.Services.GetRequiredService<NavigationManager>().NavigateTo("/ibkrtradingsymbols");
+        AssertShows(app, "AAPLAAPL|MSFTMSFT|AMDAMD", 1);
+    }
+
+    [Theory]
+    [InlineData("", "Please select a instrument", 2)]
+    [InlineData("ZZZ", "No records", 0)]
+    public async Task IbQuery_EmptyIsRefused_AndNoMatchListsNothing(string coin, string message, int rowsLeft)
+    {
+        var (server, context, app) = await Open("/ibsymbolimport");
+        await using var _ = server;
+        await using var __ = context;
+        await Type(app, "Instrument", "AM");
+        await Click(app, "Search");
+        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr td button").Count));
+
+        await Type(app, "Instrument", coin);
+        await Click(app, "Search");
+
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
+        Assert.Equal(rowsLeft, app.FindAll("tbody tr td button").Count);
+    }
+
+    [Theory]
+    [InlineData("", "", "Please select an account")]
+    [InlineData("acc-ba-1", "", "USDT|BTC|ETH")]
+    [InlineData("acc-ba-2", "", "USDT|SOL")]
+    [InlineData("acc-ba-1", "bt", "BTC")]
+    [InlineData("acc-ba-1", "ZZZ", "")]
+    public async Task Assets_ByAccountAndCoin(string account, string coin, string expected)
+    {
+        var (server, context, app) = await Open("/assets");
+        await using var _ = server;
+        await using var __ = context;
+
+        await Pick(app, "Exchange", "ba");
+        if (account != "") await Pick(app, "Account", account);
+        await Type(app, "Assets", coin);
+        await Click(app, "Search");
+
+        AssertShows(app, expected, 2);
+    }
+
+    [Theory]
+    [InlineData("", "", "", 1, 2, -1, "B100001|B100002|B100003|B100004|B100005")]
+    [InlineData("", "", "", 1, -1, -1, "B100001|B100002|B100003|B100004|B100005|B100006|B100007")]
+    [InlineData("ok", "", "", 1, 3, -1, "B100007")]
+    [InlineData("ba", "acc-ba-1", "ETH", 7, 2, -1, "B100002|B100004|B100027")]
+    [InlineData("baf", "", "", 7, 2, 2, "B100005|B100014")]
+    [InlineData("", "", "ZZZ", 30, -1, -1, "")]
+    public async Task Orders_FilterByExchangeAccountCoinTimeStatusAndSide(string apiCode, string account, string coin, int days, int status, int side, string expected)
+    {
+        var (server, context, app) = await Open("/orderlist");
+        await using var _ = server;
+        await using var __ = context;
+        app.WaitForAssertion(() => Assert.Equal(5, app.FindAll("tbody tr").Count));
+
+        if (apiCode != "") await Pick(app, "Exchange", apiCode);
+        if (account != "") await Pick(app, "Account", account);
+        await Type(app, "Instrument", coin);
+        await Pick(app, "Time range", days);
+        await Pick(app, "Status", status);
+        await Pick(app, "Position direction", side);
+        await Click(app, "Search");
+
+        AssertShows(app, expected, 3);
+    }
+
+    [Theory]
+    [InlineData("", "", 7, -1, "")]
+    [InlineData("", "", 1, -1, "")]
+    [InlineData("baf", "acc-baf-1", 30, 2, "")]
+    [InlineData("", "", 30, -1, "ZZZ")]
+    public async Task Reports_GroupByDayAndSettleCoin_WithNetProfitAfterFees(string apiCode, string account, int days, int side, string coin)
+    {
+        var (server, context, app) = await Open("/report");
+        await using var _ = server;
+        await using var __ = context;
+        var groups = server.State.Orders.Where(o => o.Status is 1 or 2 && (apiCode == "" || o.ApiCode == apiCode) && (side == -1 || o.PositionSide == side)
+                && o.CoinsName.Contains(coin) && DateTimeOffset.FromUnixTimeSeconds(o.CreateTime).LocalDateTime >= DateTime.Today.AddDays(1 - days))
+            .GroupBy(o => (Day: DateTimeOffset.FromUnixTimeSeconds(o.CreateTime).LocalDateTime.ToString("yyyy/MM/dd"), o.SettleCoin))
+            .OrderByDescending(g => g.Key.Day).ThenBy(g => g.Key.SettleCoin).ToList();
+
+        if (apiCode != "") await Pick(app, "Exchange", apiCode);
+        if (account != "") await Pick(app, "Account", account);
+        await Pick(app, "Time range", days);
+        await Pick(app, "Position direction", side);
+        await Type(app, "Instrument", coin);
+        await Click(app, "Search");
+
+        AssertShows(app, string.Join("|", groups.Select(g => g.Key.Day)), 1);
+        foreach (var (row, group) in app.FindAll("tbody tr").Zip(groups))
+        {
+            var cell = row.QuerySelectorAll("td").Select(c => decimal.TryParse(c.TextContent, out var d) ? d : 0).ToArray();
+            Assert.Equal(group.Key.SettleCoin, row.QuerySelector("td")!.TextContent);
+            Assert.Equal(group.Sum(o => o.ProfitsAmt), cell[2]);
+            Assert.Equal(group.Sum(o => o.TradeFee), cell[3]);
+            Assert.Equal(cell[2] - cell[3], cell[4]);
+            Assert.Equal(group.Count(), cell[5]);
+        }
+    }
+
     [Theory]
     [InlineData(0, 2, "买入", "全部完成")]
     [InlineData(3, 3, "平仓", "撤消订单")]
@@ -30,5 +211,54 @@ public class SymbolsAndDataTests
         Assert.Equal(1.234568m, order.ProfitsAmt);
         Assert.Equal(-0.1235m, order.ProfitsPercent);
         Assert.Equal(new DateTime(2024, 1, 1).AddSeconds(TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds), order.DisplayCreateTime);
+    }
+
+    private static async Task<(StandIn, BunitContext, IRenderedComponent<App>)> Open(string path)
+    {
+        var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        var context = TestApp.Create(storage);
+        var app = context.RenderAt(path);
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-main-content button")));
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".mud-table-loading-progress")));
+        return (server, context, app);
+    }
+
+    private static async Task Pick<T>(IRenderedComponent<App> app, string label, T value)
+    {
+        var select = app.FindComponents<MudSelect<T>>().Single(s => s.Instance.Label == label);
+        app.WaitForAssertion(() => Assert.Contains(select.FindComponents<MudSelectItem<T>>(), i => Equals(i.Instance.Value, value)));
+        await app.InvokeAsync(() => select.Instance.SelectOption(value));
+    }
+
+    /// <summary>
+    /// Typing and clicking first let the last event's renders finish, so the handlers they find are current.
+    /// </summary>
+    private static async Task Type(IRenderedComponent<App> app, string label, string text)
+    {
+        await app.InvokeAsync(() => { });
+        app.FindComponents<MudTextField<string>>().Single(t => t.Instance.Label == label).Find("input").Change(text);
+    }
+
+    private static async Task Click(IRenderedComponent<App> app, string text)
+    {
+        await app.InvokeAsync(() => { });
+        app.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+    }
+
+    /// <summary>
+    /// The table lists the expected values ("a|b", in order) in the given column; "" means no
+    /// records, and any other text is a message that the page shows instead.
+    /// </summary>
+    private static void AssertShows(IRenderedComponent<App> app, string expected, int column)
+    {
+        if (expected != "" && !expected.Contains('|') && expected.Contains(' '))
+        {
+            app.WaitForAssertion(() => Assert.Contains(expected, app.Markup));
+            return;
+        }
+        app.WaitForAssertion(() => Assert.Equal(expected == "" ? ["No records"] : expected.Split('|'),
+            app.FindAll("tbody tr").Select(r => r.QuerySelectorAll("td").Length > column ? r.QuerySelectorAll("td")[column].TextContent.Trim() : r.TextContent.Trim())));
     }
 }
