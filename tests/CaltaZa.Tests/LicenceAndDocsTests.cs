@@ -14,10 +14,9 @@ public class LicenceAndDocsTests
     [InlineData("zh-Hant", "本用戶端是什麼")]
     public async Task DevDocs_ShowTheMarkdownOfTheCurrentLanguage(string culture, string heading)
     {
+        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        storage.Set("server_ip", "127.0.0.1");
-        storage.Set("server_port", 1826);
-        storage.Set("server_key", "key");
+        server.LogIn(storage);
         storage.Set("user_culture", culture);
         await using var context = TestApp.Create(storage);
         context.Services.AddSingleton<IJSRuntime>(new PageScripts(storage));
@@ -30,10 +29,9 @@ public class LicenceAndDocsTests
     [Fact]
     public async Task AiIntegration_ShowsItsPage()
     {
+        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        storage.Set("server_ip", "127.0.0.1");
-        storage.Set("server_port", 1826);
-        storage.Set("server_key", "key");
+        server.LogIn(storage);
         await using var context = TestApp.Create(storage);
 
         var app = context.RenderAt("/aiintegration");
@@ -47,10 +45,9 @@ public class LicenceAndDocsTests
     [InlineData("zh-Hant", "agreement_zh_hant.pdf")]
     public async Task Terms_ShowTheAgreementOfTheCurrentLanguage(string culture, string file)
     {
+        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        storage.Set("server_ip", "127.0.0.1");
-        storage.Set("server_port", 1826);
-        storage.Set("server_key", "key");
+        server.LogIn(storage);
         storage.Set("user_culture", culture);
         await using var context = TestApp.Create(storage);
 
