@@ -1,27 +1,234 @@
+using IElement = AngleSharp.Dom.IElement;
 using Bunit;
+using CaltaZa.DTO;
 using Microsoft.AspNetCore.Components;
+using MudBlazor;
 
 namespace CaltaZa.Tests;
 
 public class ShellTests
 {
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public async Task Signature_WithWrongKey_IsRefused(bool rightKey)
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private static IElement Button(IRenderedComponent<CaltaZa.Components.App> app, string text) =>
+        app.FindAll("button").Last(b => b.TextContent.Contains(text, StringComparison.OrdinalIgnoreCase));
+
+    private static string Uri(BunitContext context) => context.Services.GetRequiredService<NavigationManager>().Uri;
+
+    private static IRenderedComponent<CaltaZa.Components.App> SubmitLogin(BunitContext context, int port, string key)
+    {
+        var app = context.RenderAt("/login");
+        app.FindAll("input")[0].Change("127.0.0.1");
+        app.FindAll("input")[1].Input(port.ToString());
+        app.FindAll("input")[2].Change(key);
+        Button(app, "Enter system").Click();
+        return app;
+    }
+
+    [Fact]
+    public async Task Login_WithRightKey_GoesHomeAndSavesServer()
     {
         await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
         await using var context = TestApp.Create(storage);
+
+        var app = SubmitLogin(context, server.Port, server.Key);
+
+        app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", storage.Items.GetValueOrDefault("serverlist") ?? ""), Wait);
+        app.WaitForAssertion(() => Assert.EndsWith("/", Uri(context)), Wait);
+        Assert.Contains(server.Key, storage.Items["server_key"]);
+    }
+
+    [Theory]
+    [InlineData(true, "The server key is wrong.")]
+    [InlineData(false, "refused")]
+    public async Task Login_Refused_ShowsMessageAndStays(bool serverListens, string message)
+    {
+        await using var server = await StandIn.StartAsync();
+        int port = serverListens ? server.Port : FreePort();
+        await using var context = TestApp.Create(new BrowserStorage());
+
+        var app = SubmitLogin(context, port, "wrong");
+
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), Wait);
+        Assert.EndsWith("/login", Uri(context));
+    }
+
+    [Fact]
+    public async Task Guard_KeepsStoredSession_AndLogoutReturnsToLogin()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+
+        var app = context.RenderAt("/");
+        app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", app.Markup), Wait);
+        app.FindAll(".mud-nav-link").Single(a => a.TextContent.Contains("Logout")).Click();
+
+        app.WaitForAssertion(() => Assert.EndsWith("/login", Uri(context)), Wait);
+        Assert.False(storage.Items.ContainsKey("server_key"));
+    }
+
+    [Fact]
+    public async Task Home_ShowsSysInfoAndTodaysProfit_AndRestartClearsUpdate()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+
+        var app = context.RenderAt("/");
+
+        app.WaitForAssertion(() => Assert.Matches(@"(USDT: 24\.07|BTC: 0\.00)", app.Markup), Wait);
+        Assert.Contains("Paper trading", app.Markup);
+        app.FindAll("a").Single(a => a.TextContent.Contains("Restart for update")).Click();
+        app.WaitForAssertion(() => Button(app, "Confirm").Click(), Wait);
+        app.WaitForAssertion(() => Assert.False(server.State.ServerHasNewVersion), Wait);
+    }
+
+    [Fact]
+    public async Task Home_AfterServerKeyChange_LogsOutOn401()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+        var app = context.RenderAt("/");
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+
+        server.Key = "changed";
+
+        app.WaitForAssertion(() => Assert.EndsWith("/login", Uri(context)), Wait);
+        Assert.False(storage.Items.ContainsKey("server_key"));
+    }
+
+    [Fact]
+    public async Task SwitchServer_ListsSavedServers_AndSwitches()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        storage.Set("serverlist", $"[{{\"serverName\":\"Stand-in\",\"serverIP\":\"127.0.0.1\",\"serverPort\":{server.Port},\"serverKey\":\"{server.Key}\"}}]");
+        storage.Set("server_port", 1);
+        storage.Set("server_key", "old");
+        await using var context = TestApp.Create(storage);
+
+        var app = context.RenderAt("/switchserver");
+        app.WaitForAssertion(() => Assert.Contains("Stand-in", app.Markup), Wait);
+        Button(app, "Switch").Click();
+        app.WaitForAssertion(() => Button(app, "Confirm").Click(), Wait);
+
+        app.WaitForAssertion(() => Assert.Equal(server.Port.ToString(), storage.Items["server_port"]), Wait);
+        Assert.Contains(server.Key, storage.Items["server_key"]);
+    }
+
+    [Fact]
+    public async Task GeneralSettings_LoadsAndSavesMainConfig()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+
+        var app = context.RenderAt("/generalsettings");
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+        Assert.Contains("English", app.Markup);
+        var runMode = app.FindComponents<MudSelect<string>>()[1];
+        await app.InvokeAsync(() => runMode.Instance.ValueChanged.InvokeAsync("production"));
+        app.FindAll("button").First(b => b.TextContent.Contains("Save")).Click();
+
+        app.WaitForAssertion(() => Assert.Equal("production", server.State.MainConfig.WorkType), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Live trading", app.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task GeneralSettings_ChangesAdminKey_AndAppKeepsWorking()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        storage.Set("serverlist", $"[{{\"serverName\":\"s\",\"serverIP\":\"127.0.0.1\",\"serverPort\":{server.Port},\"serverKey\":\"{server.Key}\"}}]");
+        await using var context = TestApp.Create(storage);
+        var app = context.RenderAt("/generalsettings");
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+
+        await ChangeKey(app, server.Key, "new-key", "new-key");
+
+        app.WaitForAssertion(() => Assert.Equal("new-key", server.Key), Wait);
+        app.WaitForAssertion(() => Assert.Contains("new-key", storage.Items["serverlist"]), Wait);
+        Assert.Equal("\"new-key\"", storage.Items["server_key"]);
+        app.WaitForAssertion(() => Assert.EndsWith("/", Uri(context)), Wait);
+        await using var reloaded = TestApp.Create(storage);
+        var home = reloaded.RenderAt("/");
+        home.WaitForAssertion(() => Assert.Contains("Paper trading", home.Markup), Wait);
+    }
+
+    [Theory]
+    [InlineData("wrong-old", "n", "n", "The old server key is wrong.")]
+    [InlineData(null, "n", "m", "Passwords do not match")]
+    public async Task GeneralSettings_KeyChangeRefused_ShowsMessage(string? oldKey, string newKey, string confirm, string message)
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        string key = server.Key;
+        await using var context = TestApp.Create(storage);
+        var app = context.RenderAt("/generalsettings");
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+
+        await ChangeKey(app, oldKey ?? key, newKey, confirm);
+
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), Wait);
+        Assert.Equal(key, server.Key);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task Signature_WithWrongKey_Is401AndLogsOut(bool rightKey)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(new BrowserStorage());
         var auth = context.Services.GetRequiredService<AuthService>();
-        string? message = null;
-        Action<string, int, string, bool, string> onLogin = (_, _, _, _, m) => message = m;
-        auth.OnLogin += onLogin;
+        auth.CheckAuth("127.0.0.1", server.Port, rightKey ? server.Key : "wrong");
 
-        var ok = await auth.Login("127.0.0.1", server.Port, rightKey ? server.Key : "wrong");
+        var reply = await context.Services.GetRequiredService<ApiService>().GetAsync<MainConfig>("/api/GetMainConfig");
 
-        auth.OnLogin -= onLogin;
-        Assert.Equal(rightKey, ok);
-        Assert.Equal(rightKey ? "" : "The server key is wrong.", message);
+        Assert.Equal(rightKey, reply.Success);
+        Assert.Equal(rightKey ? 200 : 401, reply.HttpCode);
+        Assert.Equal(rightKey, auth.IsAuthenticated);
+    }
+
+    [Theory]
+    [InlineData("/api/IndicatorDelete", "GID=none", "No such indicator.")]
+    [InlineData("/api/NoSuchCall", "", "Not found: /api/NoSuchCall")]
+    public async Task ApiService_HandsServerMessageToCaller(string endpoint, string query, string message)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(new BrowserStorage());
+        context.Services.GetRequiredService<AuthService>().CheckAuth("127.0.0.1", server.Port, server.Key);
+
+        var reply = await context.Services.GetRequiredService<ApiService>().GetAsync<string>(endpoint, query);
+
+        Assert.False(reply.Success);
+        Assert.Equal(message, reply.Message);
+    }
+
+    private static async Task ChangeKey(IRenderedComponent<CaltaZa.Components.App> app, string oldKey, string newKey, string confirm)
+    {
+        app.FindAll("input[type=password]")[0].Change(oldKey);
+        app.FindAll("input[type=password]")[1].Change(newKey);
+        app.FindAll("input[type=password]")[2].Change(confirm);
+        await app.InvokeAsync(() => app.FindAll("button").Last(b => b.TextContent.Contains("Save")).Click());
+    }
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 }
