@@ -123,8 +123,7 @@ namespace Server
                 lock (s)
                 {
                     int i = s.KlineTypes.FindIndex(k => k.TimeLen == kt.TimeLen);
-                    if (i >= 0 && s.KlineTypes[i].IsSystem == 1) return Reply.Fail("A system K-line type cannot be changed.");
-                    kt.IsSystem = 0;
+                    kt.IsSystem = i >= 0 ? s.KlineTypes[i].IsSystem : 0;
                     if (i >= 0) s.KlineTypes[i] = kt; else s.KlineTypes.Add(kt);
                 }
                 return Done;
