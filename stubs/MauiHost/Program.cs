@@ -28,8 +28,11 @@ app.Map(SocketWebViewManager.SocketPath, async context =>
         return;
     }
     using var socket = await context.WebSockets.AcceptWebSocketAsync();
-    await using var manager = new SocketWebViewManager(mauiApp.Services, BaseUri(context), files, hostPageFile, socket);
+    var manager = new SocketWebViewManager(mauiApp.Services, BaseUri(context), files, hostPageFile, socket);
     await manager.RunAsync(webView.RootComponents, context.RequestAborted);
+    // Not awaited: components that call the page's scripts while they close would wait for a
+    // page that has gone.
+    _ = manager.DisposeAsync().AsTask();
 });
 
 app.MapFallback("{*path}", async context =>
