@@ -247,6 +247,26 @@ public class SpotTests
     }
 
     [Fact]
+    public async Task RuleList_ImportOldVersionPositions_MakesSpotRules()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+
+        app.WaitForAssertion(() => Assert.Contains("Records:3", app.Markup));
+        Menu(app, "Import crypto spot positions");
+        var input = app.WaitForComponent<InputFile>();
+        await Task.Run(() => input.UploadFiles(InputFileContent.CreateFromText("""[{"ApiCode":"ba","AccountGID":"acc-ba-1","CoinsName":"SOL","EqualCoinName":"USDT","Positions":[{"PositionPrice":150,"PositionSize":2}]}]""", "old.json")));
+        app.WaitForAssertion(() => app.Find(".mud-dialog .mud-select .mud-input-control").MouseDown());
+        app.WaitForAssertion(() => app.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains("Spot steady")).Click());
+        DialogButton(app, "Save");
+
+        app.WaitForAssertion(() => Assert.Contains("1 rule(s) imported.", app.Markup));
+        Assert.Contains(server.State.SpotRules, r => r.CoinsName == "SOL");
+        Assert.DoesNotContain(server.State.FutureRules, r => r.CoinsName == "SOL");
+    }
+
+    [Fact]
     public async Task RuleList_ActionWithoutSelection_Warns()
     {
         await using var server = await StandIn.StartAsync();
