@@ -1,5 +1,4 @@
 using CaltaZa.Components.Dialogs;
-using CaltaZa.Core;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;
@@ -440,7 +439,7 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
 
     /// <summary>
     /// Reloads the rule list every 2 seconds until _cts is cancelled. PeriodicTimer never queues
-    /// overlapping ticks, so a slow LoadRuleList delays the next reload instead of running beside
+    /// overlapping ticks, so a slow LoadList delays the next reload instead of running beside
     /// it. Cancelling throws out of WaitForNextTickAsync, and the catch ends the loop quietly.
     /// </summary>
     private async Task StartPollingLoop()
@@ -448,11 +447,11 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
         using var timer = new PeriodicTimer(TimeSpan.FromSeconds(2));
         try
         {
-            // A LoadRuleList that throws also ends polling, because the catch takes every
+            // A LoadList that throws also ends polling, because the catch takes every
             // exception, not only cancellation.
             while (await timer.WaitForNextTickAsync(_cts.Token))
             {
-                await LoadRuleList();
+                await LoadList();
             }
         }
         catch

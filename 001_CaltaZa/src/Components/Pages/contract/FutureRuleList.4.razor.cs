@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 
 namespace CaltaZa.Components.Pages.contract
 {
-    [Route("/contract/futurerulelist")]
     public partial class FutureRuleList : ProtectedPageBase, IDisposable
     {
         [SupplyParameterFromQuery]

@@ -7,7 +7,6 @@ using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Components.Dialogs;
 
-using CaltaZa.Models;
 using CaltaZa.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -58,7 +57,7 @@ namespace CaltaZa.Components.Pages.contract
             await GetFutureSortList();
 
             // 加载规则列表
-            await LoadRuleList();
+            await LoadList();
 
             //开始轮询循环
             StartPollingLoop();

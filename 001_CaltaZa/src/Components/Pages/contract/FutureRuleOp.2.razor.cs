@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Net.Http.Json;
 using CaltaZa.DTO;
-using CaltaZa.Infrastructure;
-using CaltaZa.SharedModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
 
 namespace CaltaZa.Components.Pages.contract
 {
-    [Route("/contract/futureruleop")]
     public partial class FutureRuleOp : ProtectedPageBase
     {
         #region "field"

@@ -176,11 +176,6 @@ namespace CaltaZa.Components.Pages.contract
             }
         }
 
-        private FutureRule model;
-        private IEnumerable<Indicator> IndicatorList;
-        private IEnumerable<FeeSolution> FeeSolutionList;
-        private string ActionName;
-        bool IsInstIDMultiSelect = true;
         private async Task DeleteReinforceItem(ReinforceItemInfo ri)
         {
             var result = await ActionConfirmDialog(L["Confirm"], L["Confirm_Action"], L["Confirm_Deletion_FinalConfirm"], false, Color.Error);
@@ -355,7 +350,6 @@ namespace CaltaZa.Components.Pages.contract
                 }
             }
         }
-        bool IsCreate = false;
         /// <summary>
         /// Checks the input in a fixed order and stops at the first missing value, showing one
         /// message for it. The rule is posted only when the form is valid and every check passes.
@@ -474,7 +468,6 @@ namespace CaltaZa.Components.Pages.contract
             }
             State.IsLoading = false;
         }
-        private IEnumerable<ExchangeApi> ApiTypeList;
         /// <summary>
         /// Loads the exchanges for this ProductType, passed as ApiType=1 with ProductCode. A failed
         /// call leaves an empty list.
@@ -494,10 +487,6 @@ namespace CaltaZa.Components.Pages.contract
             }
             StateHasChanged();
         }
-        private IEnumerable<ApiAccount> ApiAccountList;
-        private IEnumerable<StrKeyValueInfo> FutureTimeTypeList;
-        private IEnumerable<string> CoinsList;
-        private IEnumerable<string> SelectedCoins;
         /// <summary>
         /// Changing instruments clears the chosen cycle, because cycles are fetched per instrument.
         /// Only the first selected instrument is used for that lookup.

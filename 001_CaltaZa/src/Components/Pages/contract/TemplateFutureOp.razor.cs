@@ -51,6 +51,10 @@ namespace CaltaZa.Components.Pages.contract
         [Inject]
         private IStringLocalizer<AppStrings> L { get; set; }
 
+        private FutureTemplate model = new FutureTemplate();
+        private IEnumerable<Indicator> IndicatorList = new List<Indicator>();
+        private IEnumerable<FeeSolution> FeeSolutionList = new List<FeeSolution>();
+        private string ActionName = "";
         private int IsSuperReInforce;
         private bool loadIndicatorSuccess;
         private bool loadFeeSolutionSuccess;
