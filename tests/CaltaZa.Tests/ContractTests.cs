@@ -1,10 +1,235 @@
+using Bunit;
+using CaltaZa.Components;
+using CaltaZa.Components.CustomComponents;
 using CaltaZa.DataProcess;
 using CaltaZa.DTO;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using MudBlazor;
+using IElement = AngleSharp.Dom.IElement;
 
 namespace CaltaZa.Tests;
 
+/// <summary>
+/// Contract trading: the rule list and its actions, the rule editor, positions, templates, and
+/// the rule they rest on.
+/// </summary>
 public class ContractTests
 {
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private const string ListPath = "/contract/futurerulelist?ProductType=garrovel_contract";
+
+    /// <summary>An open dialog's button before the page's.</summary>
+    private static IElement Button(IRenderedComponent<App> app, string text) =>
+        app.FindAll(".mud-dialog button").Concat(app.FindAll("button, .mud-menu-item"))
+            .First(b => b.TextContent.Trim().Equals(text, StringComparison.OrdinalIgnoreCase));
+
+    private static async Task Click(IRenderedComponent<App> app, string text)
+    {
+        app.WaitForAssertion(() => Button(app, text), Wait);
+        await app.InvokeAsync(() => Button(app, text).Click());
+    }
+
+    private static Task Set<T>(IRenderedComponent<App> app, string label, T value) where T : notnull
+    {
+        var select = app.FindComponents<MudSelect<T>>().Where(s => s.Instance.Label == label).Select(s => s.Instance.ValueChanged);
+        var number = app.FindComponents<MudNumericField<T>>().Where(s => s.Instance.Label?.StartsWith(label) == true).Select(s => s.Instance.ValueChanged);
+        var changed = select.Concat(number).First();
+        return app.InvokeAsync(() => changed.InvokeAsync(value));
+    }
+
+    private static BrowserStorage LoggedIn(StandIn server)
+    {
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        return storage;
+    }
+
+    private static async Task Menu(IRenderedComponent<App> app, string item)
+    {
+        app.FindAll(".mud-main-content .mud-toolbar button[aria-haspopup=menu]").Last().Click();
+        await Click(app, item);
+    }
+
+    [Fact]
+    public async Task RuleList_CountsTheProductTypesRules_AndFiltersBySide()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt(ListPath);
+        app.WaitForAssertion(() => Assert.Contains("USDT Profit: 120.8; Total position: 0; Exp profit: 0; Records:2", app.Markup), Wait);
+
+        app.Find(".mud-main-content .mud-toolbar button").Click();
+        await Set(app, "Side", 1);
+
+        app.WaitForAssertion(() => Assert.Contains("USDT Profit: 0; Total position: 0; Exp profit: 0; Records:1", app.Markup), Wait);
+    }
+
+    [Theory]
+    [InlineData("Stop selected")]
+    [InlineData("Delete selected")]
+    [InlineData("Set category")]
+    public async Task RuleList_ActionWithNothingSelected_Warns(string action)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt(ListPath);
+        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup), Wait);
+
+        await Menu(app, action);
+
+        app.WaitForAssertion(() => Assert.Contains("Select at least one rule", app.Markup), Wait);
+    }
+
+    [Theory]
+    [InlineData("Stop selected", true, 0)]
+    [InlineData("Suspend close", false, 3)]
+    public async Task RuleList_ActionOnSelectedRules_ReachesTheServer(string action, bool status, int value)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt(ListPath);
+        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup), Wait);
+
+        app.Find(".mud-main-content .mud-toolbar button").Click();
+        await Click(app, "Select all");
+        await Menu(app, action);
+        await Click(app, "Confirm");
+
+        var rules = server.State.FutureRules.Where(r => r.ProductType == "garrovel_contract");
+        app.WaitForAssertion(() => Assert.All(rules, r => Assert.Equal(value, status ? r.Status : r.Suspended)), Wait);
+    }
+
+    [Theory]
+    [InlineData("BTC")]
+    [InlineData("BTC", "ETH")]
+    public async Task RuleEditor_Create_SavesOneRulePerInstrument(params string[] coins)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract");
+        app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup), Wait);
+        var before = server.State.FutureRules.Count;
+
+        await Set(app, "Exchange", "baf");
+        await Set(app, "Account", "acc-baf-1");
+        var instruments = app.FindComponent<MudMultiSelectPlus<string>>().Instance.SelectedValuesChanged;
+        await app.InvokeAsync(() => instruments.InvokeAsync(coins));
+        await Set(app, "Cycle", "swap");
+        foreach (var (label, value) in new[] { ("Max position amount", 10m), ("Additional entry multiplier", 1.5m), ("Additional entry change", 2m) })
+            await Set(app, label, value);
+        await Set(app, "Order timeout", 10);
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup), Wait);
+
+        await Set(app, "Initial entry amount", 1m);
+        await Click(app, "Save");
+
+        app.WaitForAssertion(() => Assert.Equal(before + coins.Length, server.State.FutureRules.Count), Wait);
+        Assert.Equal(coins, server.State.FutureRules.Skip(before).Select(r => r.CoinsName));
+    }
+
+    [Fact]
+    public async Task RuleEditor_Edit_FillsFromTemplate_AddsReinforceRow_AndCalculates()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract&GID=rule-fut-2");
+        app.WaitForAssertion(() => Assert.Contains("ETH", app.Markup), Wait);
+
+        await Click(app, "Fill");
+        await Click(app, "Select");
+        await Set(app, "Additional entry type", 1);
+        await Click(app, "Reinforce calculate");
+        app.WaitForAssertion(() => Assert.Contains("No reinforce items to calculate", app.Markup), Wait);
+        await Click(app, "Add");
+        app.WaitForAssertion(() => Assert.Contains("Additional entry multiplier%", app.Markup), Wait);
+        await Set(app, "Additional entry multiplier%", 1.5m);
+        await Set(app, "Additional entry change", 2m);
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.Contains("1.5/2/0", app.Markup), Wait);
+        await Click(app, "Reinforce calculate");
+        app.WaitForAssertion(() => Assert.Contains("Initial entry price", app.Markup), Wait);
+        await Click(app, "Close");
+        await Click(app, "Save");
+
+        var rule = server.State.FutureRules.Single(r => r.GID == "rule-fut-2");
+        app.WaitForAssertion(() => Assert.Equal((200m, 1), (rule.OpenAmt, rule.ReinforceConfig.Count)), Wait);
+    }
+
+    [Fact]
+    public async Task Positions_ShowEditAndExport()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/futurepositionlist?RuleGID=rule-fut-1&ApiCode=baf&CoinName=BTC&EqualCoinName=USDT");
+        app.WaitForAssertion(() => Assert.Contains("97500", app.Markup), Wait);
+
+        await Click(app, "Export");
+        app.WaitForAssertion(() => Assert.Contains("position_strategy_", app.Markup), Wait);
+        await Click(app, "Edit");
+        await Click(app, "Add");
+        await Click(app, "Save");
+        await Click(app, "Confirm");
+
+        app.WaitForAssertion(() => Assert.Equal(2, server.State.FuturePositions.Count(p => p.RuleRecordGID == "rule-fut-1")), Wait);
+    }
+
+    [Fact]
+    public async Task Templates_CreateEditDeleteAndExport()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/templatefutureop");
+        app.WaitForAssertion(() => Assert.Contains("Template name", app.Markup), Wait);
+
+        foreach (var (label, value) in new[] { ("Template name", "Grid"), ("Target currency", "ETH") })
+            await app.InvokeAsync(() => app.FindComponents<MudTextField<string>>().First(f => f.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
+        foreach (var (label, value) in new[] { ("Initial entry amount", 1m), ("Max position amount", 5m), ("Additional entry multiplier", 1m), ("Additional entry change", 1m) })
+            await Set(app, label, value);
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.Contains(server.State.FutureTemplates, t => t.TemplateName == "Grid"), Wait);
+        var gid = server.State.FutureTemplates.Single(t => t.TemplateName == "Grid").GID;
+
+        app.WaitForAssertion(() => Assert.Contains($"/contract/templatefutureop?GID={gid}", app.Markup), Wait);
+        await app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo($"/contract/templatefutureop?GID={gid}"));
+        app.WaitForAssertion(() => Assert.Contains("value=\"Grid\"", app.Markup), Wait);
+        await Set(app, "Initial entry amount", 3m);
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.Equal(3m, server.State.FutureTemplates.Single(t => t.GID == gid).OpenAmt), Wait);
+
+        app.WaitForAssertion(() => Assert.Contains("Grid", app.Markup), Wait);
+        await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[0].Click());
+        await Click(app, "Export");
+        app.WaitForAssertion(() => Assert.Contains("Grid.tpf", app.Markup), Wait);
+        await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[1].Click());
+        await Click(app, "Confirm");
+        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.FutureTemplates, t => t.GID == gid), Wait);
+    }
+
+    [Theory]
+    [InlineData("t.tpf", "contract", true, "Action successful")]
+    [InlineData("t.txt", "contract", false, "Please upload a .tpf file")]
+    [InlineData("t.tpf", "spot", false, "not a valid contract template")]
+    public async Task Templates_Import_TakesOnlyContractTemplateFiles(string name, string type, bool imported, string message)
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/templatefuture");
+        app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup), Wait);
+        var before = server.State.FutureTemplates.Count;
+        var tpl = System.Text.Json.JsonSerializer.Serialize(new FutureTemplate { TemplateName = "Imported", OpenAmt = 7 });
+        var file = System.Text.Json.JsonSerializer.Serialize(new TemplateFile { TemplateName = "Imported", TemplateType = type, TemplatePara = tpl, IndicatorList = "[]" });
+
+        var upload = Task.Run(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(file, name)));
+        if (name.EndsWith(".tpf"))
+            await Click(app, "Import");
+        await upload;
+
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), Wait);
+        Assert.Equal(before + (imported ? 1 : 0), server.State.FutureTemplates.Count);
+    }
+
     [Theory]
     [InlineData(2, 1, 1, "ind-open", "ind-close", "ind-drop")]
     [InlineData(0, 0, 0, "", "", "")]
