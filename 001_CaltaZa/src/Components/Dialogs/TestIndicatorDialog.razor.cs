@@ -11,12 +11,11 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
 using System.Threading;
-using static CaltaZa.DTO.Enums;
 
 
 namespace CaltaZa.Components.Dialogs;
 
-public class TestIndicatorDialog : ProtectedPageBase
+public class TestIndicatorDialog : ProtectedPageBase, IDisposable
 {
     [Inject] private ISnackbar snackbar { get; set; }
     [Inject] private IPreferenceService PreferenceService { get; set; }
@@ -72,7 +71,7 @@ public class TestIndicatorDialog : ProtectedPageBase
         // nothing to test.
         if (string.IsNullOrEmpty(SymbolPairCode))
         {
-            snackbar.Add("请指定行情数据来源", Severity.Error);
+            snackbar.Add(L["Please_specify_the_market_data_source"], Severity.Error);
             return;
         }
 
