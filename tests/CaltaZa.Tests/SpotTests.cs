@@ -272,7 +272,6 @@ public class SpotTests
         await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
         server.LogIn(storage);
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         await using var context = TestApp.Create(storage);
         var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
 
@@ -287,7 +286,6 @@ public class SpotTests
     {
         var storage = new BrowserStorage();
         server.LogIn(storage);
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         var context = TestApp.Create(storage);
         context.Services.AddSingleton<IJSRuntime>(new WideScreen(storage, () => context.Renderer.Dispatcher));
         return context;

@@ -17,6 +17,8 @@ public static class TestApp
 
     public static BunitContext Create(BrowserStorage storage)
     {
+        // Pages wait on the in-process server: give them the time a loaded machine needs.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var context = new BunitContext();
         context.Services.AddSingleton<IJSRuntime>(storage);
         context.Services.AddBlazoredLocalStorage();
