@@ -228,7 +228,14 @@ namespace Server
                     return Reply.Ok(list);
                 }
             });
-            app.MapGet($"/api/{k}RuleItem", (HttpRequest r) => Rule(Q(r, "GID")) is { } rule ? Reply.Ok((TRule)rule) : Reply.Fail("No such rule."));
+            app.MapGet($"/api/{k}RuleItem", (HttpRequest r) =>
+            {
+                if (Rule(Q(r, "GID")) is not { } rule) return Reply.Fail("No such rule.");
+                dynamic x = rule;
+                x.ApiName = ApiName(s, x.ApiCode);
+                x.AccountName = AccountName(s, x.AccountGID);
+                return Reply.Ok((TRule)rule);
+            });
             app.MapPost($"/api/{k}RuleSave", (HttpRequest r, [FromBody] JsonElement body) =>
             {
                 dynamic model = body.Deserialize<TRule>(ServerState.Json)!;
@@ -562,7 +569,7 @@ namespace Server
                     IndicatorValue = value,
                     IndicatorVice = vice,
                     ClosePrice = closes[^1],
-                    KlineID = candles[^1].Time
+                    KlineID = candles[^1].Time * 1000
                 });
             }
             return Reply.Ok(response);

@@ -13,29 +13,18 @@ public class ConfigTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
-    // Finds and acts in one dispatch, retried until the element is there (the pages re-render
-    // as their requests come back).
-    private static void Act(IRenderedComponent<App> app, Action act)
-    {
-        for (var end = DateTime.Now + Wait; ; Thread.Sleep(50))
-        {
-            try { app.InvokeAsync(act).GetAwaiter().GetResult(); return; }
-            catch (Exception e) when (DateTime.Now < end && e is InvalidOperationException or ElementNotFoundException or Bunit.Rendering.UnknownEventHandlerIdException or NullReferenceException) { }
-        }
-    }
-
     private static void Click(IRenderedComponent<App> app, string text, bool inDialog = false) =>
-        Act(app, () => app.FindAll(inDialog ? ".mud-dialog button" : "button, a").Last(b => b.TextContent.Trim() == text || b.GetAttribute("title") == text).Click());
+        app.Act(() => app.FindAll(inDialog ? ".mud-dialog button" : "button, a").Last(b => b.TextContent.Trim() == text || b.GetAttribute("title") == text).Click());
 
     // Fields marked Immediate listen to input instead of change.
-    private static void Set(IRenderedComponent<App> app, string label, object value) => Act(app, () =>
+    private static void Set(IRenderedComponent<App> app, string label, object value) => app.Act(() =>
     {
         var input = app.FindAll(".mud-input-control").Last(c => c.QuerySelector("label")?.TextContent.Trim().TrimEnd('*') == label).QuerySelector("input")!;
         try { input.Change(value); } catch (MissingEventHandlerException) { input.Input(value); }
     });
 
     private static void InRow(IRenderedComponent<App> app, string text, string selector, int index = 0) =>
-        Act(app, () => Row(app, text).QuerySelectorAll(selector)[index].Click());
+        app.Act(() => Row(app, text).QuerySelectorAll(selector)[index].Click());
 
     private static IElement Row(IRenderedComponent<App> app, string text) => app.FindAll("tbody tr").Single(r => r.TextContent.Contains(text));
 
@@ -68,7 +57,7 @@ public class ConfigTests
         for (var i = 0; i < 2; i++)
         {
             // Add opens its dialog only once the catalogue and the K-line types have come back.
-            Act(app, () =>
+            app.Act(() =>
             {
                 if (app.FindAll(".mud-dialog").Count == 0)
                     app.FindAll("button").Last(b => b.TextContent.Trim() == "Add").Click();
@@ -92,7 +81,7 @@ public class ConfigTests
 
         context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo("/indicatorop?GID=" + gid);
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count), Wait);
-        Act(app, () => app.FindAll("tbody tr")[1].QuerySelector("button:last-child")!.Click());
+        app.Act(() => app.FindAll("tbody tr")[1].QuerySelector("button:last-child")!.Click());
         Set(app, "Combo name", "Renamed");
         Click(app, "Save");
 
@@ -166,7 +155,7 @@ public class ConfigTests
         InRow(app, indicator.IndicatorName, "[title=Test]");
         Click(app, "Start test", true);
         app.WaitForAssertion(() => Assert.Contains("Please specify the market data source", app.Markup), Wait);
-        Act(app, () => app.Find("input[placeholder*=ba_BTC_USDT]").Change("ba_BTC_USDT"));
+        app.Act(() => app.Find("input[placeholder*=ba_BTC_USDT]").Change("ba_BTC_USDT"));
         Click(app, "Start test", true);
 
         app.WaitForAssertion(() => Assert.Contains("Close price", app.Markup), Wait);
@@ -287,11 +276,11 @@ public class ConfigTests
         app.WaitForAssertion(() => Assert.Equal(server.State.Coordinators.Count(x => x.CoordinatorType == type), app.FindAll("tbody tr").Count), Wait);
         Click(app, "Create");
         Set(app, "Coordinator name", "Hedge");
-        Act(app, () => app.Find(".mud-dialog input[type=checkbox]").Change(true));
+        app.Act(() => app.Find(".mud-dialog input[type=checkbox]").Change(true));
         Click(app, "Save", true);
         app.WaitForAssertion(() => Assert.Equal((type, 1), (Saved().CoordinatorType, Saved().EnableByIndicator)), Wait);
         InRow(app, "Hedge", "[title=Edit]");
-        Act(app, () => app.FindAll(".mud-dialog input[type=checkbox]")[2].Change(true));
+        app.Act(() => app.FindAll(".mud-dialog input[type=checkbox]")[2].Change(true));
         Click(app, "Save", true);
         app.WaitForAssertion(() => Assert.Equal(1, Saved().EnableIndexSwitch), Wait);
         InRow(app, "Hedge", "[title=Launch]");

@@ -213,7 +213,7 @@ public class SpotTests
         Save(app);
         app.WaitForAssertion(() => Assert.Contains("Mine", app.Find(".mud-main-content tbody").TextContent));
         Assert.Equal(3, server.State.SpotTemplates.Count);
-        app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Mine")).QuerySelectorAll("button").Last().Click();
+        app.Act(() => app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Mine")).QuerySelectorAll("button").Last().Click());
         DialogButton(app, "Confirm");
 
         app.WaitForAssertion(() => Assert.DoesNotContain("Mine", app.Find(".mud-main-content tbody").TextContent));
@@ -334,17 +334,17 @@ public class SpotTests
     private static void Save(IRenderedComponent<App> app) => Press(app, "Save");
 
     private static void Press(IRenderedComponent<App> app, string text) =>
-        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains(text)).Click());
+        app.Act(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains(text)).Click());
 
     private static void Select(IRenderedComponent<App> app, string rowText) =>
-        app.WaitForAssertion(() => app.FindAll("tbody tr").First(r => r.TextContent.Contains(rowText)).QuerySelector("input[type=checkbox]")!.Change(true));
+        app.Act(() => app.FindAll("tbody tr").First(r => r.TextContent.Contains(rowText)).QuerySelector("input[type=checkbox]")!.Change(true));
 
     private static void Menu(IRenderedComponent<App> app, string item)
     {
-        app.FindAll(".mud-menu-icon-button-activator").Last().Click();
-        app.WaitForAssertion(() => app.FindAll(".mud-menu-item").First(e => e.TextContent.Trim() == item).Click());
+        app.Act(() => app.FindAll(".mud-menu-icon-button-activator").Last().Click());
+        app.Act(() => app.FindAll(".mud-menu-item").First(e => e.TextContent.Trim() == item).Click());
     }
 
     private static void DialogButton(IRenderedComponent<App> app, string text) =>
-        app.WaitForAssertion(() => app.FindAll(".mud-dialog button").Last(b => b.TextContent.Contains(text)).Click());
+        app.Act(() => app.FindAll(".mud-dialog button").Last(b => b.TextContent.Contains(text)).Click());
 }

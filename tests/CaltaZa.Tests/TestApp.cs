@@ -38,4 +38,17 @@ public static class TestApp
         context.Services.GetRequiredService<NavigationManager>().NavigateTo(path);
         return context.Render<App>();
     }
+
+    /// <summary>
+    /// Finds and acts in one dispatch, retried until the element is there (the pages re-render as
+    /// their requests come back).
+    /// </summary>
+    public static void Act(this IRenderedComponent<App> app, Action act)
+    {
+        for (var end = DateTime.Now + BunitContext.DefaultWaitTimeout; ; Thread.Sleep(50))
+        {
+            try { app.InvokeAsync(act).GetAwaiter().GetResult(); return; }
+            catch (Exception e) when (DateTime.Now < end && e is InvalidOperationException or ElementNotFoundException or Bunit.Rendering.UnknownEventHandlerIdException or NullReferenceException) { }
+        }
+    }
 }
