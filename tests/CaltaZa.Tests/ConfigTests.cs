@@ -11,8 +11,6 @@ namespace CaltaZa.Tests;
 
 public class ConfigTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
-
     private static void Click(IRenderedComponent<App> app, string text, bool inDialog = false) =>
         app.Act(() => app.FindAll(inDialog ? ".mud-dialog button" : "button, a").Last(b => b.TextContent.Trim() == text || b.GetAttribute("title") == text).Click());
 
@@ -30,7 +28,7 @@ public class ConfigTests
 
     // A row with buttons means the list has come back, so its create dialog may open.
     private static void Loaded(IRenderedComponent<App> app) =>
-        app.WaitForAssertion(() => Assert.Contains(app.FindAll("tbody tr"), r => r.QuerySelector("button") != null), Wait);
+        app.WaitForAssertion(() => Assert.Contains(app.FindAll("tbody tr"), r => r.QuerySelector("button") != null));
 
     private static void Confirm(IRenderedComponent<App> app) => Click(app, "Confirm", true);
 
@@ -50,10 +48,10 @@ public class ConfigTests
         await using var s = server; await using var c = context;
 
         Click(app, "Save");
-        app.WaitForAssertion(() => Assert.Contains("This field is required", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("This field is required", app.Markup));
         Set(app, "Combo name", "Trend pair");
         Click(app, "Save");
-        app.WaitForAssertion(() => Assert.Contains("Add at least one indicator", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Add at least one indicator", app.Markup));
         for (var i = 0; i < 2; i++)
         {
             // Add opens its dialog only once the catalogue and the K-line types have come back.
@@ -64,11 +62,11 @@ public class ConfigTests
                 app.Find(".mud-dialog");
             });
             Click(app, "Save", true);
-            app.WaitForAssertion(() => Assert.Equal(i + 1, app.FindAll("tbody tr").Count), Wait);
+            app.WaitForAssertion(() => Assert.Equal(i + 1, app.FindAll("tbody tr").Count));
         }
         Click(app, "Save");
 
-        app.WaitForAssertion(() => Row(app, "Trend pair"), Wait);
+        app.WaitForAssertion(() => Row(app, "Trend pair"));
         Assert.Equal(2, server.State.Indicators.Single(x => x.IndicatorName == "Trend pair").IndicatorRequiredList.Count);
     }
 
@@ -80,12 +78,12 @@ public class ConfigTests
         var gid = server.State.Indicators.First(x => x.IndicatorRequiredList.Count > 1).GID;
 
         context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo("/indicatorop?GID=" + gid);
-        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count), Wait);
+        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count));
         app.Act(() => app.FindAll("tbody tr")[1].QuerySelector("button:last-child")!.Click());
         Set(app, "Combo name", "Renamed");
         Click(app, "Save");
 
-        app.WaitForAssertion(() => Row(app, "Renamed"), Wait);
+        app.WaitForAssertion(() => Row(app, "Renamed"));
         var saved = server.State.Indicators.Single(x => x.GID == gid);
         Assert.Equal(("Renamed", 1), (saved.IndicatorName, saved.IndicatorRequiredList.Count));
     }
@@ -100,7 +98,7 @@ public class ConfigTests
         InRow(app, name, "[title=Delete]");
         Confirm(app);
 
-        app.WaitForAssertion(() => Assert.DoesNotContain(app.FindAll("tbody tr"), r => r.TextContent.Contains(name)), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(app.FindAll("tbody tr"), r => r.TextContent.Contains(name)));
         Assert.DoesNotContain(server.State.Indicators, x => x.IndicatorName == name);
     }
 
@@ -130,16 +128,16 @@ public class ConfigTests
 
         InRow(app, source.IndicatorName, "[title=Export]");
         Click(app, "Export", true);
-        app.WaitForAssertion(() => Assert.Contains($"exported to {source.IndicatorName}.tpf", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains($"exported to {source.IndicatorName}.tpf", app.Markup));
         var upload = app.FindComponent<InputFile>();
         upload.UploadFiles(InputFileContent.CreateFromText("{}", "wrong.txt"));
-        app.WaitForAssertion(() => Assert.Contains("Please upload a .tpf file", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Please upload a .tpf file", app.Markup));
         // The upload returns only once the import dialog closes.
         var import = Task.Run(() => upload.UploadFiles(InputFileContent.CreateFromText(downloads.File!, "copy.tpf")));
         Click(app, "Import", true);
         await import;
 
-        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count(r => r.TextContent.Contains(source.IndicatorName))), Wait);
+        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count(r => r.TextContent.Contains(source.IndicatorName))));
         var copy = server.State.Indicators.Last(x => x.IndicatorName == source.IndicatorName);
         Assert.NotEqual(source.GID, copy.GID);
         Assert.Equal(source.IndicatorRequiredList.Count, copy.IndicatorRequiredList.Count);
@@ -154,12 +152,12 @@ public class ConfigTests
 
         InRow(app, indicator.IndicatorName, "[title=Test]");
         Click(app, "Start test", true);
-        app.WaitForAssertion(() => Assert.Contains("Please specify the market data source", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Please specify the market data source", app.Markup));
         app.Act(() => app.Find("input[placeholder*=ba_BTC_USDT]").Change("ba_BTC_USDT"));
         Click(app, "Start test", true);
 
-        app.WaitForAssertion(() => Assert.Contains("Close price", app.Markup), Wait);
-        app.WaitForAssertion(() => Assert.Matches("Meet|Not met", app.Find(".mud-dialog").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Close price", app.Markup));
+        app.WaitForAssertion(() => Assert.Matches("Meet|Not met", app.Find(".mud-dialog").TextContent));
         Assert.Equal(indicator.IndicatorRequiredList.Count, app.FindAll(".mud-dialog .mud-card").Count);
         Assert.DoesNotContain("error", app.Find(".mud-dialog").TextContent);
     }
@@ -183,7 +181,7 @@ public class ConfigTests
         var (server, context, app) = await Open("/indicators");
         await using var s = server; await using var c = context;
         Indicators page = null!;
-        app.WaitForAssertion(() => page = app.FindComponent<Indicators>().Instance, Wait);
+        app.WaitForAssertion(() => page = app.FindComponent<Indicators>().Instance);
 
         var text = kind switch
         {
@@ -211,12 +209,12 @@ public class ConfigTests
         InRow(app, "7 minutes", "button");
         Set(app, "Kline type name", "Seven");
         Click(app, "Save", true);
-        app.WaitForAssertion(() => Assert.Equal("Seven", server.State.KlineTypes.Single(k => k.TimeLen == 7).KlineName), Wait);
+        app.WaitForAssertion(() => Assert.Equal("Seven", server.State.KlineTypes.Single(k => k.TimeLen == 7).KlineName));
         InRow(app, "Seven", "button", 1);
         Confirm(app);
 
-        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.KlineTypes, k => k.TimeLen == 7), Wait);
-        app.WaitForAssertion(() => Assert.DoesNotContain("Seven", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.KlineTypes, k => k.TimeLen == 7));
+        app.WaitForAssertion(() => Assert.DoesNotContain("Seven", app.Markup));
     }
 
     [Fact]
@@ -234,12 +232,12 @@ public class ConfigTests
         Set(app, "Profile name", "Lower");
         Set(app, "Close rate(Eg fee profile)", "0.0003");
         Click(app, "Save", true);
-        app.WaitForAssertion(() => Assert.Contains("0.0003 (0.03%)", Row(app, "Lower").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.Contains("0.0003 (0.03%)", Row(app, "Lower").TextContent));
         Assert.Equal(0.0002m, server.State.FeeSolutions.Single(f => f.SolutionName == "Lower").OpenRate);
         InRow(app, "Lower", "button", 1);
         Confirm(app);
 
-        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.FeeSolutions, f => f.SolutionName == "Lower"), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.FeeSolutions, f => f.SolutionName == "Lower"));
     }
 
     [Fact]
@@ -257,11 +255,11 @@ public class ConfigTests
         InRow(app, "Lab", "button");
         Set(app, "Server port", "8080");
         Click(app, "Save", true);
-        app.WaitForAssertion(() => Assert.Contains("8080", Row(app, "Lab").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.Contains("8080", Row(app, "Lab").TextContent));
         InRow(app, "Lab", "button", 1);
         Confirm(app);
 
-        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.HttpProxies, p => p.ProxyName == "Lab"), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.HttpProxies, p => p.ProxyName == "Lab"));
     }
 
     [Theory]
@@ -273,26 +271,26 @@ public class ConfigTests
         await using var s = server; await using var c = context;
         CoordinatorInfo Saved() => server.State.Coordinators.Single(x => x.CoordinatorName == "Hedge");
 
-        app.WaitForAssertion(() => Assert.Equal(server.State.Coordinators.Count(x => x.CoordinatorType == type), app.FindAll("tbody tr").Count), Wait);
+        app.WaitForAssertion(() => Assert.Equal(server.State.Coordinators.Count(x => x.CoordinatorType == type), app.FindAll("tbody tr").Count));
         Click(app, "Create");
         Set(app, "Coordinator name", "Hedge");
         app.Act(() => app.Find(".mud-dialog input[type=checkbox]").Change(true));
         Click(app, "Save", true);
-        app.WaitForAssertion(() => Assert.Equal((type, 1), (Saved().CoordinatorType, Saved().EnableByIndicator)), Wait);
+        app.WaitForAssertion(() => Assert.Equal((type, 1), (Saved().CoordinatorType, Saved().EnableByIndicator)));
         InRow(app, "Hedge", "[title=Edit]");
         app.Act(() => app.FindAll(".mud-dialog input[type=checkbox]")[2].Change(true));
         Click(app, "Save", true);
-        app.WaitForAssertion(() => Assert.Equal(1, Saved().EnableIndexSwitch), Wait);
+        app.WaitForAssertion(() => Assert.Equal(1, Saved().EnableIndexSwitch));
         InRow(app, "Hedge", "[title=Launch]");
         Confirm(app);
-        app.WaitForAssertion(() => Assert.Contains("Working", Row(app, "Hedge").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Working", Row(app, "Hedge").TextContent));
         InRow(app, "Hedge", "[title=Stop]");
         Confirm(app);
-        app.WaitForAssertion(() => Assert.Contains("Not started", Row(app, "Hedge").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Not started", Row(app, "Hedge").TextContent));
         InRow(app, "Hedge", "[title=Delete]");
         Confirm(app);
 
-        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.Coordinators, x => x.CoordinatorName == "Hedge"), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.Coordinators, x => x.CoordinatorName == "Hedge"));
     }
 
     [Theory]
@@ -309,6 +307,6 @@ public class ConfigTests
         Click(app, create);
         Click(app, "Save", true);
 
-        app.WaitForAssertion(() => Assert.Contains(error, app.Find(".mud-dialog").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.Contains(error, app.Find(".mud-dialog").TextContent));
     }
 }

@@ -16,7 +16,6 @@ namespace CaltaZa.Tests;
 /// </summary>
 public class ContractTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private const string ListPath = "/contract/futurerulelist?ProductType=garrovel_contract";
 
     /// <summary>An open dialog's button before the page's.</summary>
@@ -26,7 +25,7 @@ public class ContractTests
 
     private static async Task Click(IRenderedComponent<App> app, string text)
     {
-        app.WaitForAssertion(() => Button(app, text), Wait);
+        app.WaitForAssertion(() => Button(app, text));
         await app.InvokeAsync(() => Button(app, text).Click());
     }
 
@@ -57,12 +56,12 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt(ListPath);
-        app.WaitForAssertion(() => Assert.Contains("USDT Profit: 120.8; Total position: 0; Exp profit: 0; Records:2", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("USDT Profit: 120.8; Total position: 0; Exp profit: 0; Records:2", app.Markup));
 
         app.Find(".mud-main-content .mud-toolbar button").Click();
         await Set(app, "Side", 1);
 
-        app.WaitForAssertion(() => Assert.Contains("USDT Profit: 0; Total position: 0; Exp profit: 0; Records:1", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("USDT Profit: 0; Total position: 0; Exp profit: 0; Records:1", app.Markup));
     }
 
     [Theory]
@@ -74,11 +73,11 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt(ListPath);
-        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup));
 
         await Menu(app, action);
 
-        app.WaitForAssertion(() => Assert.Contains("Select at least one rule", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Select at least one rule", app.Markup));
     }
 
     [Theory]
@@ -89,7 +88,7 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt(ListPath);
-        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup));
 
         app.Find(".mud-main-content .mud-toolbar button").Click();
         await Click(app, "Select all");
@@ -97,7 +96,7 @@ public class ContractTests
         await Click(app, "Confirm");
 
         var rules = server.State.FutureRules.Where(r => r.ProductType == "garrovel_contract");
-        app.WaitForAssertion(() => Assert.All(rules, r => Assert.Equal(value, status ? r.Status : r.Suspended)), Wait);
+        app.WaitForAssertion(() => Assert.All(rules, r => Assert.Equal(value, status ? r.Status : r.Suspended)));
     }
 
     [Theory]
@@ -108,7 +107,7 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract");
-        app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup));
         var before = server.State.FutureRules.Count;
 
         await Set(app, "Exchange", "baf");
@@ -120,12 +119,12 @@ public class ContractTests
             await Set(app, label, value);
         await Set(app, "Order timeout", 10);
         await Click(app, "Save");
-        app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup));
 
         await Set(app, "Initial entry amount", 1m);
         await Click(app, "Save");
 
-        app.WaitForAssertion(() => Assert.Equal(before + coins.Length, server.State.FutureRules.Count), Wait);
+        app.WaitForAssertion(() => Assert.Equal(before + coins.Length, server.State.FutureRules.Count));
         Assert.Equal(coins, server.State.FutureRules.Skip(before).Select(r => r.CoinsName));
     }
 
@@ -135,26 +134,26 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract&GID=rule-fut-2");
-        app.WaitForAssertion(() => Assert.Contains("ETH", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("ETH", app.Markup));
 
         await Click(app, "Fill");
         await Click(app, "Select");
         await Set(app, "Additional entry type", 1);
         await Click(app, "Reinforce calculate");
-        app.WaitForAssertion(() => Assert.Contains("No reinforce items to calculate", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("No reinforce items to calculate", app.Markup));
         await Click(app, "Add");
-        app.WaitForAssertion(() => Assert.Contains("Additional entry multiplier%", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Additional entry multiplier%", app.Markup));
         await Set(app, "Additional entry multiplier%", 1.5m);
         await Set(app, "Additional entry change", 2m);
         await Click(app, "Save");
-        app.WaitForAssertion(() => Assert.Contains("1.5/2/0", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("1.5/2/0", app.Markup));
         await Click(app, "Reinforce calculate");
-        app.WaitForAssertion(() => Assert.Contains("Initial entry price", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Initial entry price", app.Markup));
         await Click(app, "Close");
         await Click(app, "Save");
 
         var rule = server.State.FutureRules.Single(r => r.GID == "rule-fut-2");
-        app.WaitForAssertion(() => Assert.Equal((200m, 1), (rule.OpenAmt, rule.ReinforceConfig.Count)), Wait);
+        app.WaitForAssertion(() => Assert.Equal((200m, 1), (rule.OpenAmt, rule.ReinforceConfig.Count)));
     }
 
     [Fact]
@@ -163,16 +162,16 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt("/contract/futurepositionlist?RuleGID=rule-fut-1&ApiCode=baf&CoinName=BTC&EqualCoinName=USDT");
-        app.WaitForAssertion(() => Assert.Contains("97500", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("97500", app.Markup));
 
         await Click(app, "Export");
-        app.WaitForAssertion(() => Assert.Contains("position_strategy_", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("position_strategy_", app.Markup));
         await Click(app, "Edit");
         await Click(app, "Add");
         await Click(app, "Save");
         await Click(app, "Confirm");
 
-        app.WaitForAssertion(() => Assert.Equal(2, server.State.FuturePositions.Count(p => p.RuleRecordGID == "rule-fut-1")), Wait);
+        app.WaitForAssertion(() => Assert.Equal(2, server.State.FuturePositions.Count(p => p.RuleRecordGID == "rule-fut-1")));
     }
 
     [Fact]
@@ -181,30 +180,30 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt("/contract/templatefutureop");
-        app.WaitForAssertion(() => Assert.Contains("Template name", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Template name", app.Markup));
 
         foreach (var (label, value) in new[] { ("Template name", "Grid"), ("Target currency", "ETH") })
             await app.InvokeAsync(() => app.FindComponents<MudTextField<string>>().First(f => f.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
         foreach (var (label, value) in new[] { ("Initial entry amount", 1m), ("Max position amount", 5m), ("Additional entry multiplier", 1m), ("Additional entry change", 1m) })
             await Set(app, label, value);
         await Click(app, "Save");
-        app.WaitForAssertion(() => Assert.Contains(server.State.FutureTemplates, t => t.TemplateName == "Grid"), Wait);
+        app.WaitForAssertion(() => Assert.Contains(server.State.FutureTemplates, t => t.TemplateName == "Grid"));
         var gid = server.State.FutureTemplates.Single(t => t.TemplateName == "Grid").GID;
 
-        app.WaitForAssertion(() => Assert.Contains($"/contract/templatefutureop?GID={gid}", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains($"/contract/templatefutureop?GID={gid}", app.Markup));
         await app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo($"/contract/templatefutureop?GID={gid}"));
-        app.WaitForAssertion(() => Assert.Contains("value=\"Grid\"", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("value=\"Grid\"", app.Markup));
         await Set(app, "Initial entry amount", 3m);
         await Click(app, "Save");
-        app.WaitForAssertion(() => Assert.Equal(3m, server.State.FutureTemplates.Single(t => t.GID == gid).OpenAmt), Wait);
+        app.WaitForAssertion(() => Assert.Equal(3m, server.State.FutureTemplates.Single(t => t.GID == gid).OpenAmt));
 
-        app.WaitForAssertion(() => Assert.Contains("Grid", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Grid", app.Markup));
         await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[0].Click());
         await Click(app, "Export");
-        app.WaitForAssertion(() => Assert.Contains("Grid.tpf", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Grid.tpf", app.Markup));
         await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[1].Click());
         await Click(app, "Confirm");
-        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.FutureTemplates, t => t.GID == gid), Wait);
+        app.WaitForAssertion(() => Assert.DoesNotContain(server.State.FutureTemplates, t => t.GID == gid));
     }
 
     [Theory]
@@ -216,7 +215,7 @@ public class ContractTests
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
         var app = context.RenderAt("/contract/templatefuture");
-        app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup));
         var before = server.State.FutureTemplates.Count;
         var tpl = System.Text.Json.JsonSerializer.Serialize(new FutureTemplate { TemplateName = "Imported", OpenAmt = 7 });
         var file = System.Text.Json.JsonSerializer.Serialize(new TemplateFile { TemplateName = "Imported", TemplateType = type, TemplatePara = tpl, IndicatorList = "[]" });
@@ -226,7 +225,7 @@ public class ContractTests
             await Click(app, "Import");
         await upload;
 
-        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.Equal(before + (imported ? 1 : 0), server.State.FutureTemplates.Count);
     }
 

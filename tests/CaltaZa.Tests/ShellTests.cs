@@ -8,7 +8,6 @@ namespace CaltaZa.Tests;
 
 public class ShellTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private static IElement Button(IRenderedComponent<CaltaZa.Components.App> app, string text) =>
         app.FindAll("button").Last(b => b.TextContent.Contains(text, StringComparison.OrdinalIgnoreCase));
@@ -34,8 +33,8 @@ public class ShellTests
 
         var app = SubmitLogin(context, server.Port, server.Key);
 
-        app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", storage.Items.GetValueOrDefault("serverlist") ?? ""), Wait);
-        app.WaitForAssertion(() => Assert.EndsWith("/", Uri(context)), Wait);
+        app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", storage.Items.GetValueOrDefault("serverlist") ?? ""));
+        app.WaitForAssertion(() => Assert.EndsWith("/", Uri(context)));
         Assert.Contains(server.Key, storage.Items["server_key"]);
     }
 
@@ -50,7 +49,7 @@ public class ShellTests
 
         var app = SubmitLogin(context, port, "wrong");
 
-        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.EndsWith("/login", Uri(context));
     }
 
@@ -63,10 +62,10 @@ public class ShellTests
         await using var context = TestApp.Create(storage);
 
         var app = context.RenderAt("/");
-        app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", app.Markup));
         app.FindAll(".mud-nav-link").Single(a => a.TextContent.Contains("Logout")).Click();
 
-        app.WaitForAssertion(() => Assert.EndsWith("/login", Uri(context)), Wait);
+        app.WaitForAssertion(() => Assert.EndsWith("/login", Uri(context)));
         Assert.False(storage.Items.ContainsKey("server_key"));
     }
 
@@ -80,11 +79,11 @@ public class ShellTests
 
         var app = context.RenderAt("/");
 
-        app.WaitForAssertion(() => Assert.Matches(@"(USDT: 24\.07|BTC: 0\.00)", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Matches(@"(USDT: 24\.07|BTC: 0\.00)", app.Markup));
         Assert.Contains("Paper trading", app.Markup);
         app.FindAll("a").Single(a => a.TextContent.Contains("Restart for update")).Click();
-        app.WaitForAssertion(() => Button(app, "Confirm").Click(), Wait);
-        app.WaitForAssertion(() => Assert.False(server.State.ServerHasNewVersion), Wait);
+        app.WaitForAssertion(() => Button(app, "Confirm").Click());
+        app.WaitForAssertion(() => Assert.False(server.State.ServerHasNewVersion));
     }
 
     [Fact]
@@ -95,11 +94,11 @@ public class ShellTests
         server.LogIn(storage);
         await using var context = TestApp.Create(storage);
         var app = context.RenderAt("/");
-        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
 
         server.Key = "changed";
 
-        app.WaitForAssertion(() => Assert.EndsWith("/login", Uri(context)), Wait);
+        app.WaitForAssertion(() => Assert.EndsWith("/login", Uri(context)));
         Assert.False(storage.Items.ContainsKey("server_key"));
     }
 
@@ -115,11 +114,11 @@ public class ShellTests
         await using var context = TestApp.Create(storage);
 
         var app = context.RenderAt("/switchserver");
-        app.WaitForAssertion(() => Assert.Contains("Stand-in", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Stand-in", app.Markup));
         Button(app, "Switch").Click();
-        app.WaitForAssertion(() => Button(app, "Confirm").Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Confirm").Click());
 
-        app.WaitForAssertion(() => Assert.Equal(server.Port.ToString(), storage.Items["server_port"]), Wait);
+        app.WaitForAssertion(() => Assert.Equal(server.Port.ToString(), storage.Items["server_port"]));
         Assert.Contains(server.Key, storage.Items["server_key"]);
     }
 
@@ -132,14 +131,14 @@ public class ShellTests
         await using var context = TestApp.Create(storage);
 
         var app = context.RenderAt("/generalsettings");
-        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
         Assert.Contains("English", app.Markup);
         var runMode = app.FindComponents<MudSelect<string>>()[1];
         await app.InvokeAsync(() => runMode.Instance.ValueChanged.InvokeAsync("production"));
         app.FindAll("button").First(b => b.TextContent.Contains("Save")).Click();
 
-        app.WaitForAssertion(() => Assert.Equal("production", server.State.MainConfig.WorkType), Wait);
-        app.WaitForAssertion(() => Assert.Contains("Live trading", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Equal("production", server.State.MainConfig.WorkType));
+        app.WaitForAssertion(() => Assert.Contains("Live trading", app.Markup));
     }
 
     [Fact]
@@ -151,17 +150,17 @@ public class ShellTests
         storage.Set("serverlist", $"[{{\"serverName\":\"s\",\"serverIP\":\"127.0.0.1\",\"serverPort\":{server.Port},\"serverKey\":\"{server.Key}\"}}]");
         await using var context = TestApp.Create(storage);
         var app = context.RenderAt("/generalsettings");
-        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
 
         await ChangeKey(app, server.Key, "new-key", "new-key");
 
-        app.WaitForAssertion(() => Assert.Equal("new-key", server.Key), Wait);
-        app.WaitForAssertion(() => Assert.Contains("new-key", storage.Items["serverlist"]), Wait);
+        app.WaitForAssertion(() => Assert.Equal("new-key", server.Key));
+        app.WaitForAssertion(() => Assert.Contains("new-key", storage.Items["serverlist"]));
         Assert.Equal("\"new-key\"", storage.Items["server_key"]);
-        app.WaitForAssertion(() => Assert.EndsWith("/", Uri(context)), Wait);
+        app.WaitForAssertion(() => Assert.EndsWith("/", Uri(context)));
         await using var reloaded = TestApp.Create(storage);
         var home = reloaded.RenderAt("/");
-        home.WaitForAssertion(() => Assert.Contains("Paper trading", home.Markup), Wait);
+        home.WaitForAssertion(() => Assert.Contains("Paper trading", home.Markup));
     }
 
     [Theory]
@@ -175,11 +174,11 @@ public class ShellTests
         string key = server.Key;
         await using var context = TestApp.Create(storage);
         var app = context.RenderAt("/generalsettings");
-        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
 
         await ChangeKey(app, oldKey ?? key, newKey, confirm);
 
-        app.WaitForAssertion(() => Assert.Contains(message, app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.Equal(key, server.Key);
     }
 

@@ -45,9 +45,9 @@ public class SpotTests
 
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 354.35; Total position: 1960; Exp profit: 0; Records:3", app.Markup));
         Pick(app, "Sort by", "Cum pnl asc");
-        app.WaitForAssertion(() => Assert.Equal(["BTC", "ETH", "BTC"], Coins(app)), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Equal(["BTC", "ETH", "BTC"], Coins(app)));
         Pick(app, "Categ", "Uncategorized");
-        app.WaitForAssertion(() => Assert.Equal(["ETH"], Coins(app)), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Equal(["ETH"], Coins(app)));
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 45.1; Total position: 0; Exp profit: 0; Records:1", app.Markup));
     }
 
