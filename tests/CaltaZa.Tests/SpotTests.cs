@@ -51,6 +51,21 @@ public class SpotTests
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 45.1; Total position: 0; Exp profit: 0; Records:1", app.Markup));
     }
 
+    [Fact]
+    public async Task RuleList_MenuToAnotherProductType_ShowsItsOwnUnfilteredList()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+        Pick(app, "Exchange", "BA Exchange");
+        app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup));
+
+        await app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo("/spot/spotrulelist?ProductType=garrovel_mstock"));
+
+        app.WaitForAssertion(() => Assert.Contains("Trade - IBKR", app.Markup));
+        app.WaitForAssertion(() => Assert.Contains("AAPL", app.Find("tbody").TextContent));
+    }
+
     [Theory]
     [InlineData("Start selected", "rule-spot-2")]
     [InlineData("Stop selected", "rule-spot-1")]

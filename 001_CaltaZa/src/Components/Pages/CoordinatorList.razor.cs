@@ -32,11 +32,8 @@ namespace CaltaZa.Components.Pages
 
         CancellationTokenSource _cts = new CancellationTokenSource();
         bool _loading;
-        bool _polling;
 
-        // Runs again when the query changes (the menu's spot and future entries reuse this page),
-        // so the title and the list follow CoorType.
-        protected override async Task OnParametersSetAsync()
+        protected override async Task OnInitializedAsync()
         {
             base.OnInitialized();
             // CoorType comes from the query string and is compared case-sensitively. Only "spot"
@@ -60,10 +57,7 @@ namespace CaltaZa.Components.Pages
 
             await LoadList();
             // Not awaited, so initialization completes after the first load while polling keeps
-            // running in the background; started once, later CoorType values reuse the loop.
-            if (_polling)
-                return;
-            _polling = true;
+            // running in the background.
             StartPollingLoop();
         }
 

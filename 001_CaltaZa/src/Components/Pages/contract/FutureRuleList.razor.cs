@@ -28,24 +28,6 @@ namespace CaltaZa.Components.Pages.contract
 
         #region 方法
 
-        private string? _startedProductType;
-
-        /// <summary>
-        /// The menu opens this page once per product type; moving between them keeps the page, so
-        /// it starts again for the new type.
-        /// </summary>
-        protected override async Task OnParametersSetAsync()
-        {
-            if (_startedProductType != null && _startedProductType != ProductType)
-            {
-                _cts.Cancel();
-                _cts.Dispose();
-                _cts = new();
-                await OnInitializedAsync();
-            }
-            _startedProductType = ProductType;
-        }
-
         protected override async Task OnInitializedAsync()
         {
             // The base initialisation runs before the ProductType check, so anything the base

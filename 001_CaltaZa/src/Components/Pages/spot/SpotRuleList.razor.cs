@@ -56,23 +56,6 @@ public partial class SpotRuleList : ProtectedPageBase, IDisposable
     }
 
     /// <summary>
-    /// The menu opens this page once per ProductType: moving between those entries keeps the page,
-    /// so it starts again (title, lists, polling) for the new type.
-    /// </summary>
-    private string? _startedProductType;
-    protected override async Task OnParametersSetAsync()
-    {
-        if (_startedProductType != null && _startedProductType != ProductType)
-        {
-            _cts.Cancel();
-            _cts.Dispose();
-            _cts = new();
-            await OnInitializedAsync();
-        }
-        _startedProductType = ProductType;
-    }
-
-    /// <summary>
     /// 导航到现货持仓列表页面，并携带规则 GID、接口编码等参数
     /// </summary>
     /// <param name="item">要查看持仓的规则项</param>
