@@ -1,3 +1,5 @@
+// Part of the stand-in for the trading-bot server (see Program.cs): the endpoints the client
+// calls, each answered from the in-memory state.
 using System.Diagnostics;
 using System.Text.Json;
 using CaltaZa.DataProcess;
@@ -84,9 +86,9 @@ namespace Server
             app.MapGet("/api/SpotLeverageTypeList", (HttpRequest r) =>
             {
                 var pairs = Pairs(s, Q(r, "ApiCode")).ToList();
-                var list = new List<StrKeyValueInfo> { new() { Value = "cash", Name = "Cash" } };
-                if (pairs.Any(p => p.MarginSupport)) list.Add(new() { Value = "margin", Name = "Margin" });
-                if (pairs.Any(p => p.SuperMarginSupport)) list.Add(new() { Value = "supermargin", Name = "Super margin" });
+                var list = new List<StrKeyValueInfo> { new() { Value = "spot", Name = "Spot" } };
+                if (pairs.Any(p => p.MarginSupport)) list.Add(new() { Value = "margin", Name = "Isolated margin" });
+                if (pairs.Any(p => p.SuperMarginSupport)) list.Add(new() { Value = "super-margin", Name = "Cross margin" });
                 return Reply.Ok(list);
             });
             app.MapGet("/api/FutureCoinList", (HttpRequest r) => Reply.Ok(Pairs(s, Q(r, "ApiCode")).Select(p => p.CoinName).Distinct().ToList()));
@@ -183,7 +185,8 @@ namespace Server
             // Candles for the K-line chart
             app.MapGet("/api/KlineList", (HttpRequest r) =>
             {
-                string source = $"{Q(r, "ApiCode")}_{Q(r, "CoinName")}_{Q(r, "EqualCoinName")}";
+                var pair = FindSymbol(s, Q(r, "ApiCode"), Q(r, "CoinName"), Q(r, "EqualCoinName"));
+                string source = $"{Q(r, "ApiCode")}_{Q(r, "CoinName")}_{pair?.EqualCoinName ?? Q(r, "EqualCoinName")}";
                 var candles = Candles(s, source, QI(r, "TimeLen", 1));
                 if (candles == null) return Reply.Fail("No market data for " + source + ".");
                 return Reply.Ok(candles.Select(c => new { timestamp = c.Time * 1000, open = c.Open, high = c.High, low = c.Low, close = c.Close, volume = c.Volume }).ToList());
@@ -256,6 +259,8 @@ namespace Server
                         rule.GID = NewGid();
                         rule.CoinsName = coin;
                         if (Q(r, "ProductType") != "") rule.ProductType = Q(r, "ProductType");
+                        if (k == "Spot") rule.CoinDisplayName = coin + "/" + rule.EqualCoinName;
+                        else rule.SettleCoin = FindSymbol(s, rule.ApiCode, coin, rule.EqualCoinName)?.SettleCoin ?? "";
                         rule.CreateTime = DateTime.Now;
                         rules.Add((TRule)rule);
                     }
@@ -431,8 +436,10 @@ namespace Server
 
         private static IEnumerable<SymbolPair> Pairs(ServerState s, string apiCode) => s.Symbols.Where(p => p.ApiCode == apiCode).ToList();
 
+        // A contract rule keeps its cycle (the symbol's Category) where a spot rule keeps its quote coin.
         private static SymbolPair? FindSymbol(ServerState s, string apiCode, string coin, string equal) =>
-            s.Symbols.Find(p => p.ApiCode == apiCode && string.Equals(p.CoinName, coin, StringComparison.OrdinalIgnoreCase) && (equal == "" || string.Equals(p.EqualCoinName, equal, StringComparison.OrdinalIgnoreCase)));
+            s.Symbols.Find(p => p.ApiCode == apiCode && string.Equals(p.CoinName, coin, StringComparison.OrdinalIgnoreCase)
+                && (equal == "" || string.Equals(p.EqualCoinName, equal, StringComparison.OrdinalIgnoreCase) || string.Equals(p.Category, equal, StringComparison.OrdinalIgnoreCase)));
 
         private static IResult? AddSymbol(ServerState s, SymbolPair pair)
         {

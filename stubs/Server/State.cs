@@ -1,3 +1,5 @@
+// Part of the stand-in for the trading-bot server (see Program.cs): its in-memory state, read
+// from the seed file at start.
 using System.Text.Json;
 using CaltaZa.DTO;
 

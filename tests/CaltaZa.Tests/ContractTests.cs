@@ -161,7 +161,7 @@ public class ContractTests
     {
         await using var server = await StandIn.StartAsync();
         await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/futurepositionlist?RuleGID=rule-fut-1&ApiCode=baf&CoinName=BTC&EqualCoinName=USDT");
+        var app = context.RenderAt("/contract/futurepositionlist?RuleGID=rule-fut-1&ApiCode=baf&CoinName=BTC&EqualCoinName=swap");
         app.WaitForAssertion(() => Assert.Contains("97500", app.Markup));
 
         await Click(app, "Export");

@@ -159,7 +159,7 @@ public class SpotTests
         app.WaitForAssertion(() => app.FindAll(".mud-main-content .mud-menu").First(m => m.TextContent.Contains("Instrument")).QuerySelector("div[style*=pointer]")!.Click());
         foreach (var coin in new[] { "ETH", "SOL" })
             app.WaitForAssertion(() => app.FindAll(".custom-virtual-item").First(e => e.TextContent.Trim() == coin).Click());
-        Pick(app, "Account type", "Cash");
+        Pick(app, "Account type", "Spot");
         Save(app);
 
         app.WaitForAssertion(() => Assert.Equal(["ETH", "SOL"], server.State.SpotRules.Skip(4).Select(r => r.CoinsName)));
