@@ -67,6 +67,21 @@ public class LicenceAndDocsTests
         Assert.Empty(app.FindAll(".mud-snackbar"));
     }
 
+    [Fact]
+    public async Task LicenceLogIn_GetCodeWithUntouchedAccount_IsCaughtByTheDialog()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+        var app = OpenLicenceLogIn(context);
+
+        app.FindAll(".mud-dialog button").Single(b => b.TextContent == "Get code").Click();
+
+        app.WaitForAssertion(() => Assert.Contains("Required", app.Find(".mud-dialog .mud-input-error").TextContent));
+        Assert.Empty(app.FindAll(".mud-snackbar"));
+    }
+
     [Theory]
     [InlineData(false, "Logout of account on the server")]
     [InlineData(true, "Confirm to remove module")]
@@ -115,6 +130,21 @@ public class LicenceAndDocsTests
     }
 
     [Fact]
+    public async Task DevDocs_FailedRead_ShowsTheErrorInsteadOfTheSpinner()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        await using var context = TestApp.Create(storage);
+        context.Services.AddSingleton<IJSRuntime>(new PageScripts(storage, Path.Combine(PageScripts.WebRoot, "missing")));
+
+        var app = context.RenderAt("/cryptodevdocs");
+
+        app.WaitForAssertion(() => Assert.StartsWith("error: ", app.Find(".mud-markdown-body").TextContent));
+        Assert.DoesNotContain("loading...", app.Markup);
+    }
+
+    [Fact]
     public async Task AiIntegration_ShowsItsPage()
     {
         await using var server = await StandIn.StartAsync();
@@ -157,9 +187,10 @@ public class LicenceAndDocsTests
 
     /// <summary>
     /// The host page's <c>fileHelper.readTextFile</c>: reads the file CaltaZa serves under
-    /// <c>_content/CaltaZa/</c>; every other call goes to <see cref="BrowserStorage"/>.
+    /// <c>_content/CaltaZa/</c> (or under another root, to make the read fail); every other call
+    /// goes to <see cref="BrowserStorage"/>.
     /// </summary>
-    private sealed class PageScripts(BrowserStorage storage) : IJSRuntime
+    private sealed class PageScripts(BrowserStorage storage, string? webRoot = null) : IJSRuntime
     {
         public static readonly string WebRoot = Path.Combine(FindRoot(AppContext.BaseDirectory), "001_CaltaZa", "src", "wwwroot");
 
@@ -174,7 +205,7 @@ public class LicenceAndDocsTests
                 return storage.InvokeAsync<TValue>(identifier, cancellationToken, args);
             }
             var path = ((string)args![0]!).Split("_content/CaltaZa/")[1];
-            return ValueTask.FromResult((TValue)(object)File.ReadAllText(Path.Combine(WebRoot, path)));
+            return ValueTask.FromResult((TValue)(object)File.ReadAllText(Path.Combine(webRoot ?? WebRoot, path)));
         }
     }
 }

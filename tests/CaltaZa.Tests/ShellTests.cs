@@ -123,6 +123,29 @@ public class ShellTests
     }
 
     [Fact]
+    public async Task SwitchServer_CoversThePageUntilTheLoginAnswers()
+    {
+        await using var server = await StandIn.StartAsync();
+        var storage = new BrowserStorage();
+        server.LogIn(storage);
+        // A server that takes the connection and never answers, until it stops.
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        silent.Start();
+        storage.Set("serverlist", $"[{{\"serverName\":\"Silent\",\"serverIP\":\"127.0.0.1\",\"serverPort\":{((System.Net.IPEndPoint)silent.LocalEndpoint).Port},\"serverKey\":\"k\"}}]");
+        await using var context = TestApp.Create(storage);
+
+        var app = context.RenderAt("/switchserver");
+        app.WaitForAssertion(() => Assert.Contains("Silent", app.Markup));
+        Button(app, "Switch").Click();
+        app.WaitForAssertion(() => Button(app, "Confirm").Click());
+
+        app.WaitForAssertion(() => Assert.Contains("Loading...", app.Find(".mud-overlay").TextContent));
+        silent.Stop();
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-snackbar")));
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".mud-overlay")));
+    }
+
+    [Fact]
     public async Task GeneralSettings_LoadsAndSavesMainConfig()
     {
         await using var server = await StandIn.StartAsync();

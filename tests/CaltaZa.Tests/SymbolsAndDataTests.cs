@@ -56,6 +56,7 @@ public class SymbolsAndDataTests
     [Theory]
     [InlineData("", "XAGUSDm", "Please select a instrument")]
     [InlineData("XAGUSD", "", "Symbol name in MT5 is required")]
+    [InlineData("   ", "XAGUSDm", "Please select a instrument")]
     public async Task Mt5Import_RefusesAnEmptyField(string name, string mt5Name, string message)
     {
         var (server, context, app) = await Open("/mt5symbolimport");
@@ -70,6 +71,21 @@ public class SymbolsAndDataTests
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.Empty(app.FindAll(".mud-dialog"));
         Assert.Equal(count, server.State.Symbols.Count);
+    }
+
+    [Fact]
+    public async Task Mt5Import_SaveClickedTwice_AsksOnce()
+    {
+        var (server, context, app) = await Open("/mt5symbolimport");
+        await using var _ = server;
+        await using var __ = context;
+
+        await Type(app, "Instrument name", "XAGUSD");
+        await Type(app, "Symbol name in MT5", "XAGUSDm");
+        await Click(app, "Save");
+        await Click(app, "Save");
+
+        app.WaitForAssertion(() => Assert.Single(app.FindAll(".mud-dialog")));
     }
 
     [Fact]
@@ -157,6 +173,25 @@ public class SymbolsAndDataTests
     }
 
     [Theory]
+    [InlineData("/orderlist", "B100005", 3)]
+    [InlineData("/report", "USDT", 0)]
+    public async Task OrdersAndReports_ChangingTheExchange_DropsTheAccountOfThePreviousOne(string path, string expected, int column)
+    {
+        var (server, context, app) = await Open(path);
+        await using var _ = server;
+        await using var __ = context;
+
+        await Pick(app, "Exchange", "ba");
+        await Pick(app, "Account", "acc-ba-2");
+        await Pick(app, "Exchange", "baf");
+        await Pick(app, "Time range", 1);
+        await Click(app, "Search");
+
+        Assert.Equal("", app.FindComponents<MudSelect<string>>().Single(s => s.Instance.Label == "Account").Instance.Value);
+        AssertShows(app, expected, column);
+    }
+
+    [Theory]
     [InlineData("", "", 7, -1, "")]
     [InlineData("", "", 1, -1, "")]
     [InlineData("baf", "acc-baf-1", 30, 2, "")]
@@ -194,7 +229,8 @@ public class SymbolsAndDataTests
     [InlineData(0, 2, "买入", "全部完成")]
     [InlineData(3, 3, "平仓", "撤消订单")]
     [InlineData(5, 0, "利息", "待确定")]
-    [InlineData(6, 4, "未知", "未知")]
+    [InlineData(6, 4, "未知", "交易所拒绝")]
+    [InlineData(6, 9, "未知", "未知")]
     public void OrderRecord_NamesItsTypeAndStatus(int recordType, int status, string typeName, string statusName)
     {
         var order = new OrderRecordInfo { RecordType = recordType, Status = status };
@@ -204,13 +240,25 @@ public class SymbolsAndDataTests
     }
 
     [Fact]
-    public void OrderRecord_RoundsProfitAndShowsCreateTimeInLocalBaseOffset()
+    public void OrderRecord_RoundsProfitAndShowsCreateTimeInTheLocalOffsetOfThatTime()
     {
-        var order = new OrderRecordInfo { ProfitsAmt = 1.23456789m, ProfitsPercent = -0.123456m, CreateTime = 1704067200 };
+        // A local zone with daylight saving (UTC+1, UTC+2 in summer); tests run one at a time.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            var order = new OrderRecordInfo { ProfitsAmt = 1.23456789m, ProfitsPercent = -0.123456m, CreateTime = 1719792000 };
 
-        Assert.Equal(1.234568m, order.ProfitsAmt);
-        Assert.Equal(-0.1235m, order.ProfitsPercent);
-        Assert.Equal(new DateTime(2024, 1, 1).AddSeconds(TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds), order.DisplayCreateTime);
+            Assert.Equal(1.234568m, order.ProfitsAmt);
+            Assert.Equal(-0.1235m, order.ProfitsPercent);
+            Assert.Equal(new DateTime(2024, 7, 1, 2, 0, 0), order.DisplayCreateTime);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 
     private static async Task<(StandIn, BunitContext, IRenderedComponent<App>)> Open(string path)

@@ -221,9 +221,6 @@ namespace CaltaZa.DTO
             set { _TradeFee = value; }
         }
 
-        /// <summary>
-        /// Code 4 (exchange rejected) has no display name and shows as unknown.
-        /// </summary>
         private int _Status = 0;
         /// <summary>
         /// 订单状态 0-待确定 1-部分完成 2-全部完成 3-撤消订单 4-交易所拒绝
@@ -242,6 +239,7 @@ namespace CaltaZa.DTO
                 if (_Status == 1) return "部分完成";
                 if (_Status == 2) return "全部完成";
                 if (_Status == 3) return "撤消订单";
+                if (_Status == 4) return "交易所拒绝";
                 return "未知";
             }
         }
@@ -321,15 +319,15 @@ namespace CaltaZa.DTO
         }
 
         /// <summary>
-        /// Converts CreateTime, in seconds, to local time with the base UTC offset; daylight saving
-        /// is not applied, e.g. UTC+8 adds 28800.
+        /// Converts CreateTime, in seconds, to local time with the local UTC offset at that time, so
+        /// daylight saving is applied, e.g. UTC+8 adds 28800.
         /// </summary>
         public DateTime DisplayCreateTime
         {
             get
             {
                 TimeZoneInfo timeZoneInfo = TimeZoneInfo.Local;
-                return Utils.From_UnixTime(_CreateTime + Convert.ToInt64(Math.Floor((timeZoneInfo.BaseUtcOffset.TotalSeconds))));
+                return Utils.From_UnixTime(_CreateTime + Convert.ToInt64(Math.Floor((timeZoneInfo.GetUtcOffset(Utils.From_UnixTime(_CreateTime)).TotalSeconds))));
             }
         }
     }

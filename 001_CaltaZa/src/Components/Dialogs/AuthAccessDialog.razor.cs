@@ -99,8 +99,8 @@ namespace CaltaZa.Components.Dialogs
         private System.Timers.Timer? _timer;
         private async Task SendCheckCode()
         {
-            // Only the account field's last validation state is checked, so a value that has never
-            // been validated gets through to the request.
+            // The account field is validated first, so an empty or never-touched value stops here.
+            await _AccountNameField.ValidateAsync();
             if (_AccountNameField.HasErrors)
             {
                 return;

@@ -53,14 +53,15 @@ public class CryptoDevDocs : ProtectedPageBase
         }
         try
         {
-            // A failed read leaves markdownContent empty, so the page keeps showing the spinner
-            // and only the snackbar reports the error.
             var mdContent = await JS.InvokeAsync<string>("fileHelper.readTextFile", docPath);
             markdownContent = mdContent;
         }
         catch (Exception ex2)
         {
-            Snackbar.Add("error: " + ex2.Message, Severity.Error);
+            // A failed read shows its error in place of the document as well as in the snackbar,
+            // so the page does not stay on the spinner.
+            markdownContent = "error: " + ex2.Message;
+            Snackbar.Add(markdownContent, Severity.Error);
         }
     }
 

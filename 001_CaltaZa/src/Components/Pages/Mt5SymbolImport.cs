@@ -116,17 +116,17 @@ public class Mt5SymbolImport : ProtectedPageBase
 
     private async Task HandleSubmit()
     {
-        // The save button is also bound to IsAdding. This check stops a second submit while that
-        // flag is set.
+        // The save button is also bound to IsAdding, which is set from the confirmation to the
+        // server's answer. This check stops a second submit while that flag is set.
         if (IsAdding) return;
-        // IsNullOrEmpty lets a whitespace-only value through, so "   " counts as entered. The
-        // checks run in field order, so only the first missing field is reported.
-        if (string.IsNullOrEmpty(_CoinName))
+        // A whitespace-only value counts as missing. The checks run in field order, so only the
+        // first missing field is reported.
+        if (string.IsNullOrWhiteSpace(_CoinName))
         {
             Snackbar.Add(L["Please_select_a_instrument"], Severity.Error);
             return;
         }
-        if (string.IsNullOrEmpty(_TokenAddress))
+        if (string.IsNullOrWhiteSpace(_TokenAddress))
         {
             Snackbar.Add(L["Symbol_name_in_MT5_is_required"], Severity.Error);
             return;
@@ -142,6 +142,7 @@ public class Mt5SymbolImport : ProtectedPageBase
         };
         var options = new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true, Position = DialogPosition.Center, CloseOnEscapeKey = true };
 
+        IsAdding = true;
         var dialog = await DialogService.ShowAsync<ConfirmDialog>(L["Confirm"].ToString(), parameters, options);
         // Execution pauses here until the dialog closes, so the API call happens only after the
         // user's choice.
@@ -170,5 +171,6 @@ public class Mt5SymbolImport : ProtectedPageBase
                 Snackbar.Add(L["Save_failed", response.Message ?? L["Unknown_Error"]], Severity.Error);
             }
         }
+        IsAdding = false;
     }
 }

@@ -110,8 +110,9 @@ public class OrderList : ProtectedPageBase
     /// </summary>
     private async Task OnApiTypeChanged()
     {
-        // AccountGID is not reset here, so an account chosen under the previous exchange still
-        // goes into the next search.
+        // The account is cleared first, so one chosen under the previous exchange never goes into
+        // the next search.
+        AccountGID = "";
         if (!string.IsNullOrEmpty(ApiCode))
         {
             var result = await ApiService.GetAsync<ApiAccount[]>("/api/CryptoApiList", $"ApiCode={ApiCode}");

@@ -102,7 +102,9 @@ public partial class Reports : ProtectedPageBase
     private async Task OnApiTypeChanged()
     {
         // The empty code is the "All" exchange choice, which has no accounts to fetch, so the list
-        // is cleared instead.
+        // is cleared instead. The account is cleared too, so one chosen under the previous exchange
+        // is not searched.
+        AccountGID = "";
         if (!string.IsNullOrEmpty(ApiCode))
         {
             var response = await ApiService.GetAsync<ApiAccount[]>("/api/CryptoApiList", $"ApiCode={ApiCode}");

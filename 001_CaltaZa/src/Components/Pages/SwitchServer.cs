@@ -80,6 +80,7 @@ namespace CaltaZa.Components.Pages
         private async void OnLogin(string serverip, int serverport, string key, bool keyOK, string authMsg)
         {
             State.IsLoading = false;
+            _isLogining = false;
             if (keyOK)
             {
                 //监听的是通用的登录事件，需要判断是否已经登录
@@ -138,6 +139,7 @@ namespace CaltaZa.Components.Pages
             {
                 //开始登录
                 State.IsLoading = true;
+                _isLogining = true;
                 StateHasChanged();
                 await AuthService.Login(sci.ServerIP, sci.ServerPort, sci.ServerKey);
             }
@@ -264,8 +266,8 @@ namespace CaltaZa.Components.Pages
             builder.OpenComponent<MudOverlay>(55);
             builder.AddComponentParameter(56, "DarkBackground", true);
             builder.AddComponentParameter(57, "ZIndex", 9999);
-            // This overlay is driven by _isLogining, not by State.IsLoading. Nothing shown sets
-            // _isLogining to true, so in this file it only changes through VisibleChanged.
+            // This overlay is driven by _isLogining, not by State.IsLoading: SwitchToServer sets it
+            // when its login starts and OnLogin clears it when the login answers.
             builder.AddComponentParameter(58, "Visible", _isLogining);
             builder.AddComponentParameter(59, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isLogining = value));
             builder.AddAttribute(60, "ChildContent", (RenderFragment)(overlay =>
