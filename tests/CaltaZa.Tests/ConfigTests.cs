@@ -89,6 +89,29 @@ public class ConfigTests
     }
 
     [Fact]
+    public async Task Indicator_EditItemThenClose_KeepsTheRowAsItWas()
+    {
+        var (server, context, app) = await Open("/indicatorop?GID=ind-rsi-low");
+        await using var s = server; await using var c = context;
+
+        // Edit opens its dialog only once the catalogue and the K-line types have come back.
+        app.Act(() =>
+        {
+            if (app.FindAll(".mud-dialog").Count == 0)
+                Row(app, "Less than 30").QuerySelector("button")!.Click();
+            app.Find(".mud-dialog");
+        });
+        Set(app, "Indicator value", "77");
+        Click(app, "Close", true);
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".mud-dialog")));
+        Assert.Contains("Less than 30", Row(app, "RSI").TextContent);
+        Click(app, "Save");
+
+        app.WaitForAssertion(() => Row(app, "RSI oversold"));
+        Assert.Equal(30m, server.State.Indicators.Single(x => x.GID == "ind-rsi-low").IndicatorRequiredList[0].IndicatorValue);
+    }
+
+    [Fact]
     public async Task Indicator_Delete_RemovesRow()
     {
         var (server, context, app) = await Open("/indicators");

@@ -1,4 +1,5 @@
 using Blazored.LocalStorage;
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;
@@ -52,9 +53,8 @@ public partial class EditFeeSolutionDialog : ComponentBase
         this.Close_Rate_Name = (string)this.L["Close_Rate"] + "(" + (string)this.L["eg_fee_profile"] + ")";
         if (DefaultModel != null)
         {
-            // The caller's own object is reused, not copied, so field edits change DefaultModel at
-            // once and stay even if the dialog is closed without saving.
-            this.model = DefaultModel;
+            // The form edits a copy, so closing without saving leaves DefaultModel as it was.
+            this.model = JsonHelper.Deserialize<FeeSolution>(JsonHelper.Serialize(DefaultModel));
         }
     }
 

@@ -1,3 +1,4 @@
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;
@@ -20,9 +21,8 @@ public partial class EditHttpProxyDialog : ComponentBase
         base.OnInitialized();
         if (DefaultModel != null)
         {
-            // The passed-in instance itself is edited, not a copy, so changes reach the caller's
-            // object even when the dialog is cancelled.
-            model = DefaultModel;
+            // A copy is edited, so a cancelled dialog leaves the caller's object as it was.
+            model = JsonHelper.Deserialize<HttpProxy>(JsonHelper.Serialize(DefaultModel));
         }
     }
 

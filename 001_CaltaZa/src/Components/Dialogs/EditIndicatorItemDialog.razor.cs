@@ -1,4 +1,5 @@
 using CaltaZa.Components.CustomComponents;
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Extensions;
 using CaltaZa.Languages;
@@ -62,9 +63,8 @@ public class EditIndicatorItemDialog : ComponentBase
 
         if (DefaultModel != null)
         {
-            // The model now refers to the caller's object itself, so field edits write straight
-            // into DefaultModel as the user types.
-            model = DefaultModel;
+            // The form edits a copy, so DefaultModel changes only through the returned result.
+            model = JsonHelper.Deserialize<IndicatorRequired>(JsonHelper.Serialize(DefaultModel));
 
         }
 
@@ -187,7 +187,7 @@ public class EditIndicatorItemDialog : ComponentBase
         }
 
         
-        // Returns the model object itself, not a copy.
+        // Returns the edited copy.
         MudDialog.Close(DialogResult.Ok(model));
     }
 

@@ -1,3 +1,4 @@
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
@@ -27,9 +28,8 @@ public partial class EditKlineTypeDialog
 
         if (DefaultModel != null) {
             IsEdit = true;
-            // The same instance is edited in place, so field changes reach the caller's object
-            // even when the dialog is closed without saving.
-            model = (KlineType)DefaultModel;
+            // A copy is edited, so closing without saving leaves the caller's object as it was.
+            model = JsonHelper.Deserialize<KlineType>(JsonHelper.Serialize(DefaultModel));
         }
     }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Blazored.LocalStorage;
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;
@@ -56,9 +57,8 @@ public class EditReinforceItemDialog : ComponentBase
         base.OnInitialized();
         if (DefaultModel != null)
         {
-            // Reference assignment, so edits in the form change the caller's DefaultModel object
-            // itself, not a copy.
-            model = DefaultModel;
+            // The form edits a copy, so the caller's DefaultModel changes only through the result.
+            model = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(DefaultModel));
         }
     }
     void CloseDialog() => MudDialog.Close();

@@ -1,4 +1,5 @@
 using CaltaZa.Components.CustomComponents;
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using CaltaZa.Services;
@@ -49,17 +50,15 @@ public class EditResistanceItemDialog : ComponentBase
     [Parameter]
     public int RowIndex { get; set; } = -1;
     /// <summary>
-    /// The caller's entry, when given, is taken as is rather than copied, so the form fields edit
-    /// that same instance.
+    /// The caller's entry, when given, is copied, so the form fields edit the copy and a closed
+    /// dialog leaves the entry as it was.
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
         base.OnInitialized();
         if (DefaultModel is not null)
         {
-            // From here on the form and the returned result refer to the caller's object, and
-            // field changes land on it as they are made.
-            model = DefaultModel;
+            model = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(DefaultModel));
         }
     }
     void CloseDialog() => MudDialog?.Close();
@@ -88,8 +87,7 @@ public class EditResistanceItemDialog : ComponentBase
         // Rolling and fractional exit cannot both be set. For example, depth 2 with an exit ratio
         // of 10 is refused, while depth 0 with ratio 10 passes.
         if (model.RollingSize > 0 && model.BatchClosePercent > decimal.Zero) { snackbar!.Add(L["Rolling_and_Fractional_Exit_features_are_mutually_exclusive"], Severity.Error); return; }
-        // Returns the same instance the form edited, so the caller receives DefaultModel itself
-        // when one was passed.
+        // Returns the instance the form edited, a copy of DefaultModel when one was passed.
         MudDialog!.Close(DialogResult.Ok(model));
     }
 

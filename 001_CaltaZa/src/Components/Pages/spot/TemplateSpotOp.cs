@@ -235,7 +235,7 @@ public partial class TemplateSpotOp : ProtectedPageBase
             ReinforceItemInfo? _reinforceItem = ((ReinforceItemInfo)result.Data);
             if (rowIndex > -1)
             {
-                // The row is replaced by the returned object instead of being changed in place, so
+                // The dialog edits a copy and the row is replaced by the returned object, so
                 // cancelling the dialog leaves the list untouched.
                 model.ReinforceConfig[rowIndex] = _reinforceItem; // 更新方式 
             }
