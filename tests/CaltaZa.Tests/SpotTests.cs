@@ -181,6 +181,29 @@ public class SpotTests
     }
 
     [Fact]
+    public async Task RuleOp_ReinforceCalculate_EndsRowsBeforeAZeroPrice_MeasuresShortLossOnAverageCost()
+    {
+        await using var server = await StandIn.StartAsync();
+        server.State.SpotRules.Single(r => r.GID == "rule-spot-2").ReinforceConfig = [new() { ReinforceRate = 100, ReinforcePercent = 50 }, new() { ReinforceRate = 100, ReinforcePercent = 50 }];
+        await using var context = Open(server);
+        var app = context.RenderAt("/spot/spotruleop?GID=rule-spot-2&ProductType=garrovel_spot");
+
+        Press(app, "Reinforce calculate");
+        Field(app, ".mud-dialog", "Initial entry price", "100");
+        Field(app, ".mud-dialog", "Initial entry amount", "10");
+        Field(app, ".mud-dialog", "Max position amount", "100");
+        Pick(app, "Additional entry reference price", "Initial entry price", ".mud-dialog");
+        DialogButton(app, "开始计算");
+        app.WaitForAssertion(() => Assert.Contains("50.0/66.67", app.Find(".mud-dialog").TextContent));
+        Assert.Equal(2, app.FindAll(".mud-dialog tbody tr").Count);
+        Pick(app, "Position direction", "Short", ".mud-dialog");
+        DialogButton(app, "开始计算");
+
+        // Short: 30 in at an average cost of 138.46, last entry at 200.
+        app.WaitForAssertion(() => Assert.Contains("30/-44.44%", app.Find(".mud-dialog").TextContent));
+    }
+
+    [Fact]
     public async Task Positions_EditThroughDialog_Export()
     {
         await using var server = await StandIn.StartAsync();
@@ -320,9 +343,9 @@ public class SpotTests
         app.FindAll("tbody tr").Where(r => r.QuerySelector("input[type=checkbox]") != null)
             .Select(r => r.TextContent.Contains("ETH") ? "ETH" : "BTC").ToList();
 
-    private static void Pick(IRenderedComponent<App> app, string label, string item)
+    private static void Pick(IRenderedComponent<App> app, string label, string item, string scope = ".mud-main-content")
     {
-        app.WaitForAssertion(() => app.FindAll(".mud-main-content .mud-select").First(e => e.QuerySelector("label")?.TextContent.Contains(label) == true)
+        app.WaitForAssertion(() => app.FindAll($"{scope} .mud-select").First(e => e.QuerySelector("label")?.TextContent.Contains(label) == true)
             .QuerySelector(".mud-input-control")!.MouseDown());
         app.WaitForAssertion(() => app.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains(item)).Click());
     }

@@ -176,13 +176,13 @@ public partial class ReinforceCalcDialog
                     }
                     else if (ReinforceType == 2)
                     {
+                        // The offset grows linearly from the start price by (i + 1) times the
+                        // percent, and i counts skipped steps too. Once percent × (i + 1) reaches
+                        // 100 the price would be zero or below, so the rows end there.
+                        if ((imitem.ReinforcePercent / 100) * (i + 1) >= 1) break;
                         if (imitem.ReinforceFeeType == 0)
                         {
                             ickpiamt = (OpenAmt ?? 0) * (imitem.ReinforceRate / 100);
-                            // The offset grows linearly from the start price by (i + 1) times the
-                            // percent. i counts skipped steps too. When percent × (i + 1) reaches
-                            // 100, the price becomes zero or negative, and dividing by a zero
-                            // decimal throws.
                             ickpyin = (StartPrice ?? 0) * (1 - ((imitem.ReinforcePercent / 100) * (i + 1)));
 
                             ickpije = ickpiamt / ickpyin;
@@ -297,9 +297,9 @@ public partial class ReinforceCalcDialog
 
                     var lastPrice = ickpyin ?? 0;
                     var avgPrice = ickpije ?? 0;
-                    // For a short position the loss is measured against the entry price. The sign
-                    // is flipped so that a price above the average cost gives a negative value.
-                    LossPer = (avgPrice - lastPrice) / lastPrice;
+                    // For a short position the loss is measured against the average cost too. The
+                    // sign is flipped so that a price above the average cost gives a negative value.
+                    LossPer = (avgPrice - lastPrice) / avgPrice;
 
                     ResultItems.Add(new ReinforceResuls()
                     {
