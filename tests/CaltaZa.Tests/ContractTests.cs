@@ -129,6 +129,31 @@ public class ContractTests
     }
 
     [Fact]
+    public async Task RuleEditor_Create_AnotherExchange_DropsThePickedInstruments_AndTheirCycles()
+    {
+        await using var server = await StandIn.StartAsync();
+        server.State.Exchanges.Add(new Server.Exchange { ApiCode = "okf", ApiName = "OK Futures", ApiType = 1, ProductCodes = ["garrovel_contract"], Crypto = true });
+        server.State.Symbols.Add(new SymbolPair { ApiCode = "okf", CoinName = "BTC", EqualCoinName = "USDT", SymbolName = "BTC-USDT-PERP", Category = "perp" });
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract");
+        app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup));
+
+        await Set(app, "Exchange", "baf");
+        await Set(app, "Account", "acc-baf-1");
+        var instruments = app.FindComponent<MudMultiSelectPlus<string>>().Instance;
+        await app.InvokeAsync(() => instruments.SelectedValuesChanged.InvokeAsync(["BTC"]));
+        await Set(app, "Cycle", "swap");
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup));
+        await Set(app, "Exchange", "okf");
+
+        Assert.Empty(instruments.SelectedValues);
+        app.Find(".mud-select:has(label:contains('Cycle')) .mud-input-control").MouseDown();
+        app.WaitForAssertion(() => app.Find(".mud-popover-open"));
+        Assert.DoesNotContain("perp", app.Find(".mud-popover-open").TextContent);
+    }
+
+    [Fact]
     public async Task RuleEditor_Edit_FillsFromTemplate_AddsReinforceRow_AndCalculates()
     {
         await using var server = await StandIn.StartAsync();

@@ -531,13 +531,12 @@ namespace CaltaZa.Components.Pages.contract
         private async Task OnApiTypeChanged()
         {
             var apicode = model.ApiCode;
-            // The instruments are read before they are cleared, so the cycle query below still
-            // sends the previous selection.
-            var coinsName = model.CoinsName;
             model.AccountGID = "";
             model.EqualCoinName = "";
             model.CoinsName = "";
             model.EqualCoinName = "";
+            SelectedCoins = new List<string>();
+            var coinsName = model.CoinsName;
             if (!string.IsNullOrEmpty(apicode))
             {
                 //ApiAccount
