@@ -266,16 +266,17 @@ public class ContractTests
             OpenDirect = openDirect, IndicatorGID = "ind-open",
             CloseOption = closeOption, CloseIndicatorGID = "ind-close",
             DropOption = dropOption, DropIndicatorGID = "ind-drop",
-            SwitchInstrumentType = 3,
+            SwitchInstrumentBeforeDelivery = 2, SwitchInstrumentType = 3,
             ReinforceConfig = [new ReinforceItemInfo { ReinforceRate = 2m }],
         };
-        var rule = new FutureRule { GID = "r1", ApiCode = "okx", CoinsName = "ETH", OpenType = 0, LeverageType = 5, SwitchInstrumentType = 1 };
+        var rule = new FutureRule { GID = "r1", ApiCode = "okx", CoinsName = "ETH", OpenType = 0, LeverageType = 5, SwitchInstrumentBeforeDelivery = 7, SwitchInstrumentType = 1 };
 
         RuleUtils.CopyFutureRuleFromTemplate(rule, tpl);
 
         Assert.Equal((2m, 8m, 1.5m, 10), (rule.OpenAmt, rule.MaxReinforceAmount, rule.ReinforceRate, rule.CancelExpireLen));
         Assert.Equal((open, close, drop), (rule.IndicatorGID, rule.CloseIndicatorGID, rule.DropIndicatorGID));
         Assert.Same(tpl.ReinforceConfig, rule.ReinforceConfig);
-        Assert.Equal(("r1", "okx", "ETH", 0, 5, 1), (rule.GID, rule.ApiCode, rule.CoinsName, rule.OpenType, rule.LeverageType, rule.SwitchInstrumentType));
+        Assert.Equal((20, 2, 3), (rule.LeverageType, rule.SwitchInstrumentBeforeDelivery, rule.SwitchInstrumentType));
+        Assert.Equal(("r1", "okx", "ETH", 0), (rule.GID, rule.ApiCode, rule.CoinsName, rule.OpenType));
     }
 }

@@ -78,6 +78,9 @@ namespace CaltaZa.DataProcess
 
             sri.OpenAmt = sti.OpenAmt;
             sri.MaxReinforceAmount = sti.MaxReinforceAmount;
+            sri.LeverageType = sti.LeverageType;
+            sri.SwitchInstrumentBeforeDelivery = sti.SwitchInstrumentBeforeDelivery;
+            sri.SwitchInstrumentType = sti.SwitchInstrumentType;
         }
 
         /// <summary>
