@@ -129,6 +129,31 @@ public class ContractTests
     }
 
     [Fact]
+    public async Task RuleEditor_Create_AnotherExchange_DropsThePickedInstruments_AndTheirCycles()
+    {
+        await using var server = await StandIn.StartAsync();
+        server.State.Exchanges.Add(new Server.Exchange { ApiCode = "okf", ApiName = "OK Futures", ApiType = 1, ProductCodes = ["garrovel_contract"], Crypto = true });
+        server.State.Symbols.Add(new SymbolPair { ApiCode = "okf", CoinName = "BTC", EqualCoinName = "USDT", SymbolName = "BTC-USDT-PERP", Category = "perp" });
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract");
+        app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup));
+
+        await Set(app, "Exchange", "baf");
+        await Set(app, "Account", "acc-baf-1");
+        var instruments = app.FindComponent<MudMultiSelectPlus<string>>().Instance;
+        await app.InvokeAsync(() => instruments.SelectedValuesChanged.InvokeAsync(["BTC"]));
+        await Set(app, "Cycle", "swap");
+        await Click(app, "Save");
+        app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup));
+        await Set(app, "Exchange", "okf");
+
+        Assert.Empty(instruments.SelectedValues);
+        app.Find(".mud-select:has(label:contains('Cycle')) .mud-input-control").MouseDown();
+        app.WaitForAssertion(() => app.Find(".mud-popover-open"));
+        Assert.DoesNotContain("perp", app.Find(".mud-popover-open").TextContent);
+    }
+
+    [Fact]
     public async Task RuleEditor_Edit_FillsFromTemplate_AddsReinforceRow_AndCalculates()
     {
         await using var server = await StandIn.StartAsync();
@@ -241,16 +266,17 @@ public class ContractTests
             OpenDirect = openDirect, IndicatorGID = "ind-open",
             CloseOption = closeOption, CloseIndicatorGID = "ind-close",
             DropOption = dropOption, DropIndicatorGID = "ind-drop",
-            SwitchInstrumentType = 3,
+            SwitchInstrumentBeforeDelivery = 2, SwitchInstrumentType = 3,
             ReinforceConfig = [new ReinforceItemInfo { ReinforceRate = 2m }],
         };
-        var rule = new FutureRule { GID = "r1", ApiCode = "okx", CoinsName = "ETH", OpenType = 0, LeverageType = 5, SwitchInstrumentType = 1 };
+        var rule = new FutureRule { GID = "r1", ApiCode = "okx", CoinsName = "ETH", OpenType = 0, LeverageType = 5, SwitchInstrumentBeforeDelivery = 7, SwitchInstrumentType = 1 };
 
         RuleUtils.CopyFutureRuleFromTemplate(rule, tpl);
 
         Assert.Equal((2m, 8m, 1.5m, 10), (rule.OpenAmt, rule.MaxReinforceAmount, rule.ReinforceRate, rule.CancelExpireLen));
         Assert.Equal((open, close, drop), (rule.IndicatorGID, rule.CloseIndicatorGID, rule.DropIndicatorGID));
         Assert.Same(tpl.ReinforceConfig, rule.ReinforceConfig);
-        Assert.Equal(("r1", "okx", "ETH", 0, 5, 1), (rule.GID, rule.ApiCode, rule.CoinsName, rule.OpenType, rule.LeverageType, rule.SwitchInstrumentType));
+        Assert.Equal((20, 2, 3), (rule.LeverageType, rule.SwitchInstrumentBeforeDelivery, rule.SwitchInstrumentType));
+        Assert.Equal(("r1", "okx", "ETH", 0), (rule.GID, rule.ApiCode, rule.CoinsName, rule.OpenType));
     }
 }
