@@ -127,6 +127,7 @@ public class ConfigTests
         var source = server.State.Indicators[0];
 
         InRow(app, source.IndicatorName, "[title=Export]");
+        Set(app, "Encryption key", "k3y");
         Click(app, "Export", true);
         app.WaitForAssertion(() => Assert.Contains($"exported to {source.IndicatorName}.tpf", app.Markup));
         var upload = app.FindComponent<InputFile>();
@@ -134,6 +135,8 @@ public class ConfigTests
         app.WaitForAssertion(() => Assert.Contains("Please upload a .tpf file", app.Markup));
         // The upload returns only once the import dialog closes.
         var import = Task.Run(() => upload.UploadFiles(InputFileContent.CreateFromText(downloads.File!, "copy.tpf")));
+        Set(app, "Decryption key", "k3y");
+        Click(app, "Decrypt", true);
         Click(app, "Import", true);
         await import;
 

@@ -37,6 +37,12 @@ public class ContractTests
         return app.InvokeAsync(() => changed.InvokeAsync(value));
     }
 
+    private static async Task Type(IRenderedComponent<App> app, string label, string value)
+    {
+        app.WaitForAssertion(() => Assert.Contains(app.FindComponents<MudTextField<string>>(), f => f.Instance.Label == label));
+        await app.InvokeAsync(() => app.FindComponents<MudTextField<string>>().First(f => f.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
+    }
+
     private static BrowserStorage LoggedIn(StandIn server)
     {
         var storage = new BrowserStorage();
@@ -199,6 +205,7 @@ public class ContractTests
 
         app.WaitForAssertion(() => Assert.Contains("Grid", app.Markup));
         await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[0].Click());
+        await Type(app, "Encryption key", "k3y");
         await Click(app, "Export");
         app.WaitForAssertion(() => Assert.Contains("Grid.tpf", app.Markup));
         await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[1].Click());
@@ -218,15 +225,41 @@ public class ContractTests
         app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup));
         var before = server.State.FutureTemplates.Count;
         var tpl = System.Text.Json.JsonSerializer.Serialize(new FutureTemplate { TemplateName = "Imported", OpenAmt = 7 });
-        var file = System.Text.Json.JsonSerializer.Serialize(new TemplateFile { TemplateName = "Imported", TemplateType = type, TemplatePara = tpl, IndicatorList = "[]" });
+        var file = Utils.AesEncrypt(System.Text.Json.JsonSerializer.Serialize(new TemplateFile { TemplateName = "Imported", TemplateType = type, TemplatePara = tpl, IndicatorList = "[]" }), "k3y");
 
         var upload = Task.Run(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(file, name)));
         if (name.EndsWith(".tpf"))
+        {
+            await Type(app, "Decryption key", "k3y");
+            await Click(app, "Decrypt");
             await Click(app, "Import");
+        }
         await upload;
 
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.Equal(before + (imported ? 1 : 0), server.State.FutureTemplates.Count);
+    }
+
+    [Fact]
+    public async Task Templates_ImportUnderAnotherKey_ShowsDecryptionError()
+    {
+        await using var server = await StandIn.StartAsync();
+        await using var context = TestApp.Create(LoggedIn(server));
+        var app = context.RenderAt("/contract/templatefuture");
+        app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup));
+        var before = server.State.FutureTemplates.Count;
+        var tpl = System.Text.Json.JsonSerializer.Serialize(new FutureTemplate { TemplateName = "Imported", OpenAmt = 7 });
+        var file = Utils.AesEncrypt(System.Text.Json.JsonSerializer.Serialize(new TemplateFile { TemplateName = "Imported", TemplateType = "contract", TemplatePara = tpl, IndicatorList = "[]" }), "k3y");
+
+        var upload = Task.Run(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(file, "t.tpf")));
+        await Type(app, "Decryption key", "other");
+        await Click(app, "Decrypt");
+
+        app.WaitForAssertion(() => Assert.Contains("Error occurred during decryption", app.Find(".mud-dialog").TextContent));
+        Assert.True(Button(app, "Import").HasAttribute("disabled"));
+        await Click(app, "Cancel");
+        await upload;
+        Assert.Equal(before, server.State.FutureTemplates.Count);
     }
 
     [Theory]

@@ -230,15 +230,19 @@ public class SpotTests
         var app = context.RenderAt("/spot/templatespot");
 
         app.WaitForAssertion(() => app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelectorAll("button")[0].Click());
+        Field(app, ".mud-dialog", "Encryption key", "k3y");
         DialogButton(app, "Export");
         var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
         app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "downloadFileFromBase64"));
         var download = js.Calls.Single(c => c.Identifier == "downloadFileFromBase64").Args;
         Assert.Equal("Spot steady.tpf", download[0]);
-        var file = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)download[2]!)).Replace("\"spot\"", $"\"{type}\"");
+        var text = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)download[2]!));
+        var file = Utils.AesEncrypt(Utils.AesDecrypt(text, "k3y").Replace("\"spot\"", $"\"{type}\""), "k3y");
         var input = app.FindComponents<InputFile>().Last();
         // The upload's handler waits for the import dialog, so it runs beside the clicks.
         var upload = Task.Run(() => input.UploadFiles(InputFileContent.CreateFromText(file, "Spot steady.tpf")));
+        Field(app, ".mud-dialog", "Decryption key", "k3y");
+        DialogButton(app, "Decrypt");
         DialogButton(app, "Import");
         await upload;
 

@@ -35,6 +35,31 @@ namespace CaltaZa.DataProcess
         }
 
         /// <summary>
+        /// AES with the SHA-256 of the key's UTF-8 bytes as its key: a fresh random IV in front of
+        /// the cipher text of the UTF-8 bytes, the whole as Base64 text.
+        /// </summary>
+        public static string AesEncrypt(string plainText, string key)
+        {
+            using var aes = Aes.Create();
+            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
+            aes.GenerateIV();
+            return Convert.ToBase64String([.. aes.IV, .. aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), aes.IV)]);
+        }
+
+        /// <summary>
+        /// Reads back what AesEncrypt wrote. Text that is not Base64 throws FormatException, too
+        /// short a text ArgumentException, and a wrong key mostly CryptographicException (else it
+        /// gives unreadable text).
+        /// </summary>
+        public static string AesDecrypt(string cipherText, string key)
+        {
+            var data = Convert.FromBase64String(cipherText);
+            using var aes = Aes.Create();
+            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
+            return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
+        }
+
+        /// <summary>
         /// A random whole number from min to max, both included.
         /// </summary>
         public static int RandNumber(int max, int min)
