@@ -1,4 +1,5 @@
 using IElement = AngleSharp.Dom.IElement;
+using System.Globalization;
 using Bunit;
 using CaltaZa.DTO;
 using Microsoft.AspNetCore.Components;
@@ -51,6 +52,31 @@ public class ShellTests
 
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.EndsWith("/login", Uri(context));
+    }
+
+    [Theory]
+    [InlineData("zh-Hans", "系统登录", "进入系统")]
+    [InlineData("zh-Hant", "系統登錄", "進入系統")]
+    public async Task Language_ChosenChinese_ShowsLoginPageInIt(string culture, string title, string button)
+    {
+        var (defaultCulture, defaultUICulture) = (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture);
+        try
+        {
+            var storage = new BrowserStorage();
+            storage.Set("user_culture", culture);
+            await using var context = TestApp.Create(storage);
+
+            var app = context.RenderAt("/login");
+
+            app.WaitForAssertion(() => Assert.Equal(title, app.Find("h4").TextContent));
+            Assert.Equal(title, app.Find(".mud-appbar h6").TextContent);
+            Assert.Contains(app.FindAll("button"), b => b.TextContent.Trim() == button);
+        }
+        finally
+        {
+            // The app sets the process-wide default culture; later tests expect English.
+            (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture) = (defaultCulture, defaultUICulture);
+        }
     }
 
     [Fact]
