@@ -93,12 +93,14 @@ public sealed class SocketWebViewManager : WebViewManager
     }
 
     /// <summary>
-    /// Answers a GET as the platform's web view would: a file, or the host page for any other path.
+    /// Answers a GET as the platform's web view would: a file, or the host page for any other path
+    /// the page navigates to (a script's fetch of a missing file gets none).
     /// </summary>
     public async Task ServeAsync(HttpContext context)
     {
         var url = new Uri(_baseUri, context.Request.Path + context.Request.QueryString).ToString();
-        if (!TryGetResponseContent(url, true, out var status, out _, out var content, out var headers))
+        var navigation = context.Request.Headers["Sec-Fetch-Dest"] != "empty";
+        if (!TryGetResponseContent(url, navigation, out var status, out _, out var content, out var headers))
         {
             context.Response.StatusCode = StatusCodes.Status404NotFound;
             return;
