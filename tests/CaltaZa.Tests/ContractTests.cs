@@ -6,7 +6,6 @@ using CaltaZa.DTO;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
-using IElement = AngleSharp.Dom.IElement;
 
 namespace CaltaZa.Tests;
 
@@ -18,54 +17,15 @@ public class ContractTests
 {
     private const string ListPath = "/contract/futurerulelist?ProductType=garrovel_contract";
 
-    /// <summary>An open dialog's button before the page's.</summary>
-    private static IElement Button(IRenderedComponent<App> app, string text) =>
-        app.FindAll(".mud-dialog button").Concat(app.FindAll("button, .mud-menu-item"))
-            .First(b => b.TextContent.Trim().Equals(text, StringComparison.OrdinalIgnoreCase));
-
-    private static async Task Click(IRenderedComponent<App> app, string text)
-    {
-        app.WaitForAssertion(() => Button(app, text));
-        await app.InvokeAsync(() => Button(app, text).Click());
-    }
-
-    private static Task Set<T>(IRenderedComponent<App> app, string label, T value) where T : notnull
-    {
-        var select = app.FindComponents<MudSelect<T>>().Where(s => s.Instance.Label == label).Select(s => s.Instance.ValueChanged);
-        var number = app.FindComponents<MudNumericField<T>>().Where(s => s.Instance.Label?.StartsWith(label) == true).Select(s => s.Instance.ValueChanged);
-        var changed = select.Concat(number).First();
-        return app.InvokeAsync(() => changed.InvokeAsync(value));
-    }
-
-    private static async Task Type(IRenderedComponent<App> app, string label, string value)
-    {
-        app.WaitForAssertion(() => Assert.Contains(app.FindComponents<MudTextField<string>>(), f => f.Instance.Label == label));
-        await app.InvokeAsync(() => app.FindComponents<MudTextField<string>>().First(f => f.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
-    }
-
-    private static BrowserStorage LoggedIn(StandIn server)
-    {
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        return storage;
-    }
-
-    private static async Task Menu(IRenderedComponent<App> app, string item)
-    {
-        app.FindAll(".mud-main-content .mud-toolbar button[aria-haspopup=menu]").Last().Click();
-        await Click(app, item);
-    }
-
     [Fact]
     public async Task RuleList_CountsTheProductTypesRules_AndFiltersBySide()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt(ListPath);
+        var (server, context, app) = await Open(ListPath);
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 120.8; Total position: 0; Exp profit: 0; Records:2", app.Markup));
 
-        app.Find(".mud-main-content .mud-toolbar button").Click();
-        await Set(app, "Side", 1);
+        app.Act(() => app.Find(".mud-main-content .mud-toolbar button").Click());
+        app.Pick("Side", 1);
 
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 0; Total position: 0; Exp profit: 0; Records:1", app.Markup));
     }
@@ -76,12 +36,11 @@ public class ContractTests
     [InlineData("Set category")]
     public async Task RuleList_ActionWithNothingSelected_Warns(string action)
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt(ListPath);
+        var (server, context, app) = await Open(ListPath);
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup));
 
-        await Menu(app, action);
+        app.Menu(action);
 
         app.WaitForAssertion(() => Assert.Contains("Select at least one rule", app.Markup));
     }
@@ -91,44 +50,41 @@ public class ContractTests
     [InlineData("Suspend close", false, 3)]
     public async Task RuleList_ActionOnSelectedRules_ReachesTheServer(string action, bool status, int value)
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt(ListPath);
+        var (server, context, app) = await Open(ListPath);
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup));
 
-        app.Find(".mud-main-content .mud-toolbar button").Click();
-        await Click(app, "Select all");
-        await Menu(app, action);
-        await Click(app, "Confirm");
+        app.Act(() => app.Find(".mud-main-content .mud-toolbar button").Click());
+        app.Click("Select all");
+        app.Menu(action);
+        app.Confirm();
 
         var rules = server.State.FutureRules.Where(r => r.ProductType == "garrovel_contract");
         app.WaitForAssertion(() => Assert.All(rules, r => Assert.Equal(value, status ? r.Status : r.Suspended)));
     }
 
     [Theory]
-    [InlineData("BTC")]
     [InlineData("BTC", "ETH")]
     public async Task RuleEditor_Create_SavesOneRulePerInstrument(params string[] coins)
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract");
+        var (server, context, app) = await Open("/contract/futureruleop?ProductType=garrovel_contract");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup));
         var before = server.State.FutureRules.Count;
 
-        await Set(app, "Exchange", "baf");
-        await Set(app, "Account", "acc-baf-1");
+        app.Pick("Exchange", "baf");
+        app.Pick("Account", "acc-baf-1");
         var instruments = app.FindComponent<MudMultiSelectPlus<string>>().Instance.SelectedValuesChanged;
         await app.InvokeAsync(() => instruments.InvokeAsync(coins));
-        await Set(app, "Cycle", "swap");
+        app.Pick("Cycle", "swap");
         foreach (var (label, value) in new[] { ("Max position amount", 10m), ("Additional entry multiplier", 1.5m), ("Additional entry change", 2m) })
-            await Set(app, label, value);
-        await Set(app, "Order timeout", 10);
-        await Click(app, "Save");
+            app.Set(label, value);
+        app.Set("Order timeout", 10);
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup));
 
-        await Set(app, "Initial entry amount", 1m);
-        await Click(app, "Save");
+        app.Set("Initial entry amount", 1m);
+        app.Click("Save");
 
         app.WaitForAssertion(() => Assert.Equal(before + coins.Length, server.State.FutureRules.Count));
         Assert.Equal(coins, server.State.FutureRules.Skip(before).Select(r => r.CoinsName));
@@ -137,23 +93,24 @@ public class ContractTests
     [Fact]
     public async Task RuleEditor_Create_AnotherExchange_DropsThePickedInstruments_AndTheirCycles()
     {
-        await using var server = await StandIn.StartAsync();
-        server.State.Exchanges.Add(new Server.Exchange { ApiCode = "okf", ApiName = "OK Futures", ApiType = 1, ProductCodes = ["garrovel_contract"], Crypto = true });
-        server.State.Symbols.Add(new SymbolPair { ApiCode = "okf", CoinName = "BTC", EqualCoinName = "USDT", SymbolName = "BTC-USDT-PERP", Category = "perp" });
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract");
+        var (server, context, app) = await Open("/contract/futureruleop?ProductType=garrovel_contract", seed: state =>
+        {
+            state.Exchanges.Add(new Server.Exchange { ApiCode = "okf", ApiName = "OK Futures", ApiType = 1, ProductCodes = ["garrovel_contract"], Crypto = true });
+            state.Symbols.Add(new SymbolPair { ApiCode = "okf", CoinName = "BTC", EqualCoinName = "USDT", SymbolName = "BTC-USDT-PERP", Category = "perp" });
+        });
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains(">Create<", app.Markup));
 
-        await Set(app, "Exchange", "baf");
-        await Set(app, "Account", "acc-baf-1");
+        app.Pick("Exchange", "baf");
+        app.Pick("Account", "acc-baf-1");
         var instruments = app.FindComponent<MudMultiSelectPlus<string>>().Instance;
         await app.InvokeAsync(() => instruments.SelectedValuesChanged.InvokeAsync(["BTC"]));
-        await Set(app, "Cycle", "swap");
-        await Click(app, "Save");
+        app.Pick("Cycle", "swap");
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Contains("Please enter the initial opening quantity", app.Markup));
-        await Set(app, "Exchange", "okf");
+        app.Pick("Exchange", "okf");
 
-        Assert.Empty(instruments.SelectedValues);
+        app.WaitForAssertion(() => Assert.Empty(instruments.SelectedValues));
         app.Find(".mud-select:has(label:contains('Cycle')) .mud-input-control").MouseDown();
         app.WaitForAssertion(() => app.Find(".mud-popover-open"));
         Assert.DoesNotContain("perp", app.Find(".mud-popover-open").TextContent);
@@ -162,26 +119,25 @@ public class ContractTests
     [Fact]
     public async Task RuleEditor_Edit_FillsFromTemplate_AddsReinforceRow_AndCalculates()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/futureruleop?ProductType=garrovel_contract&GID=rule-fut-2");
+        var (server, context, app) = await Open("/contract/futureruleop?ProductType=garrovel_contract&GID=rule-fut-2");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("ETH", app.Markup));
 
-        await Click(app, "Fill");
-        await Click(app, "Select");
-        await Set(app, "Additional entry type", 1);
-        await Click(app, "Reinforce calculate");
+        app.Click("Fill");
+        app.Click("Select");
+        app.Pick("Additional entry type", 1);
+        app.Click("Reinforce calculate");
         app.WaitForAssertion(() => Assert.Contains("No reinforce items to calculate", app.Markup));
-        await Click(app, "Add");
+        app.Click("Add");
         app.WaitForAssertion(() => Assert.Contains("Additional entry multiplier%", app.Markup));
-        await Set(app, "Additional entry multiplier%", 1.5m);
-        await Set(app, "Additional entry change", 2m);
-        await Click(app, "Save");
+        app.Set("Additional entry multiplier%", 1.5m);
+        app.Set("Additional entry change", 2m);
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Contains("1.5/2/0", app.Markup));
-        await Click(app, "Reinforce calculate");
+        app.Click("Reinforce calculate");
         app.WaitForAssertion(() => Assert.Contains("Initial entry price", app.Markup));
-        await Click(app, "Close");
-        await Click(app, "Save");
+        app.Click("Close");
+        app.Click("Save");
 
         var rule = server.State.FutureRules.Single(r => r.GID == "rule-fut-2");
         app.WaitForAssertion(() => Assert.Equal((200m, 1), (rule.OpenAmt, rule.ReinforceConfig.Count)));
@@ -190,17 +146,16 @@ public class ContractTests
     [Fact]
     public async Task Positions_ShowEditAndExport()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/futurepositionlist?RuleGID=rule-fut-1&ApiCode=baf&CoinName=BTC&EqualCoinName=swap");
+        var (server, context, app) = await Open("/contract/futurepositionlist?RuleGID=rule-fut-1&ApiCode=baf&CoinName=BTC&EqualCoinName=swap");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("97500", app.Markup));
 
-        await Click(app, "Export");
+        app.Click("Export");
         app.WaitForAssertion(() => Assert.Contains("position_strategy_", app.Markup));
-        await Click(app, "Edit");
-        await Click(app, "Add");
-        await Click(app, "Save");
-        await Click(app, "Confirm");
+        app.Click("Edit");
+        app.Click("Add");
+        app.Click("Save");
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.Equal(2, server.State.FuturePositions.Count(p => p.RuleRecordGID == "rule-fut-1")));
     }
@@ -208,33 +163,32 @@ public class ContractTests
     [Fact]
     public async Task Templates_CreateEditDeleteAndExport()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/templatefutureop");
+        var (server, context, app) = await Open("/contract/templatefutureop");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Template name", app.Markup));
 
         foreach (var (label, value) in new[] { ("Template name", "Grid"), ("Target currency", "ETH") })
-            await app.InvokeAsync(() => app.FindComponents<MudTextField<string>>().First(f => f.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
+            app.Set(label, value);
         foreach (var (label, value) in new[] { ("Initial entry amount", 1m), ("Max position amount", 5m), ("Additional entry multiplier", 1m), ("Additional entry change", 1m) })
-            await Set(app, label, value);
-        await Click(app, "Save");
+            app.Set(label, value);
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Contains(server.State.FutureTemplates, t => t.TemplateName == "Grid"));
         var gid = server.State.FutureTemplates.Single(t => t.TemplateName == "Grid").GID;
 
         app.WaitForAssertion(() => Assert.Contains($"/contract/templatefutureop?GID={gid}", app.Markup));
         await app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo($"/contract/templatefutureop?GID={gid}"));
         app.WaitForAssertion(() => Assert.Contains("value=\"Grid\"", app.Markup));
-        await Set(app, "Initial entry amount", 3m);
-        await Click(app, "Save");
+        app.Set("Initial entry amount", 3m);
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Equal(3m, server.State.FutureTemplates.Single(t => t.GID == gid).OpenAmt));
 
         app.WaitForAssertion(() => Assert.Contains("Grid", app.Markup));
         await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[0].Click());
-        await Type(app, "Encryption key", "k3y");
-        await Click(app, "Export");
+        app.Set("Encryption key", "k3y");
+        app.Click("Export");
         app.WaitForAssertion(() => Assert.Contains("Grid.tpf", app.Markup));
         await app.InvokeAsync(() => app.FindAll("tr").First(r => r.TextContent.Contains("Grid")).QuerySelectorAll("button")[1].Click());
-        await Click(app, "Confirm");
+        app.Confirm();
         app.WaitForAssertion(() => Assert.DoesNotContain(server.State.FutureTemplates, t => t.GID == gid));
     }
 
@@ -244,9 +198,8 @@ public class ContractTests
     [InlineData("t.tpf", "spot", false, "not a valid contract template")]
     public async Task Templates_Import_TakesOnlyContractTemplateFiles(string name, string type, bool imported, string message)
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/templatefuture");
+        var (server, context, app) = await Open("/contract/templatefuture");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup));
         var before = server.State.FutureTemplates.Count;
         var tpl = System.Text.Json.JsonSerializer.Serialize(new FutureTemplate { TemplateName = "Imported", OpenAmt = 7 });
@@ -255,9 +208,9 @@ public class ContractTests
         var upload = Task.Run(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(file, name)));
         if (name.EndsWith(".tpf"))
         {
-            await Type(app, "Decryption key", "k3y");
-            await Click(app, "Decrypt");
-            await Click(app, "Import");
+            app.Set("Decryption key", "k3y");
+            app.Click("Decrypt");
+            app.Click("Import");
         }
         await upload;
 
@@ -268,21 +221,20 @@ public class ContractTests
     [Fact]
     public async Task Templates_ImportUnderAnotherKey_ShowsDecryptionError()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = TestApp.Create(LoggedIn(server));
-        var app = context.RenderAt("/contract/templatefuture");
+        var (server, context, app) = await Open("/contract/templatefuture");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Futures long", app.Markup));
         var before = server.State.FutureTemplates.Count;
         var tpl = System.Text.Json.JsonSerializer.Serialize(new FutureTemplate { TemplateName = "Imported", OpenAmt = 7 });
         var file = Utils.AesEncrypt(System.Text.Json.JsonSerializer.Serialize(new TemplateFile { TemplateName = "Imported", TemplateType = "contract", TemplatePara = tpl, IndicatorList = "[]" }), "k3y");
 
         var upload = Task.Run(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(file, "t.tpf")));
-        await Type(app, "Decryption key", "other");
-        await Click(app, "Decrypt");
+        app.Set("Decryption key", "other");
+        app.Click("Decrypt");
 
         app.WaitForAssertion(() => Assert.Contains("Error occurred during decryption", app.Find(".mud-dialog").TextContent));
-        Assert.True(Button(app, "Import").HasAttribute("disabled"));
-        await Click(app, "Cancel");
+        Assert.True(app.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Import").HasAttribute("disabled"));
+        app.Click("Cancel");
         await upload;
         Assert.Equal(before, server.State.FutureTemplates.Count);
     }

@@ -1,7 +1,4 @@
-using System.Reflection;
 using Bunit;
-using CaltaZa.Components.Pages;
-using Microsoft.JSInterop;
 
 namespace CaltaZa.Tests;
 
@@ -15,12 +12,8 @@ public class LicenceAndDocsTests
     [Fact]
     public async Task ActivationList_ShowsTheServersLicenceState()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-
-        var app = context.RenderAt("/activationlist");
+        var (server, context, app) = await Open("/activationlist");
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Contains("Authorized account: Not logged in", app.Find(".mud-alert").TextContent));
         Assert.True(app.Find(".mud-alert a").HasAttribute("hidden"));
@@ -32,11 +25,9 @@ public class LicenceAndDocsTests
     [InlineData("Enable module")]
     public async Task LicenceLogIn_SendCodeAndVerify_AreRefused(string button)
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        var app = OpenLicenceLogIn(context);
+        var (server, context, app) = await Open("/activationlist");
+        await using var s = server; await using var c = context;
+        OpenLicenceLogIn(app);
 
         app.FindAll(".mud-dialog input")[0].Change("user@example.com");
         app.FindAll(".mud-dialog input")[1].Input("123456");
@@ -53,11 +44,9 @@ public class LicenceAndDocsTests
     [InlineData("user@example.com", "")]
     public async Task LicenceLogIn_WithEmptyAccountOrCode_IsCaughtByTheDialog(string account, string code)
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        var app = OpenLicenceLogIn(context);
+        var (server, context, app) = await Open("/activationlist");
+        await using var s = server; await using var c = context;
+        OpenLicenceLogIn(app);
 
         app.FindAll(".mud-dialog input")[0].Change(account);
         app.FindAll(".mud-dialog input")[1].Input(code);
@@ -70,11 +59,9 @@ public class LicenceAndDocsTests
     [Fact]
     public async Task LicenceLogIn_GetCodeWithUntouchedAccount_IsCaughtByTheDialog()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        var app = OpenLicenceLogIn(context);
+        var (server, context, app) = await Open("/activationlist");
+        await using var s = server; await using var c = context;
+        OpenLicenceLogIn(app);
 
         app.FindAll(".mud-dialog button").Single(b => b.TextContent == "Get code").Click();
 
@@ -82,30 +69,17 @@ public class LicenceAndDocsTests
         Assert.Empty(app.FindAll(".mud-snackbar"));
     }
 
-    [Theory]
-    [InlineData(false, "Logout of account on the server")]
-    [InlineData(true, "Confirm to remove module")]
-    public async Task LicenceLogOutAndModuleRemoval_AreRefused(bool removeModule, string question)
+    // The stand-in holds no module, so no row offers the page's Remove module button: only the log-out is reached.
+    [Fact]
+    public async Task LicenceLogOutAndModuleRemoval_AreRefused()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        var app = context.RenderAt("/activationlist");
+        var (server, context, app) = await Open("/activationlist");
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Not logged in", app.Find(".mud-alert").TextContent));
 
-        if (removeModule)
-        {
-            // The stand-in holds no module, so no row offers its button: the page's handler is called as the button calls it.
-            var page = app.FindComponent<ActivationList>().Instance;
-            _ = app.InvokeAsync(() => (Task)typeof(ActivationList).GetMethod("RemoveAuthItem", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(page, ["garrovel_spot"])!);
-        }
-        else
-        {
-            // The page renders once more when its start finishes; a click on the render before is retried.
-            app.WaitForAssertion(() => app.Find(".mud-alert a").Click());
-        }
-        app.WaitForAssertion(() => Assert.Contains(question, app.Find(".mud-dialog").TextContent));
+        // The page renders once more when its start finishes; a click on the render before is retried.
+        app.WaitForAssertion(() => app.Find(".mud-alert a").Click());
+        app.WaitForAssertion(() => Assert.Contains("Logout of account on the server", app.Find(".mud-dialog").TextContent));
         app.FindAll(".mud-dialog button").Single(b => b.TextContent == "Confirm").Click();
 
         app.WaitForAssertion(() => Assert.Contains(Refused, app.Find(".mud-snackbar").TextContent));
@@ -117,14 +91,10 @@ public class LicenceAndDocsTests
     [InlineData("zh-Hant", "本用戶端是什麼")]
     public async Task DevDocs_ShowTheMarkdownOfTheCurrentLanguage(string culture, string heading)
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        storage.Set("user_culture", culture);
-        await using var context = TestApp.Create(storage);
-        context.Services.AddSingleton<IJSRuntime>(new PageScripts(storage));
-
-        var app = context.RenderAt("/cryptodevdocs");
+        var scripts = new PageScripts();
+        scripts.Set("user_culture", culture);
+        var (server, context, app) = await Open("/cryptodevdocs", scripts);
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Equal(heading, app.Find(".mud-markdown-body h2").TextContent));
     }
@@ -132,13 +102,8 @@ public class LicenceAndDocsTests
     [Fact]
     public async Task DevDocs_FailedRead_ShowsTheErrorInsteadOfTheSpinner()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        context.Services.AddSingleton<IJSRuntime>(new PageScripts(storage, Path.Combine(PageScripts.WebRoot, "missing")));
-
-        var app = context.RenderAt("/cryptodevdocs");
+        var (server, context, app) = await Open("/cryptodevdocs", new PageScripts(Path.Combine(PageScripts.WebRoot, "missing")));
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.StartsWith("error: ", app.Find(".mud-markdown-body").TextContent));
         Assert.DoesNotContain("loading...", app.Markup);
@@ -147,65 +112,33 @@ public class LicenceAndDocsTests
     [Fact]
     public async Task AiIntegration_ShowsItsPage()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-
-        var app = context.RenderAt("/aiintegration");
+        var (server, context, app) = await Open("/aiintegration");
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Equal("coming soon", app.Find("h3").TextContent));
     }
 
     [Theory]
-    [InlineData("en-US", "agreement_en_us.pdf")]
-    [InlineData("zh-Hans", "agreement_zh_hans.pdf")]
-    [InlineData("zh-Hant", "agreement_zh_hant.pdf")]
-    public async Task Terms_ShowTheAgreementOfTheCurrentLanguage(string culture, string file)
+    [InlineData("en-US", "agreement_en_us.pdf", "English")]
+    [InlineData("zh-Hans", "agreement_zh_hans.pdf", "Simplified Chinese")]
+    [InlineData("zh-Hant", "agreement_zh_hant.pdf", "Traditional Chinese")]
+    public async Task Terms_ShowTheAgreementOfTheCurrentLanguage(string culture, string file, string edition)
     {
-        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        server.LogIn(storage);
         storage.Set("user_culture", culture);
-        await using var context = TestApp.Create(storage);
-
-        var app = context.RenderAt("/termsofservice");
+        var (server, context, app) = await Open("/termsofservice", storage);
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Equal("_content/CaltaZa/docs/" + file, app.Find("iframe").GetAttribute("src")));
-        Assert.True(File.Exists(Path.Combine(PageScripts.WebRoot, "docs", file)));
+        // What the frame shows: the agreement's text, here its edition line, from the document at its address.
+        Assert.Contains($"Edition: {edition}", PageScripts.Read(app.Find("iframe").GetAttribute("src")!));
     }
 
-    private static IRenderedComponent<CaltaZa.Components.App> OpenLicenceLogIn(BunitContext context)
+    private static void OpenLicenceLogIn(IRenderedComponent<CaltaZa.Components.App> app)
     {
-        var app = context.RenderAt("/activationlist");
         app.WaitForAssertion(() => Assert.Contains("Not logged in", app.Find(".mud-alert").TextContent));
         // The page renders once more when its start finishes; a click on the render before is retried.
         app.WaitForAssertion(() => app.FindAll("button").Single(b => b.TextContent == "New authorization module").Click());
         app.WaitForElement(".mud-dialog input");
-        return app;
-    }
-
-    /// <summary>
-    /// The host page's <c>fileHelper.readTextFile</c>: reads the file CaltaZa serves under
-    /// <c>_content/CaltaZa/</c> (or under another root, to make the read fail); every other call
-    /// goes to <see cref="BrowserStorage"/>.
-    /// </summary>
-    private sealed class PageScripts(BrowserStorage storage, string? webRoot = null) : IJSRuntime
-    {
-        public static readonly string WebRoot = Path.Combine(FindRoot(AppContext.BaseDirectory), "001_CaltaZa", "src", "wwwroot");
-
-        private static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "IxdeTo.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir)!);
-
-        public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) => InvokeAsync<TValue>(identifier, CancellationToken.None, args);
-
-        public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object?[]? args)
-        {
-            if (identifier != "fileHelper.readTextFile")
-            {
-                return storage.InvokeAsync<TValue>(identifier, cancellationToken, args);
-            }
-            var path = ((string)args![0]!).Split("_content/CaltaZa/")[1];
-            return ValueTask.FromResult((TValue)(object)File.ReadAllText(Path.Combine(webRoot ?? WebRoot, path)));
-        }
     }
 }

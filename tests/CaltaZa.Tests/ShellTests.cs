@@ -1,4 +1,3 @@
-using IElement = AngleSharp.Dom.IElement;
 using System.Globalization;
 using Bunit;
 using CaltaZa.DTO;
@@ -10,9 +9,6 @@ namespace CaltaZa.Tests;
 public class ShellTests
 {
 
-    private static IElement Button(IRenderedComponent<CaltaZa.Components.App> app, string text) =>
-        app.FindAll("button").Last(b => b.TextContent.Contains(text, StringComparison.OrdinalIgnoreCase));
-
     private static string Uri(BunitContext context) => context.Services.GetRequiredService<NavigationManager>().Uri;
 
     private static IRenderedComponent<CaltaZa.Components.App> SubmitLogin(BunitContext context, int port, string key)
@@ -21,7 +17,7 @@ public class ShellTests
         app.FindAll("input")[0].Change("127.0.0.1");
         app.FindAll("input")[1].Input(port.ToString());
         app.FindAll("input")[2].Change(key);
-        Button(app, "Enter system").Click();
+        app.Click("Enter system");
         return app;
     }
 
@@ -82,12 +78,10 @@ public class ShellTests
     [Fact]
     public async Task Guard_KeepsStoredSession_AndLogoutReturnsToLogin()
     {
-        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
+        var (server, context, app) = await Open("/", storage);
+        await using var s = server; await using var c = context;
 
-        var app = context.RenderAt("/");
         app.WaitForAssertion(() => Assert.Contains($"127.0.0.1:{server.Port}", app.Markup));
         app.FindAll(".mud-nav-link").Single(a => a.TextContent.Contains("Logout")).Click();
 
@@ -98,28 +92,22 @@ public class ShellTests
     [Fact]
     public async Task Home_ShowsSysInfoAndTodaysProfit_AndRestartClearsUpdate()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-
-        var app = context.RenderAt("/");
+        var (server, context, app) = await Open("/");
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Matches(@"(USDT: 24\.07|BTC: 0\.00)", app.Markup));
         Assert.Contains("Paper trading", app.Markup);
         app.FindAll("a").Single(a => a.TextContent.Contains("Restart for update")).Click();
-        app.WaitForAssertion(() => Button(app, "Confirm").Click());
+        app.Confirm();
         app.WaitForAssertion(() => Assert.False(server.State.ServerHasNewVersion));
     }
 
     [Fact]
     public async Task Home_AfterServerKeyChange_LogsOutOn401()
     {
-        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        var app = context.RenderAt("/");
+        var (server, context, app) = await Open("/", storage);
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
 
         server.Key = "changed";
@@ -141,8 +129,8 @@ public class ShellTests
 
         var app = context.RenderAt("/switchserver");
         app.WaitForAssertion(() => Assert.Contains("Stand-in", app.Markup));
-        Button(app, "Switch").Click();
-        app.WaitForAssertion(() => Button(app, "Confirm").Click());
+        app.Click("Switch");
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.Equal(server.Port.ToString(), storage.Items["server_port"]));
         Assert.Contains(server.Key, storage.Items["server_key"]);
@@ -151,19 +139,17 @@ public class ShellTests
     [Fact]
     public async Task SwitchServer_CoversThePageUntilTheLoginAnswers()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
         // A server that takes the connection and never answers, until it stops.
         var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         silent.Start();
+        var storage = new BrowserStorage();
         storage.Set("serverlist", $"[{{\"serverName\":\"Silent\",\"serverIP\":\"127.0.0.1\",\"serverPort\":{((System.Net.IPEndPoint)silent.LocalEndpoint).Port},\"serverKey\":\"k\"}}]");
-        await using var context = TestApp.Create(storage);
 
-        var app = context.RenderAt("/switchserver");
+        var (server, context, app) = await Open("/switchserver", storage);
+        await using var s = server; await using var c = context;
         app.WaitForAssertion(() => Assert.Contains("Silent", app.Markup));
-        Button(app, "Switch").Click();
-        app.WaitForAssertion(() => Button(app, "Confirm").Click());
+        app.Click("Switch");
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.Contains("Loading...", app.Find(".mud-overlay").TextContent));
         silent.Stop();
@@ -174,12 +160,9 @@ public class ShellTests
     [Fact]
     public async Task GeneralSettings_LoadsAndSavesMainConfig()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
+        var (server, context, app) = await Open("/generalsettings");
+        await using var s = server; await using var c = context;
 
-        var app = context.RenderAt("/generalsettings");
         app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
         Assert.Contains("English", app.Markup);
         var runMode = app.FindComponents<MudSelect<string>>()[1];
@@ -193,12 +176,10 @@ public class ShellTests
     [Fact]
     public async Task GeneralSettings_ChangesAdminKey_AndAppKeepsWorking()
     {
-        await using var server = await StandIn.StartAsync();
         var storage = new BrowserStorage();
-        server.LogIn(storage);
+        var (server, context, app) = await Open("/generalsettings", storage);
+        await using var s = server; await using var c = context;
         storage.Set("serverlist", $"[{{\"serverName\":\"s\",\"serverIP\":\"127.0.0.1\",\"serverPort\":{server.Port},\"serverKey\":\"{server.Key}\"}}]");
-        await using var context = TestApp.Create(storage);
-        var app = context.RenderAt("/generalsettings");
         app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
 
         await ChangeKey(app, server.Key, "new-key", "new-key");
@@ -217,12 +198,9 @@ public class ShellTests
     [InlineData(null, "n", "m", "Passwords do not match")]
     public async Task GeneralSettings_KeyChangeRefused_ShowsMessage(string? oldKey, string newKey, string confirm, string message)
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
+        var (server, context, app) = await Open("/generalsettings");
+        await using var s = server; await using var c = context;
         string key = server.Key;
-        await using var context = TestApp.Create(storage);
-        var app = context.RenderAt("/generalsettings");
         app.WaitForAssertion(() => Assert.Contains("Paper trading", app.Markup));
 
         await ChangeKey(app, oldKey ?? key, newKey, confirm);

@@ -39,14 +39,13 @@ public class SpotTests
     [Fact]
     public async Task RuleList_FiltersSortsAndTotals()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot", new WideScreen());
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 354.35; Total position: 1960; Exp profit: 0; Records:3", app.Markup));
-        Pick(app, "Sort by", "Cum pnl asc");
+        app.Pick("Sort by", "Cum pnl asc");
         app.WaitForAssertion(() => Assert.Equal(["BTC", "ETH", "BTC"], Coins(app)));
-        Pick(app, "Categ", "Uncategorized");
+        app.Pick("Categ", "Uncategorized");
         app.WaitForAssertion(() => Assert.Equal(["ETH"], Coins(app)));
         app.WaitForAssertion(() => Assert.Contains("USDT Profit: 45.1; Total position: 0; Exp profit: 0; Records:1", app.Markup));
     }
@@ -54,10 +53,9 @@ public class SpotTests
     [Fact]
     public async Task RuleList_MenuToAnotherProductType_ShowsItsOwnUnfilteredList()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
-        Pick(app, "Exchange", "BA Exchange");
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot", new WideScreen());
+        await using var s = server; await using var c = context;
+        app.Pick("Exchange", "BA Exchange");
         app.WaitForAssertion(() => Assert.Contains("Records:2", app.Markup));
 
         await app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo("/spot/spotrulelist?ProductType=garrovel_mstock"));
@@ -79,18 +77,17 @@ public class SpotTests
     [InlineData("Assign coordinator", "rule-spot-2")]
     public async Task RuleList_ActionOnSelectedRule_ChangesIt(string action, string gid)
     {
-        await using var server = await StandIn.StartAsync();
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot", new WideScreen(),
+            state => state.SpotRules.Single(r => r.GID == gid).Suspended = action == "Resume selected" ? 1 : 0);
+        await using var s = server; await using var c = context;
         var rule = server.State.SpotRules.Single(r => r.GID == gid);
-        rule.Suspended = action == "Resume selected" ? 1 : 0;
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
 
         app.WaitForAssertion(() => Assert.Contains("Records:3", app.Markup));
         Select(app, rule.SortName == "Main" ? "(Main)" : "0ETH");
-        Menu(app, action);
+        app.Menu(action);
         if (action == "Set category") { app.WaitForElement(".mud-dialog input").Change("Swing"); }
-        if (action == "Assign coordinator") { DialogButton(app, "Select"); }
-        DialogButton(app, "Confirm");
+        if (action == "Assign coordinator") { app.Click("Select"); }
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.True(action switch
         {
@@ -112,15 +109,14 @@ public class SpotTests
     [InlineData("OK excl qty", 80)]
     public async Task RuleList_SwitchTemplate_CopiesItWithOrWithoutQuantities(string choice, decimal openAmt)
     {
-        await using var server = await StandIn.StartAsync();
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot", new WideScreen());
+        await using var s = server; await using var c = context;
         var rule = server.State.SpotRules.Single(r => r.GID == "rule-spot-2");
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
 
         Select(app, "0ETH");
         app.Find(".mud-main-content .mud-toolbar button.mud-icon-button").Click();
         app.WaitForAssertion(() => app.FindAll(".mud-dialog tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelector("button")!.Click());
-        DialogButton(app, choice);
+        app.Click(choice);
 
         app.WaitForAssertion(() => Assert.Equal((1.5m, openAmt), (rule.OpenPercentLimit, rule.OpenAmt)));
     }
@@ -128,13 +124,12 @@ public class SpotTests
     [Fact]
     public async Task RuleList_KlineChart_StartsTheScriptThatReadsCandles()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+        var js = new WideScreen();
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot", js);
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => app.FindAll("tbody tr").First(r => r.TextContent.Contains("(Main)")).QuerySelectorAll("td")[2].QuerySelector("button")!.Click());
 
-        var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
         app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "klineHelper.initChart"));
         var args = js.Calls.Last(c => c.Identifier == "klineHelper.initChart").Args;
         Assert.Equal(["talletor-kline-chart", "ba", "BTC", "USDT", "USDT"], args.Take(5));
@@ -147,20 +142,19 @@ public class SpotTests
     [Fact]
     public async Task RuleOp_Create_MakesOneRulePerCoin()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotruleop?ProductType=garrovel_spot");
+        var (server, context, app) = await Open("/spot/spotruleop?ProductType=garrovel_spot", new WideScreen());
+        await using var s = server; await using var c = context;
 
-        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains("Fill")).Click());
+        app.Click("Fill");
         app.WaitForAssertion(() => app.FindAll(".mud-dialog tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelector("button")!.Click());
-        Pick(app, "Exchange", "BA Exchange");
-        Pick(app, "Account", "BA main");
-        Pick(app, "Quote currency", "USDT");
+        app.Pick("Exchange", "BA Exchange");
+        app.Pick("Account", "BA main");
+        app.Pick("Quote currency", "USDT");
         app.WaitForAssertion(() => app.FindAll(".mud-main-content .mud-menu").First(m => m.TextContent.Contains("Instrument")).QuerySelector("div[style*=pointer]")!.Click());
         foreach (var coin in new[] { "ETH", "SOL" })
             app.WaitForAssertion(() => app.FindAll(".custom-virtual-item").First(e => e.TextContent.Trim() == coin).Click());
-        Pick(app, "Account type", "Spot");
-        Save(app);
+        app.Pick("Account type", "Spot");
+        app.Click("Save");
 
         app.WaitForAssertion(() => Assert.Equal(["ETH", "SOL"], server.State.SpotRules.Skip(4).Select(r => r.CoinsName)));
         Assert.All(server.State.SpotRules.Skip(4), r => Assert.Equal(("ba", "acc-ba-1", 100m), (r.ApiCode, r.AccountGID, r.OpenAmt)));
@@ -169,27 +163,26 @@ public class SpotTests
     [Fact]
     public async Task RuleOp_Edit_ChecksTheMaxAmount_SavesReinforceRows_Calculates()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotruleop?GID=rule-spot-2&ProductType=garrovel_spot");
+        var (server, context, app) = await Open("/spot/spotruleop?GID=rule-spot-2&ProductType=garrovel_spot", new WideScreen());
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Contains("Edit", app.Find(".mud-main-content h6").TextContent));
-        Pick(app, "Additional entry type", "Advanced entry");
-        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Trim() == "Add").Click());
-        Field(app, ".mud-dialog", "Additional entry multiplier", "50");
-        Field(app, ".mud-dialog", "Additional entry change", "2");
-        DialogButton(app, "Save");
-        app.WaitForAssertion(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains("Reinforce calculate")).Click());
-        Field(app, ".mud-dialog", "Initial entry price", "100");
-        Field(app, ".mud-dialog", "Initial entry amount", "10");
-        Field(app, ".mud-dialog", "Max position amount", "100");
-        DialogButton(app, "开始计算");
+        app.Pick("Additional entry type", "Advanced entry");
+        app.Click("Add");
+        app.Set("Additional entry multiplier", "50");
+        app.Set("Additional entry change", "2");
+        app.Click("Save");
+        app.Click("Reinforce calculate");
+        app.Set("Initial entry price", "100");
+        app.Set("Initial entry amount", "10");
+        app.Set("Max position amount", "100");
+        app.Click("开始计算");
         app.WaitForAssertion(() => Assert.Contains("98.00/99.32", app.Find(".mud-dialog").TextContent));
-        DialogButton(app, "Close");
-        Save(app);
+        app.Click("Close");
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Contains("Please enter max holding quantity", app.Markup));
-        Field(app, ".mud-main-content", "Max position amount", "1000");
-        Save(app);
+        app.Set("Max position amount", "1000");
+        app.Click("Save");
 
         var saved = () => server.State.SpotRules.Single(r => r.GID == "rule-spot-2");
         app.WaitForAssertion(() => Assert.Equal((1000m, 1, 50m), (saved().MaxReinforceAmount, saved().ReinforceConfig.Count, saved().ReinforceConfig[0].ReinforceRate)));
@@ -198,21 +191,20 @@ public class SpotTests
     [Fact]
     public async Task RuleOp_ReinforceCalculate_EndsRowsBeforeAZeroPrice_MeasuresShortLossOnAverageCost()
     {
-        await using var server = await StandIn.StartAsync();
-        server.State.SpotRules.Single(r => r.GID == "rule-spot-2").ReinforceConfig = [new() { ReinforceRate = 100, ReinforcePercent = 50 }, new() { ReinforceRate = 100, ReinforcePercent = 50 }];
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotruleop?GID=rule-spot-2&ProductType=garrovel_spot");
+        var (server, context, app) = await Open("/spot/spotruleop?GID=rule-spot-2&ProductType=garrovel_spot", new WideScreen(),
+            state => state.SpotRules.Single(r => r.GID == "rule-spot-2").ReinforceConfig = [new() { ReinforceRate = 100, ReinforcePercent = 50 }, new() { ReinforceRate = 100, ReinforcePercent = 50 }]);
+        await using var s = server; await using var c = context;
 
-        Press(app, "Reinforce calculate");
-        Field(app, ".mud-dialog", "Initial entry price", "100");
-        Field(app, ".mud-dialog", "Initial entry amount", "10");
-        Field(app, ".mud-dialog", "Max position amount", "100");
-        Pick(app, "Additional entry reference price", "Initial entry price", ".mud-dialog");
-        DialogButton(app, "开始计算");
+        app.Click("Reinforce calculate");
+        app.Set("Initial entry price", "100");
+        app.Set("Initial entry amount", "10");
+        app.Set("Max position amount", "100");
+        app.Pick("Additional entry reference price", "Initial entry price");
+        app.Click("开始计算");
         app.WaitForAssertion(() => Assert.Contains("50.0/66.67", app.Find(".mud-dialog").TextContent));
         Assert.Equal(2, app.FindAll(".mud-dialog tbody tr").Count);
-        Pick(app, "Position direction", "Short", ".mud-dialog");
-        DialogButton(app, "开始计算");
+        app.Pick("Position direction", "Short");
+        app.Click("开始计算");
 
         // Short: 30 in at an average cost of 138.46, last entry at 200.
         app.WaitForAssertion(() => Assert.Contains("30/-44.44%", app.Find(".mud-dialog").TextContent));
@@ -221,18 +213,17 @@ public class SpotTests
     [Fact]
     public async Task Positions_EditThroughDialog_Export()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotpositionlist?RuleGID=rule-spot-1&ApiCode=ba&CoinName=BTC&EqualCoinName=USDT");
+        var js = new WideScreen();
+        var (server, context, app) = await Open("/spot/spotpositionlist?RuleGID=rule-spot-1&ApiCode=ba&CoinName=BTC&EqualCoinName=USDT", js);
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Contains("97500", app.Find(".mud-main-content tbody").TextContent));
-        Press(app, "Export");
-        var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
+        app.Click("Export");
         app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "eval" && ((string)c.Args[0]!).Contains(".pos")));
-        Press(app, "Edit");
-        DialogButton(app, "Add");
-        DialogButton(app, "Save");
-        DialogButton(app, "Confirm");
+        app.Click("Edit");
+        app.Click("Add");
+        app.Click("Save");
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.Equal(3, server.State.SpotPositions.Count(p => p.RuleRecordGID == "rule-spot-1")));
     }
@@ -240,19 +231,18 @@ public class SpotTests
     [Fact]
     public async Task Templates_CreateThenDelete()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/templatespotop");
+        var (server, context, app) = await Open("/spot/templatespotop", new WideScreen());
+        await using var s = server; await using var c = context;
 
-        Field(app, ".mud-main-content", "Template name", "Mine");
-        Field(app, ".mud-main-content", "Target currency", "BTC");
+        app.Set("Template name", "Mine");
+        app.Set("Target currency", "BTC");
         foreach (var (label, value) in new[] { ("Initial entry amount", "10"), ("Max position amount", "100"), ("Additional entry multiplier", "50"), ("Additional entry change", "2") })
-            Field(app, ".mud-main-content", label, value);
-        Save(app);
+            app.Set(label, value);
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.Contains("Mine", app.Find(".mud-main-content tbody").TextContent));
         Assert.Equal(3, server.State.SpotTemplates.Count);
         app.Act(() => app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Mine")).QuerySelectorAll("button").Last().Click());
-        DialogButton(app, "Confirm");
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.DoesNotContain("Mine", app.Find(".mud-main-content tbody").TextContent));
         Assert.Equal(2, server.State.SpotTemplates.Count);
@@ -263,14 +253,13 @@ public class SpotTests
     [InlineData("future", "The current file is not a valid spot template", 2)]
     public async Task Templates_ExportToTpf_ImportsBackOnlyASpotTemplate(string type, string message, int templates)
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/templatespot");
+        var js = new WideScreen();
+        var (server, context, app) = await Open("/spot/templatespot", js);
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => app.FindAll(".mud-main-content tbody tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelectorAll("button")[0].Click());
-        Field(app, ".mud-dialog", "Encryption key", "k3y");
-        DialogButton(app, "Export");
-        var js = (WideScreen)context.Services.GetRequiredService<IJSRuntime>();
+        app.Set("Encryption key", "k3y");
+        app.Click("Export");
         app.WaitForAssertion(() => Assert.Contains(js.Calls, c => c.Identifier == "downloadFileFromBase64"));
         var download = js.Calls.Single(c => c.Identifier == "downloadFileFromBase64").Args;
         Assert.Equal("Spot steady.tpf", download[0]);
@@ -279,9 +268,9 @@ public class SpotTests
         var input = app.FindComponents<InputFile>().Last();
         // The upload's handler waits for the import dialog, so it runs beside the clicks.
         var upload = Task.Run(() => input.UploadFiles(InputFileContent.CreateFromText(file, "Spot steady.tpf")));
-        Field(app, ".mud-dialog", "Decryption key", "k3y");
-        DialogButton(app, "Decrypt");
-        DialogButton(app, "Import");
+        app.Set("Decryption key", "k3y");
+        app.Click("Decrypt");
+        app.Click("Import");
         await upload;
 
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
@@ -291,17 +280,16 @@ public class SpotTests
     [Fact]
     public async Task RuleList_ImportOldVersionPositions_MakesSpotRules()
     {
-        await using var server = await StandIn.StartAsync();
-        await using var context = Open(server);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot", new WideScreen());
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Contains("Records:3", app.Markup));
-        Menu(app, "Import crypto spot positions");
+        app.Menu("Import crypto spot positions");
         var input = app.WaitForComponent<InputFile>();
         await Task.Run(() => input.UploadFiles(InputFileContent.CreateFromText("""[{"ApiCode":"ba","AccountGID":"acc-ba-1","CoinsName":"SOL","EqualCoinName":"USDT","Positions":[{"PositionPrice":150,"PositionSize":2}]}]""", "old.json")));
         app.WaitForAssertion(() => app.Find(".mud-dialog .mud-select .mud-input-control").MouseDown());
         app.WaitForAssertion(() => app.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains("Spot steady")).Click());
-        DialogButton(app, "Save");
+        app.Click("Save");
 
         app.WaitForAssertion(() => Assert.Contains("1 rule(s) imported.", app.Markup));
         Assert.Contains(server.State.SpotRules, r => r.CoinsName == "SOL");
@@ -311,82 +299,19 @@ public class SpotTests
     [Fact]
     public async Task RuleList_ActionWithoutSelection_Warns()
     {
-        await using var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        await using var context = TestApp.Create(storage);
-        var app = context.RenderAt("/spot/spotrulelist?ProductType=garrovel_spot");
+        var (server, context, app) = await Open("/spot/spotrulelist?ProductType=garrovel_spot");
+        await using var s = server; await using var c = context;
 
         app.WaitForAssertion(() => Assert.Contains("Trade - Crypto spot", app.Markup));
-        app.FindAll(".mud-menu-icon-button-activator").Last().Click();
-        app.WaitForAssertion(() => app.FindAll(".mud-menu-item").First(e => e.TextContent.Contains("Stop selected")).Click());
+        app.Menu("Stop selected");
 
         app.WaitForAssertion(() => Assert.Contains("Select at least one rule", app.Markup));
-    }
-
-    private static BunitContext Open(StandIn server)
-    {
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        var context = TestApp.Create(storage);
-        context.Services.AddSingleton<IJSRuntime>(new WideScreen(storage, () => context.Renderer.Dispatcher));
-        return context;
-    }
-
-    /// <summary>
-    /// The browser as a desktop window, so the pages show their wide layout, with a viewport that
-    /// tells a virtualized list that its first rows are in view.
-    /// </summary>
-    private sealed class WideScreen(BrowserStorage storage, Func<Microsoft.AspNetCore.Components.Dispatcher> dispatcher) : IJSRuntime
-    {
-        public List<(string Identifier, object?[] Args)> Calls { get; } = [];
-
-        public ValueTask<T> InvokeAsync<T>(string identifier, object?[]? args) => InvokeAsync<T>(identifier, CancellationToken.None, args);
-
-        public ValueTask<T> InvokeAsync<T>(string identifier, CancellationToken cancellationToken, object?[]? args)
-        {
-            lock (Calls) Calls.Add((identifier, args ?? []));
-            if (identifier == "mudResizeListener.getBrowserWindowSize")
-                return ValueTask.FromResult((T)(object)new BrowserWindowSize { Width = 1400, Height = 900 });
-            if (identifier == "Blazor._internal.Virtualize.init" && args?[0] is { } reference)
-            {
-                var list = reference.GetType().GetProperty("Value")!.GetValue(reference)!;
-                var visible = list.GetType().GetMethod("OnSpacerBeforeVisible")!;
-                _ = dispatcher().InvokeAsync(() => visible.Invoke(list, [0f, 0f, 900f]));
-            }
-            return storage.InvokeAsync<T>(identifier, cancellationToken, args);
-        }
     }
 
     private static List<string> Coins(IRenderedComponent<App> app) =>
         app.FindAll("tbody tr").Where(r => r.QuerySelector("input[type=checkbox]") != null)
             .Select(r => r.TextContent.Contains("ETH") ? "ETH" : "BTC").ToList();
 
-    private static void Pick(IRenderedComponent<App> app, string label, string item, string scope = ".mud-main-content")
-    {
-        app.WaitForAssertion(() => app.FindAll($"{scope} .mud-select").First(e => e.QuerySelector("label")?.TextContent.Contains(label) == true)
-            .QuerySelector(".mud-input-control")!.MouseDown());
-        app.WaitForAssertion(() => app.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains(item)).Click());
-    }
-
-    private static void Field(IRenderedComponent<App> app, string scope, string label, string value) =>
-        app.WaitForAssertion(() => app.FindAll($"{scope} .mud-input-control").First(e => e.QuerySelector("label")?.TextContent.Contains(label) == true)
-            .QuerySelector("input")!.Change(value));
-
-    private static void Save(IRenderedComponent<App> app) => Press(app, "Save");
-
-    private static void Press(IRenderedComponent<App> app, string text) =>
-        app.Act(() => app.FindAll(".mud-main-content button").First(b => b.TextContent.Contains(text)).Click());
-
     private static void Select(IRenderedComponent<App> app, string rowText) =>
         app.Act(() => app.FindAll("tbody tr").First(r => r.TextContent.Contains(rowText)).QuerySelector("input[type=checkbox]")!.Change(true));
-
-    private static void Menu(IRenderedComponent<App> app, string item)
-    {
-        app.Act(() => app.FindAll(".mud-menu-icon-button-activator").Last().Click());
-        app.Act(() => app.FindAll(".mud-menu-item").First(e => e.TextContent.Trim() == item).Click());
-    }
-
-    private static void DialogButton(IRenderedComponent<App> app, string text) =>
-        app.Act(() => app.FindAll(".mud-dialog button").Last(b => b.TextContent.Contains(text)).Click());
 }

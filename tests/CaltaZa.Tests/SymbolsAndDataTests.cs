@@ -20,13 +20,13 @@ public class SymbolsAndDataTests
     public async Task TradingSymbols_FilterByExchangeAndCurrency(string apiCode, string currency, string coin, string expected)
     {
         var (server, context, app) = await Open("/tradingsymbols");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
 
-        if (apiCode != "") await Pick(app, "Exchange", apiCode);
-        await Type(app, "Settle cur", currency);
-        await Type(app, "Instrument", coin);
-        await Click(app, "Search");
+        if (apiCode != "") app.Pick("Exchange", apiCode);
+        app.Set("Settle cur", currency);
+        app.Set("Instrument", coin);
+        app.Click("Search");
 
         AssertShows(app, expected, 1);
     }
@@ -35,17 +35,17 @@ public class SymbolsAndDataTests
     public async Task Mt5Import_AddsSymbolThatTheMt5ListShows()
     {
         var (server, context, app) = await Open("/mt5tradingsymbols");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count));
 
-        await Click(app, "Add MT5 instrument");
+        app.Click("Add MT5 instrument");
         app.WaitForAssertion(() => Assert.Contains("Symbol name in MT5", app.Markup));
-        await Type(app, "Instrument name", "XAGUSD");
-        await Type(app, "Symbol name in MT5", "XAGUSDm");
-        await Click(app, "Save");
+        app.Set("Instrument name", "XAGUSD");
+        app.Set("Symbol name in MT5", "XAGUSDm");
+        app.Click("Save");
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-dialog button")));
-        await Click(app, "Confirm");
+        app.Confirm();
 
         app.WaitForAssertion(() => Assert.Equal(3, app.FindAll("tbody tr").Count));
         Assert.EndsWith("/mt5tradingsymbols", context.Services.GetRequiredService<NavigationManager>().Uri);
@@ -60,13 +60,13 @@ public class SymbolsAndDataTests
     public async Task Mt5Import_RefusesAnEmptyField(string name, string mt5Name, string message)
     {
         var (server, context, app) = await Open("/mt5symbolimport");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
         var count = server.State.Symbols.Count;
 
-        await Type(app, "Instrument name", name);
-        await Type(app, "Symbol name in MT5", mt5Name);
-        await Click(app, "Save");
+        app.Set("Instrument name", name);
+        app.Set("Symbol name in MT5", mt5Name);
+        app.Click("Save");
 
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.Empty(app.FindAll(".mud-dialog"));
@@ -77,13 +77,13 @@ public class SymbolsAndDataTests
     public async Task Mt5Import_SaveClickedTwice_AsksOnce()
     {
         var (server, context, app) = await Open("/mt5symbolimport");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
 
-        await Type(app, "Instrument name", "XAGUSD");
-        await Type(app, "Symbol name in MT5", "XAGUSDm");
-        await Click(app, "Save");
-        await Click(app, "Save");
+        app.Set("Instrument name", "XAGUSD");
+        app.Set("Symbol name in MT5", "XAGUSDm");
+        app.Click("Save");
+        app.Click("Save");
 
         app.WaitForAssertion(() => Assert.Single(app.FindAll(".mud-dialog")));
     }
@@ -92,16 +92,16 @@ public class SymbolsAndDataTests
     public async Task IbQuery_FindsContracts_AndTheAddedOneShowsInTheIbkrList()
     {
         var (server, context, app) = await Open("/ibsymbolimport");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
 
-        await Type(app, "Instrument", "AM");
-        await Click(app, "Search");
+        app.Set("Instrument", "AM");
+        app.Click("Search");
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count));
         await app.InvokeAsync(() => { });
         app.FindAll("tbody tr").Single(r => r.TextContent.Contains("AMD")).QuerySelector("button")!.Click();
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-dialog button")));
-        await Click(app, "Confirm");
+        app.Confirm();
         app.WaitForAssertion(() => Assert.Contains("Action successful", app.Markup));
 
         context.Services.GetRequiredService<NavigationManager>().NavigateTo("/ibkrtradingsymbols");
@@ -114,14 +114,14 @@ public class SymbolsAndDataTests
     public async Task IbQuery_EmptyIsRefused_AndNoMatchListsNothing(string coin, string message, int rowsLeft)
     {
         var (server, context, app) = await Open("/ibsymbolimport");
-        await using var _ = server;
-        await using var __ = context;
-        await Type(app, "Instrument", "AM");
-        await Click(app, "Search");
+        await using var s = server; await using var c = context;
+        Loaded(app);
+        app.Set("Instrument", "AM");
+        app.Click("Search");
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr td button").Count));
 
-        await Type(app, "Instrument", coin);
-        await Click(app, "Search");
+        app.Set("Instrument", coin);
+        app.Click("Search");
 
         app.WaitForAssertion(() => Assert.Contains(message, app.Markup));
         Assert.Equal(rowsLeft, app.FindAll("tbody tr td button").Count);
@@ -136,13 +136,13 @@ public class SymbolsAndDataTests
     public async Task Assets_ByAccountAndCoin(string account, string coin, string expected)
     {
         var (server, context, app) = await Open("/assets");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
 
-        await Pick(app, "Exchange", "ba");
-        if (account != "") await Pick(app, "Account", account);
-        await Type(app, "Assets", coin);
-        await Click(app, "Search");
+        app.Pick("Exchange", "ba");
+        if (account != "") app.Pick("Account", account);
+        app.Set("Assets", coin);
+        app.Click("Search");
 
         AssertShows(app, expected, 2);
     }
@@ -157,17 +157,17 @@ public class SymbolsAndDataTests
     public async Task Orders_FilterByExchangeAccountCoinTimeStatusAndSide(string apiCode, string account, string coin, int days, int status, int side, string expected)
     {
         var (server, context, app) = await Open("/orderlist");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
         app.WaitForAssertion(() => Assert.Equal(5, app.FindAll("tbody tr").Count));
 
-        if (apiCode != "") await Pick(app, "Exchange", apiCode);
-        if (account != "") await Pick(app, "Account", account);
-        await Type(app, "Instrument", coin);
-        await Pick(app, "Time range", days);
-        await Pick(app, "Status", status);
-        await Pick(app, "Position direction", side);
-        await Click(app, "Search");
+        if (apiCode != "") app.Pick("Exchange", apiCode);
+        if (account != "") app.Pick("Account", account);
+        app.Set("Instrument", coin);
+        app.Pick("Time range", days);
+        app.Pick("Status", status);
+        app.Pick("Position direction", side);
+        app.Click("Search");
 
         AssertShows(app, expected, 3);
     }
@@ -178,14 +178,14 @@ public class SymbolsAndDataTests
     public async Task OrdersAndReports_ChangingTheExchange_DropsTheAccountOfThePreviousOne(string path, string expected, int column)
     {
         var (server, context, app) = await Open(path);
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
 
-        await Pick(app, "Exchange", "ba");
-        await Pick(app, "Account", "acc-ba-2");
-        await Pick(app, "Exchange", "baf");
-        await Pick(app, "Time range", 1);
-        await Click(app, "Search");
+        app.Pick("Exchange", "ba");
+        app.Pick("Account", "acc-ba-2");
+        app.Pick("Exchange", "baf");
+        app.Pick("Time range", 1);
+        app.Click("Search");
 
         Assert.Equal("", app.FindComponents<MudSelect<string>>().Single(s => s.Instance.Label == "Account").Instance.Value);
         AssertShows(app, expected, column);
@@ -199,19 +199,19 @@ public class SymbolsAndDataTests
     public async Task Reports_GroupByDayAndSettleCoin_WithNetProfitAfterFees(string apiCode, string account, int days, int side, string coin)
     {
         var (server, context, app) = await Open("/report");
-        await using var _ = server;
-        await using var __ = context;
+        await using var s = server; await using var c = context;
+        Loaded(app);
         var groups = server.State.Orders.Where(o => o.Status is 1 or 2 && (apiCode == "" || o.ApiCode == apiCode) && (side == -1 || o.PositionSide == side)
                 && o.CoinsName.Contains(coin) && DateTimeOffset.FromUnixTimeSeconds(o.CreateTime).LocalDateTime >= DateTime.Today.AddDays(1 - days))
             .GroupBy(o => (Day: DateTimeOffset.FromUnixTimeSeconds(o.CreateTime).LocalDateTime.ToString("yyyy/MM/dd"), o.SettleCoin))
             .OrderByDescending(g => g.Key.Day).ThenBy(g => g.Key.SettleCoin).ToList();
 
-        if (apiCode != "") await Pick(app, "Exchange", apiCode);
-        if (account != "") await Pick(app, "Account", account);
-        await Pick(app, "Time range", days);
-        await Pick(app, "Position direction", side);
-        await Type(app, "Instrument", coin);
-        await Click(app, "Search");
+        if (apiCode != "") app.Pick("Exchange", apiCode);
+        if (account != "") app.Pick("Account", account);
+        app.Pick("Time range", days);
+        app.Pick("Position direction", side);
+        app.Set("Instrument", coin);
+        app.Click("Search");
 
         AssertShows(app, string.Join("|", groups.Select(g => g.Key.Day)), 1);
         foreach (var (row, group) in app.FindAll("tbody tr").Zip(groups))
@@ -261,38 +261,11 @@ public class SymbolsAndDataTests
         }
     }
 
-    private static async Task<(StandIn, BunitContext, IRenderedComponent<App>)> Open(string path)
+    // The page's first list has come back, so a search is not overtaken by it.
+    private static void Loaded(IRenderedComponent<App> app)
     {
-        var server = await StandIn.StartAsync();
-        var storage = new BrowserStorage();
-        server.LogIn(storage);
-        var context = TestApp.Create(storage);
-        var app = context.RenderAt(path);
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".mud-main-content button")));
         app.WaitForAssertion(() => Assert.Empty(app.FindAll(".mud-table-loading-progress")));
-        return (server, context, app);
-    }
-
-    private static async Task Pick<T>(IRenderedComponent<App> app, string label, T value)
-    {
-        var select = app.FindComponents<MudSelect<T>>().Single(s => s.Instance.Label == label);
-        app.WaitForAssertion(() => Assert.Contains(select.FindComponents<MudSelectItem<T>>(), i => Equals(i.Instance.Value, value)));
-        await app.InvokeAsync(() => select.Instance.SelectOption(value));
-    }
-
-    /// <summary>
-    /// Typing and clicking first let the last event's renders finish, so the handlers they find are current.
-    /// </summary>
-    private static async Task Type(IRenderedComponent<App> app, string label, string text)
-    {
-        await app.InvokeAsync(() => { });
-        app.FindComponents<MudTextField<string>>().Single(t => t.Instance.Label == label).Find("input").Change(text);
-    }
-
-    private static async Task Click(IRenderedComponent<App> app, string text)
-    {
-        await app.InvokeAsync(() => { });
-        app.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
     }
 
     /// <summary>

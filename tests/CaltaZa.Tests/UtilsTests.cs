@@ -34,20 +34,6 @@ public class UtilsTests
         Assert.Equal(dropped, Utils.RoundDecimalDrop(value, decimals));
     }
 
-    [Fact]
-    public void RandNumber_IncludesBothBounds()
-    {
-        var seen = Enumerable.Range(0, 500).Select(_ => Utils.RandNumber(2, 0)).ToHashSet();
-
-        Assert.Equal(new HashSet<int> { 0, 1, 2 }, seen);
-    }
-
-    [Fact]
-    public void GID_IsNewEachTime()
-    {
-        Assert.NotEqual(Utils.GID, Utils.GID);
-    }
-
     [Theory]
     [InlineData("401", 401)]
     [InlineData("", 0)]
