@@ -1,3 +1,4 @@
+using CaltaZa.DataProcess;
 using CaltaZa.DTO;
 using CaltaZa.Languages;
 using Microsoft.AspNetCore.Components;
@@ -24,7 +25,8 @@ public partial class EditCoordinatorDialog : ComponentBase
     {
         if (DefaultModel != null)
         {
-            model = DefaultModel;
+            // A copy is edited, so closing without saving leaves the caller's row as it was.
+            model = JsonHelper.Deserialize<CoordinatorInfo>(JsonHelper.Serialize(DefaultModel));
         }
         model.CoordinatorType = CoorType;
     }
