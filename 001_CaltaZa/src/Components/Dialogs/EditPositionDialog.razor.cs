@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -154,11 +155,11 @@ namespace CaltaZa.Components.Dialogs
                         continue;
                     }
 
-                    // TryParse uses the current culture, so a culture whose decimal separator is a
-                    // comma would split one number across two fields. Negative values are accepted
+                    // TryParse uses the invariant culture, so the dot is always the decimal
+                    // separator whatever the browser culture. Negative values are accepted
                     // here, although the editor sets Min to 0.
-                    if (decimal.TryParse(segments[0].Trim(), out var parsedPrice) &&
-                        decimal.TryParse(segments[1].Trim(), out var parsedSize))
+                    if (decimal.TryParse(segments[0].Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out var parsedPrice) &&
+                        decimal.TryParse(segments[1].Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out var parsedSize))
                     {
                         newItems.Add(new PositionItem
                         {
