@@ -528,7 +528,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
         {
             header.AddContent(0, $"{item.KLineType}min");
             header.AddMarkupContent(1, " &nbsp; ");
-            header.AddContent(2, item.IndicatorName + "(" + string.Join(",", item.InputParams.Select(d => d.ToString("G29"))) + ")");
+            header.AddContent(2, item.IndicatorName + "(" + string.Join(",", item.InputParams?.Select(d => d.ToString("G29")) ?? Enumerable.Empty<string>()) + ")");
             header.AddMarkupContent(3, " &nbsp; No.");
             header.AddContent(4, index);
             header.AddMarkupContent(5, " &nbsp; ");
