@@ -51,7 +51,7 @@ namespace CaltaZa.Components.Pages
             // Traditional Chinese, so "zh-TW" and every other culture fall back to Simplified
             // Chinese.
             var cultureCurrent = System.Globalization.CultureInfo.CurrentUICulture.Name.ToLower();
-            if (cultureCurrent.StartsWith("en-"))
+            if (cultureCurrent == "en" || cultureCurrent.StartsWith("en-"))
             {
                 // These paths are relative to the app base and point at static assets served by
                 // the CaltaZa library.
