@@ -265,10 +265,9 @@ namespace CaltaZa.Components.Pages.contract
 
                 foreach (var item in Elements)
                 {
-                    // Numbers are formatted with the current culture. In a culture with a decimal
-                    // comma the value separator matches the field separator, so the line cannot be
-                    // split back into two fields reliably.
-                    sb.AppendLine($"{item.HoldPrice},{item.HoldCoinsAmt - item.CloseCoinsAmt}");
+                    // Numbers are formatted with the invariant culture, so the decimal separator
+                    // never matches the field separator and the line splits back into two fields.
+                    sb.AppendLine(FormattableString.Invariant($"{item.HoldPrice},{item.HoldCoinsAmt - item.CloseCoinsAmt}"));
                 }
 
                 // The text is base64-encoded into a data URL, so the file is built entirely in the
