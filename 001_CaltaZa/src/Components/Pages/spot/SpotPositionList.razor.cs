@@ -212,9 +212,9 @@ namespace CaltaZa.Components.Pages.spot
                 {
                     // One "price,size" line per entry, where size is the still-open amount: with
                     // HoldCoinsAmt 5 and CloseCoinsAmt 2 the line holds 3. Values are written with
-                    // the current culture's number format, so a culture using a decimal comma
-                    // would put an extra comma in each line.
-                    sb.AppendLine($"{entry.HoldPrice},{entry.HoldCoinsAmt - entry.CloseCoinsAmt}");
+                    // the invariant number format, so the decimal separator is always a point
+                    // whatever the current culture.
+                    sb.AppendLine(FormattableString.Invariant($"{entry.HoldPrice},{entry.HoldCoinsAmt - entry.CloseCoinsAmt}"));
                 }
 
                 // 转换为 Base64（Data URI）
