@@ -6,6 +6,7 @@ using CaltaZa.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Globalization;
 
 namespace CaltaZa.Components.Pages.spot;
 
@@ -529,9 +530,9 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
             if (currentPrice != 0)
             {
                 // The "#" digits drop trailing zeros, so only significant decimals are counted.
-                // For example, 0.012300 becomes "0.0123", giving 4. Under a culture whose decimal
-                // separator is not "." the search below finds nothing, and the result is 0.
-                string currentPriceStr = currentPrice.ToString("0.############################");
+                // For example, 0.012300 becomes "0.0123", giving 4. The invariant culture keeps
+                // "." as the decimal separator whatever the user's culture is.
+                string currentPriceStr = currentPrice.ToString("0.############################", CultureInfo.InvariantCulture);
                 int index = currentPriceStr.IndexOf(".");
                 if (index != -1) {
                     // For "0.0123", the length is 6 and the dot sits at index 1, so 6 - 1 - 1 = 4
@@ -545,7 +546,7 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
             int checkPointPricePrecision = 0;
             if (checkPointPrice != 0)
             {
-                string checkPointPriceStr = checkPointPrice.ToString("0.############################");
+                string checkPointPriceStr = checkPointPrice.ToString("0.############################", CultureInfo.InvariantCulture);
                 int index = checkPointPriceStr.IndexOf(".");
                 if (index != -1) {
                     checkPointPricePrecision = checkPointPriceStr.Length - index - 1;
