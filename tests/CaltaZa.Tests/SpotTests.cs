@@ -147,12 +147,16 @@ public class SpotTests
 
         app.Click("Fill");
         app.WaitForAssertion(() => app.FindAll(".mud-dialog tr").First(r => r.TextContent.Contains("Spot steady")).QuerySelector("button")!.Click());
-        app.Pick("Exchange", "BA Exchange");
-        app.Pick("Account", "BA main");
-        app.Pick("Quote currency", "USDT");
-        app.WaitForAssertion(() => app.FindAll(".mud-main-content .mud-menu").First(m => m.TextContent.Contains("Instrument")).QuerySelector("div[style*=pointer]")!.Click());
-        foreach (var coin in new[] { "ETH", "SOL" })
-            app.WaitForAssertion(() => app.FindAll(".custom-virtual-item").First(e => e.TextContent.Trim() == coin).Click());
+        // An instrument picked on another exchange does not stay picked after the exchange changes.
+        foreach (var (exchange, account, coins) in new[] { ("OK Exchange", "OK main", new[] { "BTC" }), ("BA Exchange", "BA main", ["ETH", "SOL"]) })
+        {
+            app.Pick("Exchange", exchange);
+            app.Pick("Account", account);
+            app.Pick("Quote currency", "USDT");
+            app.WaitForAssertion(() => app.FindAll(".mud-main-content .mud-menu").First(m => m.TextContent.Contains("Instrument")).QuerySelector("div[style*=pointer]")!.Click());
+            foreach (var coin in coins)
+                app.WaitForAssertion(() => app.FindAll(".custom-virtual-item").First(e => e.TextContent.Trim() == coin).Click());
+        }
         app.Pick("Account type", "Spot");
         app.Click("Save");
 

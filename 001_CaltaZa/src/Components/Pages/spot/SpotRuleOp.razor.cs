@@ -459,7 +459,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         model.EqualCoinName = "";
         model.CoinsName = "";
         model.LeverageType = "";
-        model.CoinsName = "";
+        SelectedCoins = [];
 
         // With no exchange chosen, all dependent lists are emptied instead of queried.
         if (!string.IsNullOrEmpty(apicode))
