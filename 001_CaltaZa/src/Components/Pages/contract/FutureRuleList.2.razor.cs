@@ -5,6 +5,7 @@ using CaltaZa.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Globalization;
 
 namespace CaltaZa.Components.Pages.contract;
 
@@ -476,7 +477,7 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
             {
                 // The format keeps up to 28 decimal places and drops trailing zeros, so 1.2500
                 // formats as "1.25" and counts 2 places. A whole number has no dot and counts 0.
-                string s = fr.CurrentPrice.ToString("0.############################");
+                string s = fr.CurrentPrice.ToString("0.############################", CultureInfo.InvariantCulture);
                 int dotIndex = s.IndexOf('.');
                 if (dotIndex != -1)
                 {
@@ -490,7 +491,7 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
 
             if (fr.CheckPointPrice != 0)
             {
-                string s = fr.CheckPointPrice.ToString("0.############################");
+                string s = fr.CheckPointPrice.ToString("0.############################", CultureInfo.InvariantCulture);
                 int dotIndex = s.IndexOf('.');
                 if (dotIndex != -1)
                 {
