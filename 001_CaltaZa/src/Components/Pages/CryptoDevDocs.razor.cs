@@ -39,7 +39,7 @@ public class CryptoDevDocs : ProtectedPageBase
         var docPath = "../_content/CaltaZa/docs/devdocs_en_us.md";
         // Any English culture gets the US file; "zh-hant" must match exactly, so a name like
         // "zh-hant-tw" falls through to the simplified file, as does every other language.
-        if (lang.StartsWith("en-"))
+        if (lang == "en" || lang.StartsWith("en-"))
         {
             docPath = "../_content/CaltaZa/docs/devdocs_en_us.md";
         }
