@@ -81,7 +81,7 @@ public sealed class Downloads : BrowserStorage
 /// </summary>
 public sealed class PageScripts(string? webRoot = null) : BrowserStorage
 {
-    public static readonly string WebRoot = Path.Combine(FindRoot(AppContext.BaseDirectory), "001_CaltaZa", "src", "wwwroot");
+    public static readonly string WebRoot = Path.Combine(FindRoot(AppContext.BaseDirectory), "CaltaZa", "wwwroot");
 
     private static string FindRoot(string dir) => System.IO.File.Exists(Path.Combine(dir, "IxdeTo.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir)!);
 
