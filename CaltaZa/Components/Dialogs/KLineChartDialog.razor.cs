@@ -84,7 +84,7 @@ public class KLineChartDialog : ComponentBase, IDisposable
                 title.AddAttribute(9, "class", "d-flex align-center");
                 title.AddAttribute(10, "style", "gap: 2px;");
                 title.OpenComponent<MudIcon>(11);
-                title.AddComponentParameter(12, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><g><g><path d=\"M23,8c0,1.1-0.9,2-2,2c-0.18,0-0.35-0.02-0.51-0.07l-3.56,3.55C16.98,13.64,17,13.82,17,14c0,1.1-0.9,2-2,2s-2-0.9-2-2 c0-0.18,0.02-0.36,0.07-0.52l-2.55-2.55C10.36,10.98,10.18,11,10,11s-0.36-0.02-0.52-0.07l-4.55,4.56C4.98,15.65,5,15.82,5,16 c0,1.1-0.9,2-2,2s-2-0.9-2-2s0.9-2,2-2c0.18,0,0.35,0.02,0.51,0.07l4.56-4.55C8.02,9.36,8,9.18,8,9c0-1.1,0.9-2,2-2s2,0.9,2,2 c0,0.18-0.02,0.36-0.07,0.52l2.55,2.55C14.64,12.02,14.82,12,15,12s0.36,0.02,0.52,0.07l3.55-3.56C19.02,8.35,19,8.18,19,8 c0-1.1,0.9-2,2-2S23,6.9,23,8z\"/></g></g></g>");
+                title.AddComponentParameter(12, "Icon", Icons.Material.Filled.Timeline);
                 title.AddComponentParameter(13, "Class", "mr-2");
                 title.AddComponentParameter(14, "Size", Size.Small);
                 title.CloseComponent();
@@ -102,7 +102,7 @@ public class KLineChartDialog : ComponentBase, IDisposable
             paper.CloseComponent();
             paper.AddMarkupContent(21, "\r\n        ");
             paper.OpenComponent<MudIconButton>(22);
-            paper.AddComponentParameter(23, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12z\"/>");
+            paper.AddComponentParameter(23, "Icon", Icons.Material.Filled.Close);
             paper.AddComponentParameter(24, "Variant", Variant.Text);
             paper.AddComponentParameter(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CloseDialog));
             paper.CloseComponent();
