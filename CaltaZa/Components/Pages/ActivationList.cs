@@ -247,7 +247,7 @@ namespace CaltaZa.Components.Pages
             toolbar.CloseComponent();
             toolbar.OpenComponent<MudButton>(1);
             toolbar.AddComponentParameter(2, "Variant", Variant.Filled);
-            toolbar.AddComponentParameter(3, "StartIcon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M11,7L9.6,8.4l2.6,2.6H2v2h10.2l-2.6,2.6L11,17l5-5L11,7z M20,19h-8v2h8c1.1,0,2-0.9,2-2V5c0-1.1-0.9-2-2-2h-8v2h8V19z\"/></g>");
+            toolbar.AddComponentParameter(3, "StartIcon", Icons.Material.Filled.Login);
             toolbar.AddComponentParameter(4, "Color", Color.Primary);
             toolbar.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CreateModuleDialog));
             toolbar.AddComponentParameter(6, "ChildContent", (RenderFragment)(button => button.AddContent(7, (string)L["New_Authorization_Module"])));

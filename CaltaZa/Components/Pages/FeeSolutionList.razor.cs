@@ -193,8 +193,7 @@ public class FeeSolutionList : ProtectedPageBase
         toolBar.CloseComponent();
         toolBar.OpenComponent<MudButton>(1);
         toolBar.AddComponentParameter(2, "Variant", Variant.Filled);
-        // Inline SVG path markup for the button icon, passed in place of a named icon constant.
-        toolBar.AddComponentParameter(3, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+        toolBar.AddComponentParameter(3, "StartIcon", Icons.Material.Outlined.Add);
         toolBar.AddComponentParameter(4, "Color", Color.Primary);
         toolBar.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CreateFeeSolutionDialog(null)));
         toolBar.AddComponentParameter(6, "ChildContent", TextContent(L["Create_Profile"]));
@@ -240,14 +239,14 @@ public class FeeSolutionList : ProtectedPageBase
         {
             actions.OpenComponent<MudIconButton>(0);
             actions.AddComponentParameter(1, "Variant", Variant.Filled);
-            actions.AddComponentParameter(2, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14.06 9.02l.92.92L5.92 19H5v-.92l9.06-9.06M17.66 3c-.25 0-.51.1-.7.29l-1.83 1.83 3.75 3.75 1.83-1.83c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.2-.2-.45-.29-.71-.29zm-3.6 3.19L3 17.25V21h3.75L17.81 9.94l-3.75-3.75z\"/>");
+            actions.AddComponentParameter(2, "Icon", Icons.Material.Outlined.Edit);
             actions.AddComponentParameter(3, "Color", Color.Primary);
             actions.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CreateFeeSolutionDialog(item)));
             actions.CloseComponent();
             actions.AddMarkupContent(5, "&nbsp;");
             actions.OpenComponent<MudIconButton>(6);
             actions.AddComponentParameter(7, "Variant", Variant.Filled);
-            actions.AddComponentParameter(8, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 9v10H8V9h8m-1.5-6h-5l-1 1H5v2h14V4h-3.5l-1-1zM18 7H6v12c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7z\"/>");
+            actions.AddComponentParameter(8, "Icon", Icons.Material.Outlined.Delete);
             actions.AddComponentParameter(9, "Color", Color.Secondary);
             actions.AddComponentParameter(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteFeeSolutionItem(item.GID)));
             actions.CloseComponent();

@@ -216,7 +216,7 @@ namespace CaltaZa.Components.Pages
                     cell.AddContent(18, context.Item.ServerName);
                     cell.OpenComponent<MudIconButton>(20);
                     cell.AddComponentParameter(21, "Size", Size.Small);
-                    cell.AddComponentParameter(22, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14.06 9.02l.92.92L5.92 19H5v-.92l9.06-9.06M17.66 3c-.25 0-.51.1-.7.29l-1.83 1.83 3.75 3.75 1.83-1.83c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.2-.2-.45-.29-.71-.29zm-3.6 3.19L3 17.25V21h3.75L17.81 9.94l-3.75-3.75z\"/>");
+                    cell.AddComponentParameter(22, "Icon", Icons.Material.Outlined.Edit);
                     cell.AddComponentParameter(23, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEditCellDialog(context.Item)));
                     cell.CloseComponent();
                 }));
@@ -238,14 +238,14 @@ namespace CaltaZa.Components.Pages
                 {
                     cell.OpenComponent<MudButton>(36);
                     cell.AddComponentParameter(37, "Size", Size.Small);
-                    cell.AddComponentParameter(38, "StartIcon", "<g><rect fill=\"none\" height=\"24\" width=\"24\" x=\"0\"/></g><g><g><polygon points=\"7.41,13.41 6,12 2,16 6,20 7.41,18.59 5.83,17 21,17 21,15 5.83,15\"/><polygon points=\"16.59,10.59 18,12 22,8 18,4 16.59,5.41 18.17,7 3,7 3,9 18.17,9\"/></g></g>");
+                    cell.AddComponentParameter(38, "StartIcon", Icons.Material.Outlined.SyncAlt);
                     cell.AddComponentParameter(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SwitchToServer(context.Item)));
                     cell.AddAttribute(40, "ChildContent", (RenderFragment)(content => content.AddContent(41, (string)L["Switch"])));
                     cell.CloseComponent();
                     cell.AddMarkupContent(42, "&nbsp;&nbsp;");
                     cell.OpenComponent<MudButton>(43);
                     cell.AddComponentParameter(44, "Size", Size.Small);
-                    cell.AddComponentParameter(45, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 9v10H8V9h8m-1.5-6h-5l-1 1H5v2h14V4h-3.5l-1-1zM18 7H6v12c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7z\"/>");
+                    cell.AddComponentParameter(45, "StartIcon", Icons.Material.Outlined.Delete);
                     cell.AddComponentParameter(46, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteServer(context.Item)));
                     cell.AddAttribute(47, "ChildContent", (RenderFragment)(content => content.AddContent(48, (string)L["Delete"])));
                     cell.CloseComponent();
