@@ -148,7 +148,7 @@ public class EditResistanceItemDialog : ComponentBase
                     (2, L["Both_Conditions"].Value),
                     (3, L["Either_Condition"].Value),
                     (4, L["Either_Met_and_In_Profit"].Value))),
-                IndicatorItem())),
+                IndicatorPicker())),
             Item(12, SelectInt(L["TP_Method"].Value, model.ResistanceType, v => model.ResistanceType = v,
                 (0, L["Total_TP"].Value),
                 (1, L["Single_TP"].Value))),
@@ -179,7 +179,7 @@ public class EditResistanceItemDialog : ComponentBase
         builder.CloseComponent();
     }
 
-    private RenderFragment IndicatorItem() => builder =>
+    private RenderFragment IndicatorPicker() => builder =>
     {
         // The picker is left out completely for exit method 0, which also drops its required-field
         // validation.

@@ -41,7 +41,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
     IEnumerable<IndicatorItem> IndicatorItemList = new List<IndicatorItem>();
     string SymbolPairCode = "";
     string TestResultMsg = "";//执行结果
-    string IsMatchIndicator = "";//是否满足指标配置
+    string IndicatorMatchText = "";//是否满足指标配置
     string IndicatorExecuteTime = "";//指标执行时间
     bool LoadConfigSuccess = false;//是否本次加载配置成功
     int RefreshInterval;//默认刷新间隔，0为不刷新
@@ -58,7 +58,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
         base.OnInitialized();
         // 多语言文本在 OnInitialized 中赋值
         TestResultMsg = L["Not_Started"];
-        IsMatchIndicator = L["Not_Started"];
+        IndicatorMatchText = L["Not_Started"];
         ExecuteBtnText = L["Start_test"];
         await LoadConfig();
     }
@@ -91,7 +91,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
                 {
                     _cts.Cancel();
                     TestResultMsg = L["Not_Started"];
-                    IsMatchIndicator = L["Not_Started"];
+                    IndicatorMatchText = L["Not_Started"];
                     ExecuteBtnText = L["Start_test"];
                     return;
                 }
@@ -109,7 +109,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
                 {
                     _cts.Cancel();
                     TestResultMsg = L["Not_Started"];
-                    IsMatchIndicator = L["Not_Started"];
+                    IndicatorMatchText = L["Not_Started"];
                     ExecuteBtnText = L["Start_test"];
                     return;
                 }
@@ -187,11 +187,11 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
                 // met, and any other value, including null, shows as not met.
                 if (result.Result == "true")
                 {
-                    IsMatchIndicator = L["Meet"];
+                    IndicatorMatchText = L["Meet"];
                 }
                 else
                 {
-                    IsMatchIndicator = L["Not_met"];
+                    IndicatorMatchText = L["Not_met"];
                 }
                 IndicatorExecuteTime = result.Time.ToString();
                 // Replaced all at once. HasAllResults compares this length with the configured
@@ -501,7 +501,7 @@ public class TestIndicatorDialog : ProtectedPageBase, IDisposable
 
         // 指标分析结果
         builder.AddContent(48, SectionFragment(L["Indicator_analysis_result_output"]));
-        builder.AddContent(49, LabelRow(L["Indicator_met"], "flex-grow-1 text-right", "border-bottom", TextFragment(IsMatchIndicator)));
+        builder.AddContent(49, LabelRow(L["Indicator_met"], "flex-grow-1 text-right", "border-bottom", TextFragment(IndicatorMatchText)));
         builder.AddContent(50, LabelRow(L["Result_retrieval_time"], "flex-grow-1 text-right", "border-bottom", TextFragment(IndicatorExecuteTime)));
 
         // 单项指标结果

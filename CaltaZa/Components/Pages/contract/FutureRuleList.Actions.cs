@@ -231,8 +231,8 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
         var result1 = await dialog1.Result;
         if (result1 == null || result1.Canceled || result1.Data == null) return;
 
-        var tpl = (CoordinatorInfo)result1.Data;
-        if (tpl == null || string.IsNullOrEmpty(tpl.GID))
+        var coordinator = (CoordinatorInfo)result1.Data;
+        if (coordinator == null || string.IsNullOrEmpty(coordinator.GID))
         {
             Snackbar.Add(L["Coordinator_not_found"], Severity.Warning);
             return;
@@ -270,7 +270,7 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
 
             var resp = await ApiService.PostAsync<List<string>, ApiResponse<string>>(
                 "/api/FutureAssignCoordinator",
-                "CoorType=future&GID=" + tpl.GID, list);
+                "CoorType=future&GID=" + coordinator.GID, list);
             if (resp.Success)
             {
                 Snackbar.Add(resp.Message ?? L["Action_Successful"],
@@ -328,7 +328,7 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
         }
 
         // This dialog has two confirm buttons, one that includes quantity and one that excludes
-        // it. Its Data becomes keepFutureAmount below.
+        // it. Its Data becomes noneKeepAmt below.
         var parameters = new DialogParameters
         {
             { "ContentText", L["Confirm_Switching_Note_Opening_direction_will_not_be_applied"].ToString() },
@@ -355,9 +355,9 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
 
         {
             // The confirm dialog returns an int that tells the server whether to carry the
-            // quantity over to the new template. It is passed through as keepFutureAmount
+            // quantity over to the new template. It is passed through as noneKeepAmt
             // unchanged.
-            int keepFutureAmount = (int)result.Data;
+            int noneKeepAmt = (int)result.Data;
 
             var list = GetSelectedItemsGID();
 
@@ -367,7 +367,7 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
                 return;
             }
 
-            SwitchTplRequest reqData = new SwitchTplRequest(list.ToArray(), tpl.GID, keepFutureAmount);
+            SwitchTplRequest reqData = new SwitchTplRequest(list.ToArray(), tpl.GID, noneKeepAmt);
 
             var resp = await ApiService.PostAsync<SwitchTplRequest, ApiResponse<string>>(
                 "/api/SwitchFutureTpl", "", reqData);

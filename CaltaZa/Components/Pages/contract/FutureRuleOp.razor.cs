@@ -90,7 +90,7 @@ namespace CaltaZa.Components.Pages.contract
             {
                 IsCreate = false;
                 ActionName = L["Edit"];
-                await GetTemplateItem(GID);
+                await GetRuleItem(GID);
                 // An existing rule that already has scale-in rows opens in per-row mode, so those
                 // rows are shown and validated instead of the single rate/percent pair.
                 if (model != null && model.ReinforceConfig != null && model.ReinforceConfig.Count > 0)
@@ -115,7 +115,7 @@ namespace CaltaZa.Components.Pages.contract
         /// Loads one rule by GID into model. A failed call, or a successful call with no data,
         /// shows an error and sends the user back to the rule list for the same ProductType.
         /// </summary>
-        private async Task GetTemplateItem(string GID)
+        private async Task GetRuleItem(string GID)
         {
             var Para = $"GID={GID}";
             var result = await ApiService.GetAsync<FutureRule>("/api/FutureRuleItem", Para);
@@ -335,11 +335,11 @@ namespace CaltaZa.Components.Pages.contract
             var result = await dialogRes.Result;
             if (result != null && !result.Canceled && result.Data != null)
             {
-                var riData = (FutureTemplate)result.Data;
+                var template = (FutureTemplate)result.Data;
                 // The template's values are copied into the current model. The scale-in mode is
                 // then recomputed from the resulting ReinforceConfig, so a template without rows
                 // switches back to the single rate/percent mode.
-                RuleUtils.CopyFutureRuleFromTemplate(model, riData);
+                RuleUtils.CopyFutureRuleFromTemplate(model, template);
                 if (model != null && model.ReinforceConfig != null && model.ReinforceConfig.Count > 0)
                 {
                     IsSuperReInforce = 1;

@@ -145,14 +145,14 @@ namespace CaltaZa.Components.Pages.contract
                 { "TemplateItem", JsonHelper.Serialize(deTemplate) },
                 { "IndicatorGIDList", IndicatorGIDList },
             };
-            DialogOptions maxWidth = new DialogOptions() { NoHeader = false, BackdropClick= false, CloseOnEscapeKey = false, MaxWidth = MaxWidth.Large, FullWidth = true };
-            var dialog = await DialogService.ShowAsync<ExportParaConfigDialog>("", dlgParam, maxWidth);
+            DialogOptions options = new DialogOptions() { NoHeader = false, BackdropClick= false, CloseOnEscapeKey = false, MaxWidth = MaxWidth.Large, FullWidth = true };
+            var dialog = await DialogService.ShowAsync<ExportParaConfigDialog>("", dlgParam, options);
             var ret = await dialog.Result;
             // The dialog returns the export location as a string, shown in the success message.
             if (ret != null && !ret.Canceled && ret.Data != null)
             {
-                string message = (string)ret.Data;
-                Snackbar.Add(L["Data_has_been_successfully_exported_to", message], Severity.Success);
+                string fileName = (string)ret.Data;
+                Snackbar.Add(L["Data_has_been_successfully_exported_to", fileName], Severity.Success);
             }
         }
 
@@ -200,8 +200,8 @@ namespace CaltaZa.Components.Pages.contract
                         { "TemplateFileName", TemplateFileName },
                         { "EncryptedTemplateString", content }
                     };
-                    DialogOptions maxWidth = new DialogOptions() { NoHeader = false, BackdropClick = false, CloseOnEscapeKey = false, MaxWidth = MaxWidth.Large, FullWidth = true };
-                    var dialog = await DialogService.ShowAsync<ImportParaConfigDialog>("", dlgParam, maxWidth);
+                    DialogOptions options = new DialogOptions() { NoHeader = false, BackdropClick = false, CloseOnEscapeKey = false, MaxWidth = MaxWidth.Large, FullWidth = true };
+                    var dialog = await DialogService.ShowAsync<ImportParaConfigDialog>("", dlgParam, options);
                     var ret = await dialog.Result;
                     // A cancelled dialog or one closed without data ends the import silently.
                     if (ret != null && !ret.Canceled && ret.Data != null)

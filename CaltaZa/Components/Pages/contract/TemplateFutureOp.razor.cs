@@ -207,12 +207,12 @@ namespace CaltaZa.Components.Pages.contract
         }
         private async Task EditReinforceItemDialog(int rowIndex, ReinforceItemInfo? ri = null)
         {
-            // This local name hides the page's ActionName, so the dialog title does not change the
-            // page title.
-            string ActionName = L["Create"];
+            // The dialog title is kept in its own local, apart from the page's ActionName, so it
+            // does not change the page title.
+            string dialogTitle = L["Create"];
             if (rowIndex > -1)
             {
-                ActionName = L["Edit"];
+                dialogTitle = L["Edit"];
             }
             if (ri == null)
             {
@@ -221,7 +221,7 @@ namespace CaltaZa.Components.Pages.contract
             }
             var parameters = new DialogParameters
             {
-                { "ActionName", ActionName },
+                { "ActionName", dialogTitle },
                 { "DefaultModel", ri },
                 { "IndicatorList", this.IndicatorList },
                 { "RowIndex", rowIndex },
@@ -279,10 +279,10 @@ namespace CaltaZa.Components.Pages.contract
         }
         private async Task EditResistanceItemDialog(int rowIndex, ResistanceItemInfo? ri = null)
         {
-            string ActionName = L["Create"];
+            string dialogTitle = L["Create"];
             if (rowIndex > -1)
             {
-                ActionName = L["Edit"];
+                dialogTitle = L["Edit"];
             }
             if (ri == null)
             {
@@ -290,7 +290,7 @@ namespace CaltaZa.Components.Pages.contract
             }
             var parameters = new DialogParameters
             {
-                { "ActionName", ActionName },
+                { "ActionName", dialogTitle },
                 { "DefaultModel", ri },
                 { "IndicatorList", this.IndicatorList },
                 { "RowIndex", rowIndex },
@@ -323,11 +323,11 @@ namespace CaltaZa.Components.Pages.contract
         }
         private async Task SelectTemplate()
         {
-            string ActionName = L["Select_Contract_Template"];
+            string dialogTitle = L["Select_Contract_Template"];
 
             var parameters = new DialogParameters
             {
-                { "ActionName", ActionName },
+                { "ActionName", dialogTitle },
             };
 
             // Start the dialog and display it on screen. The dialog will be async

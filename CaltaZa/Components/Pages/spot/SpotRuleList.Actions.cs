@@ -307,10 +307,10 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
         // in the second dialog.
         if (result is not null && !result.Canceled && result.Data is not null)
         {
-            CoordinatorInfo tpl = (CoordinatorInfo) result.Data;
+            CoordinatorInfo coordinator = (CoordinatorInfo) result.Data;
             // A null or empty GID is rejected here, so the query below never carries an empty
             // "GID=".
-            if (tpl == null || tpl.GID == null || tpl.GID=="")
+            if (coordinator == null || coordinator.GID == null || coordinator.GID=="")
             {
                 Snackbar.Add(L["Coordinator_not_found"], Severity.Warning);
                 return;
@@ -337,8 +337,8 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
                     return;
                 }
                 
-                // tpl.GID is appended to the query without escaping.
-                var apiResponse = await ApiService.PostAsync<List<string>, ApiResponse<string>>("/api/SpotAssignCoordinator", "CoorType=spot&GID="+tpl.GID, SelectedGIDs);
+                // coordinator.GID is appended to the query without escaping.
+                var apiResponse = await ApiService.PostAsync<List<string>, ApiResponse<string>>("/api/SpotAssignCoordinator", "CoorType=spot&GID="+coordinator.GID, SelectedGIDs);
                 if (apiResponse.Success)
                 {
                     Snackbar.Add( apiResponse.Message ?? L["Action_Successful"], Severity.Info);
@@ -518,9 +518,9 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
     /// Opens the price chart for one rule. The chart precision is the larger count of decimal
     /// places in the current price and the checkpoint price.
     /// </summary>
-    private async Task OpenKlineChart(SpotRule fr) {
-        decimal currentPrice = fr.CurrentPrice;
-        decimal checkPointPrice = fr.CheckPointPrice;
+    private async Task OpenKlineChart(SpotRule rule) {
+        decimal currentPrice = rule.CurrentPrice;
+        decimal checkPointPrice = rule.CheckPointPrice;
         // Falls back to 16 decimals only when both prices are zero, because there is then nothing
         // to measure.
         int pricePrecision = 16;
@@ -568,16 +568,16 @@ public partial class SpotRuleList: ProtectedPageBase, IDisposable
         }
 
         // contractId is built here but not passed to the dialog below.
-        var contractId = $"{fr.ApiCode}_{fr.CoinsName}_{fr.EqualCoinName}";
+        var contractId = $"{rule.ApiCode}_{rule.CoinsName}_{rule.EqualCoinName}";
 
         var dialogParameters = new DialogParameters
         {
-            { "ApiCode", fr.ApiCode },
-            { "CoinName", fr.CoinsName },
-            { "EqualCoinName", fr.EqualCoinName },
-            { "SettleCoinName", fr.EqualCoinName },
+            { "ApiCode", rule.ApiCode },
+            { "CoinName", rule.CoinsName },
+            { "EqualCoinName", rule.EqualCoinName },
+            { "SettleCoinName", rule.EqualCoinName },
             { "MarketType", 1 },
-            { "ApiName", fr.ApiName },
+            { "ApiName", rule.ApiName },
             { "ChartContainerId", "talletor-kline-chart" },
             { "PricePrecision", pricePrecision }
         };

@@ -68,7 +68,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         if(!string.IsNullOrEmpty(GID)){
             IsCreate = false;
             ActionName = L["Edit"];
-            await GetTemplateItem(GID);
+            await GetRuleItem(GID);
             // A saved rule that already has tiered additional entries opens in tiered mode;
             // otherwise the fixed multiplier and price change fields apply.
             if(model != null && model.ReinforceConfig != null && model.ReinforceConfig.Count > 0){
@@ -80,7 +80,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         }
     }
 
-    private async Task GetTemplateItem(string GID){
+    private async Task GetRuleItem(string GID){
         var result = await ApiService.GetAsync<SpotRule>("/api/SpotRuleItem", $"GID={GID}");
         if (result.Success)
         {
@@ -182,15 +182,15 @@ public partial class SpotRuleOp : ProtectedPageBase
     /// that position.
     /// </summary>
     private async Task EditReinforceItemDialog(int rowIndex,ReinforceItemInfo? ri = null){
-        string ActionName = L["Create"];
+        string dialogTitle = L["Create"];
         if(rowIndex > -1){
-            ActionName = L["Edit"];
+            dialogTitle = L["Edit"];
         }
         if(ri == null){
             ri = new ReinforceItemInfo();
         }
         var parameters = new DialogParameters();
-        parameters.Add("ActionName",ActionName);
+        parameters.Add("ActionName",dialogTitle);
         parameters.Add("DefaultModel",ri);
         parameters.Add("IndicatorList",IndicatorList);
         parameters.Add("RowIndex",rowIndex);
@@ -241,15 +241,15 @@ public partial class SpotRuleOp : ProtectedPageBase
     /// that position.
     /// </summary>
     private async Task EditResistanceItemDialog(int rowIndex,ResistanceItemInfo? ri = null){
-        string ActionName = L["Create"];
+        string dialogTitle = L["Create"];
         if(rowIndex > -1){
-            ActionName = L["Edit"];
+            dialogTitle = L["Edit"];
         }
         if(ri == null){
             ri = new ResistanceItemInfo();
         }
         var parameters = new DialogParameters();
-        parameters.Add("ActionName",ActionName);
+        parameters.Add("ActionName",dialogTitle);
         parameters.Add("DefaultModel",ri);
         parameters.Add("IndicatorList",IndicatorList);
         parameters.Add("RowIndex",rowIndex);
@@ -276,10 +276,10 @@ public partial class SpotRuleOp : ProtectedPageBase
     }
     
     private async Task SelectTemplate(){
-        string ActionName = L["Select_Spot_Template"];
+        string dialogTitle = L["Select_Spot_Template"];
         
         var parameters = new DialogParameters();
-        parameters.Add("ActionName",ActionName);
+        parameters.Add("ActionName",dialogTitle);
       
         var options = new DialogOptions { NoHeader = true,BackdropClick = false, CloseOnEscapeKey = false,MaxWidth = MaxWidth.Small, FullWidth = true };
         
