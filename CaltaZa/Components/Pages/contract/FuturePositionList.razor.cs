@@ -188,11 +188,11 @@ namespace CaltaZa.Components.Pages.contract
             if (result != null && !result.Canceled && result.Data != null)
             {
                 // 转回 PostionItem 类型的数组
-                PositionItem[] pilist = ((List<PositionItem>)result.Data).ToArray();
+                PositionItem[] positionItems = ((List<PositionItem>)result.Data).ToArray();
 
                 // An empty list is refused on the client, so a save can never replace a rule's
                 // entries with nothing.
-                if (pilist.Length == 0)
+                if (positionItems.Length == 0)
                 {
                     Snackbar.Add(L["Entry_data_cannot_be_empty"], Severity.Warning);
                     return;
@@ -205,7 +205,7 @@ namespace CaltaZa.Components.Pages.contract
                     ["Color"] = Color.Primary
                 };
 
-                var options2 = new DialogOptions
+                var confirmOptions = new DialogOptions
                 {
                     MaxWidth = MaxWidth.Large,
                     FullWidth = true,
@@ -213,15 +213,15 @@ namespace CaltaZa.Components.Pages.contract
                     CloseOnEscapeKey = true
                 };
 
-                var dialog2 = await DialogService.ShowAsync<CaltaZa.Components.Dialogs.ConfirmDialog>(
+                var confirmDialog = await DialogService.ShowAsync<CaltaZa.Components.Dialogs.ConfirmDialog>(
                     L["Confirm"].ToString(),
                     param,
-                    options2
+                    confirmOptions
                 );
 
-                var result2 = await dialog2.Result;
+                var confirmResult = await confirmDialog.Result;
 
-                if (result2 != null && !result2.Canceled)
+                if (confirmResult != null && !confirmResult.Canceled)
                 {
                     // The whole edited set is posted for the rule identified in the query string.
                     // After a successful save the list is reloaded, so the table shows what the
@@ -229,7 +229,7 @@ namespace CaltaZa.Components.Pages.contract
                     var saveResult = await ApiService.PostAsync<PositionItem[], ApiResponse<string>>(
                         "/api/FuturePositionSave",
                         $"RuleGID={RuleGID}",
-                        pilist
+                        positionItems
                     );
 
                     if (saveResult.Success)

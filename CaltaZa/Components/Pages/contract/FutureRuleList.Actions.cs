@@ -212,13 +212,13 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
 
         string actionName = L["Assign_Coordinator"];
 
-        var dialogParameters1 = new DialogParameters
+        var selectParameters = new DialogParameters
         {
             { "ActionName", actionName },
             { "CoorType", "future" }
         };
 
-        var dialogOptions1 = new DialogOptions
+        var selectOptions = new DialogOptions
         {
             NoHeader = true,
             BackdropClick = false,
@@ -227,11 +227,11 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
             FullWidth = true
         };
 
-        var dialog1 = await DialogService.ShowAsync<SelectCoordinatorDialog>("", dialogParameters1, dialogOptions1);
-        var result1 = await dialog1.Result;
-        if (result1 == null || result1.Canceled || result1.Data == null) return;
+        var selectDialog = await DialogService.ShowAsync<SelectCoordinatorDialog>("", selectParameters, selectOptions);
+        var selectResult = await selectDialog.Result;
+        if (selectResult == null || selectResult.Canceled || selectResult.Data == null) return;
 
-        var coordinator = (CoordinatorInfo)result1.Data;
+        var coordinator = (CoordinatorInfo)selectResult.Data;
         if (coordinator == null || string.IsNullOrEmpty(coordinator.GID))
         {
             Snackbar.Add(L["Coordinator_not_found"], Severity.Warning);
@@ -302,12 +302,12 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
 
         string actionName = L["Select_Contract_Template"];
 
-        var dialogParameters1 = new DialogParameters
+        var selectParameters = new DialogParameters
         {
             { "ActionName", actionName }
         };
 
-        var dialogOptions1 = new DialogOptions
+        var selectOptions = new DialogOptions
         {
             NoHeader = true,
             BackdropClick = false,
@@ -316,11 +316,11 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
             FullWidth = true
         };
 
-        var dialog1 = await DialogService.ShowAsync<SelectFutureTplDialog>("", dialogParameters1, dialogOptions1);
-        var result1 = await dialog1.Result;
-        if (result1 == null || result1.Canceled || result1.Data == null) return;
+        var selectDialog = await DialogService.ShowAsync<SelectFutureTplDialog>("", selectParameters, selectOptions);
+        var selectResult = await selectDialog.Result;
+        if (selectResult == null || selectResult.Canceled || selectResult.Data == null) return;
 
-        var tpl = (FutureTemplate)result1.Data;
+        var tpl = (FutureTemplate)selectResult.Data;
         if (tpl == null || string.IsNullOrEmpty(tpl.GID))
         {
             Snackbar.Add(L["Template_not_found"], Severity.Warning);
@@ -471,8 +471,8 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
         int pricePrecision = 16;
         if (fr.CurrentPrice != 0 || fr.CheckPointPrice != 0)
         {
-            int startNum = 0;
-            int releaNum = 0;
+            int currentPricePrecision = 0;
+            int checkPointPricePrecision = 0;
             if (fr.CurrentPrice != 0)
             {
                 // The format keeps up to 28 decimal places and drops trailing zeros, so 1.2500
@@ -481,11 +481,11 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
                 int dotIndex = s.IndexOf('.');
                 if (dotIndex != -1)
                 {
-                    startNum = s.Length - dotIndex - 1;
+                    currentPricePrecision = s.Length - dotIndex - 1;
                 }
                 else
                 {
-                    startNum = 0;
+                    currentPricePrecision = 0;
                 }
             }
 
@@ -495,21 +495,21 @@ public partial class FutureRuleList : ProtectedPageBase, IDisposable
                 int dotIndex = s.IndexOf('.');
                 if (dotIndex != -1)
                 {
-                    releaNum = s.Length - dotIndex - 1;
+                    checkPointPricePrecision = s.Length - dotIndex - 1;
                 }
                 else
                 {
-                    releaNum = 0;
+                    checkPointPricePrecision = 0;
                 }
             }
 
-            if (startNum > releaNum)
+            if (currentPricePrecision > checkPointPricePrecision)
             {
-                pricePrecision = startNum;
+                pricePrecision = currentPricePrecision;
             }
             else
             {
-                pricePrecision = releaNum;
+                pricePrecision = checkPointPricePrecision;
             }
         }
 

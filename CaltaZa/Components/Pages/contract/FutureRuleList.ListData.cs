@@ -54,7 +54,7 @@ namespace CaltaZa.Components.Pages.contract
 
 
 
-                    var myData = new ConcurrentDictionary<string, SummaryProfitItem>();
+                    var profitTotals = new ConcurrentDictionary<string, SummaryProfitItem>();
                     if (rlist is not null && rlist.Count() > 0)
                     {
                         // SortBy 1–3 sort ascending and 4–6 sort descending. Any other value keeps
@@ -89,25 +89,25 @@ namespace CaltaZa.Components.Pages.contract
 
                     if (rlist != null)
                     {
-                        var tempComplateEntrustItems = new HashSet<FutureRule>();
+                        var selectedList = new HashSet<FutureRule>();
                         foreach (var item in rlist)
                         {
                             // The selection is rebuilt from the freshly loaded instances, matched
                             // by GID. Rules that are no longer returned drop out of the selection.
                             if (IsInSelectedItems(item.GID))
                             {
-                                tempComplateEntrustItems.Add(item);
+                                selectedList.Add(item);
                             }
                             // Rules with no settlement coin are still listed and selectable but
                             // are left out of the per-coin totals.
                             if (!string.IsNullOrEmpty(item.SettleCoin))
                             {
-                                if (myData.ContainsKey(item.SettleCoin))
+                                if (profitTotals.ContainsKey(item.SettleCoin))
                                 {
                                     // Totals are kept per settlement coin. For example, two USDT
                                     // rules investing 100 and 50 give InvestAmt 150 and ItemCount
                                     // 2. PreLoss accumulates PreProfitsAmt.
-                                    var sitem = myData[item.SettleCoin];
+                                    var sitem = profitTotals[item.SettleCoin];
                                     sitem.ProfitAmt += item.ProfitsAmt;
                                     sitem.InvestAmt += item.InvestAmt;
                                     sitem.PreLoss += item.PreProfitsAmt;
@@ -115,7 +115,7 @@ namespace CaltaZa.Components.Pages.contract
 
                                     // The item is written back so the update holds whether
                                     // SummaryProfitItem is a class or a struct.
-                                    myData[item.SettleCoin] = sitem;
+                                    profitTotals[item.SettleCoin] = sitem;
 
 
                                 }
@@ -127,16 +127,16 @@ namespace CaltaZa.Components.Pages.contract
                                     sitem.PreLoss = item.PreProfitsAmt;
                                     sitem.ItemCount = 1;
 
-                                    myData.TryAdd(item.SettleCoin, sitem);
+                                    profitTotals.TryAdd(item.SettleCoin, sitem);
                                 }
                             }
                         }
                         // Totals and selection are replaced only after a successful response.
-                        ProfitReportData = myData;
+                        ProfitReportData = profitTotals;
                         // 线程安全赋值
                         lock (ToggleSelectionLockHelper)
                         {
-                            _selectedItems = tempComplateEntrustItems;
+                            _selectedItems = selectedList;
                         }
                         RuleList = rlist.ToList();
                     }

@@ -346,9 +346,9 @@ namespace CaltaZa.Components.Pages.contract
                 // Keep the GID of the record being edited, so choosing a template copies only its
                 // settings and the picked template's GID never replaces it. When creating, this
                 // keeps the empty GID.
-                var _tmpGID = model.GID;
+                var currentGid = model.GID;
                 model = res;
-                model.GID = _tmpGID;
+                model.GID = currentGid;
                 // Recompute the mode from the copied template. 1 means tiered additions and 0
                 // means simple additions, so the form shows the section that matches the rows just
                 // loaded.

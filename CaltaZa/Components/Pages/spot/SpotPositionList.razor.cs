@@ -120,13 +120,13 @@ namespace CaltaZa.Components.Pages.spot
         {
             // The dialog gets the same price and open-size pair the export writes, held minus
             // closed, not the target values shown in the table.
-            var editseq = Elements.Select(x => new PositionItem 
+            var editItems = Elements.Select(x => new PositionItem 
             { 
                 PositionPrice = x.HoldPrice, 
                 PositionSize = x.HoldCoinsAmt - x.CloseCoinsAmt }).ToList();
 
             DialogParameters parameters = new DialogParameters();
-            parameters.Add("Items", editseq);
+            parameters.Add("Items", editItems);
             parameters.Add("PricePrecision", PricePrecision);
             parameters.Add("AmountPrecision", AmountPrecision);
 
@@ -149,34 +149,34 @@ namespace CaltaZa.Components.Pages.spot
 
                 // The dialog is expected to return a List<PositionItem>; any other Data type
                 // throws here.
-                var pilist = ((List<PositionItem>)result.Data).ToArray();
+                var positionItems = ((List<PositionItem>)result.Data).ToArray();
                 // An empty list is rejected before the confirmation step, so the save endpoint
                 // never receives zero entries from this page.
-                if (pilist.Length == 0)
+                if (positionItems.Length == 0)
                 {
                     Snackbar.Add(L["Entry_data_cannot_be_empty"], Severity.Warning);
                     return;
                 }
 
-                DialogParameters optionsparams = new DialogParameters();
-                optionsparams.Add("ContentText", L["Confirm_the_action"].ToString());
-                optionsparams.Add("ButtonText", L["Confirm"].ToString());
-                optionsparams.Add("Color", Color.Primary);
-                DialogOptions options2 = new DialogOptions()
+                DialogParameters confirmParameters = new DialogParameters();
+                confirmParameters.Add("ContentText", L["Confirm_the_action"].ToString());
+                confirmParameters.Add("ButtonText", L["Confirm"].ToString());
+                confirmParameters.Add("Color", Color.Primary);
+                DialogOptions confirmOptions = new DialogOptions()
                 {
                     MaxWidth = MaxWidth.Small,
                     FullWidth = true,
                     Position = DialogPosition.Center,
                     CloseOnEscapeKey = true
                 };
-                var dialog1 = await DialogService.ShowAsync<ConfirmDialog>(L["Confirm"].ToString(), optionsparams, options2);
-                DialogResult result1 = await dialog1.Result;
+                var confirmDialog = await DialogService.ShowAsync<ConfirmDialog>(L["Confirm"].ToString(), confirmParameters, confirmOptions);
+                DialogResult confirmResult = await confirmDialog.Result;
 
                 // The save runs only when the user confirms; cancelling or escaping the second
                 // dialog leaves the server data untouched.
-                if (result1 is not null && !result1.Canceled)
+                if (confirmResult is not null && !confirmResult.Canceled)
                 {
-                    var resp = await ApiService.PostAsync<PositionItem[], ApiResponse<string>>($"/api/SpotPositionSave", $"RuleGID={RuleGID}", pilist);
+                    var resp = await ApiService.PostAsync<PositionItem[], ApiResponse<string>>($"/api/SpotPositionSave", $"RuleGID={RuleGID}", positionItems);
                     if (resp.Success)
                     {
                         Snackbar.Add(L["Entry_data_saved"], Severity.Success);

@@ -148,12 +148,12 @@ public partial class SpotRuleOp : ProtectedPageBase
         {
             // The copy goes directly after the source row, so the tiers below it shift down by
             // one.
-            int xindex = model.ReinforceConfig.ToList().IndexOf(ri);
+            int index = model.ReinforceConfig.ToList().IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
             string _ri = JsonHelper.Serialize(ri);
-            var xri = JsonHelper.Deserialize<ReinforceItemInfo>(_ri);
-            model.ReinforceConfig.Insert(xindex+1,xri);
+            var copy = JsonHelper.Deserialize<ReinforceItemInfo>(_ri);
+            model.ReinforceConfig.Insert(index+1,copy);
         }
     }
     /// <summary>
@@ -221,12 +221,12 @@ public partial class SpotRuleOp : ProtectedPageBase
         {
             // The copy goes directly after the source row, so the tiers below it shift down by
             // one.
-            int xindex = model.ResistanceConfig.ToList().IndexOf(ri);
+            int index = model.ResistanceConfig.ToList().IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
             string _ri = JsonHelper.Serialize(ri);
-            var xri = JsonHelper.Deserialize<ResistanceItemInfo>(_ri);
-            model.ResistanceConfig.Insert(xindex+1,xri);
+            var copy = JsonHelper.Deserialize<ResistanceItemInfo>(_ri);
+            model.ResistanceConfig.Insert(index+1,copy);
         }
     }
     private async Task DeleteResistanceItem(ResistanceItemInfo ri){
@@ -474,20 +474,20 @@ public partial class SpotRuleOp : ProtectedPageBase
                 ApiAccountList = [];
             }
 
-            var result2 = await ApiService.GetAsync<string[]>("/api/SpotEqualCoinList", $"ApiCode={apicode}");
-            if (result2.Success)
+            var equalCoinsResponse = await ApiService.GetAsync<string[]>("/api/SpotEqualCoinList", $"ApiCode={apicode}");
+            if (equalCoinsResponse.Success)
             {
-                EqualCoinsList = result2.Data ?? [];
+                EqualCoinsList = equalCoinsResponse.Data ?? [];
             }
             else
             {
                 EqualCoinsList = [];
             }
 
-            var result3 = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/SpotLeverageTypeList", $"ApiCode={apicode}");
-            if (result3.Success)
+            var leverageTypesResponse = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/SpotLeverageTypeList", $"ApiCode={apicode}");
+            if (leverageTypesResponse.Success)
             {
-                LeverageTypeList = result3.Data ?? [];
+                LeverageTypeList = leverageTypesResponse.Data ?? [];
             }
             else
             {

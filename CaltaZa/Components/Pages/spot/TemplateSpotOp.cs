@@ -196,12 +196,12 @@ public partial class TemplateSpotOp : ProtectedPageBase
 
     private async Task EditReinforceItemDialog(int rowIndex, ReinforceItemInfo? ri = null)
     {
-        string _cname = L["Create"];
+        string dialogTitle = L["Create"];
         // A row index of -1 means a new row is appended; any other index is the position to
         // replace, so it must be in range of ReinforceConfig.
         if (rowIndex > -1)
         {
-            _cname = L["Edit"];
+            dialogTitle = L["Edit"];
         }
 
         if (ri == null)
@@ -211,7 +211,7 @@ public partial class TemplateSpotOp : ProtectedPageBase
 
         var parameters = new DialogParameters
         {
-            ["ActionName"] = _cname,
+            ["ActionName"] = dialogTitle,
             ["DefaultModel"] = ri,
             ["IndicatorList"] = IndicatorList,
             ["RowIndex"] = rowIndex,
@@ -272,12 +272,12 @@ public partial class TemplateSpotOp : ProtectedPageBase
 
     private async Task EditResistanceItemDialog(int rowIndex, ResistanceItemInfo? ri = null)
     {
-        string _cname = L["Create"];
+        string dialogTitle = L["Create"];
         // As with top-up rows, -1 appends and any other index replaces that position in
         // ResistanceConfig.
         if (rowIndex > -1)
         {
-            _cname = L["Edit"];
+            dialogTitle = L["Edit"];
         }
 
         if (ri == null)
@@ -287,7 +287,7 @@ public partial class TemplateSpotOp : ProtectedPageBase
 
         var parameters = new DialogParameters
         {
-            ["ActionName"] = _cname,
+            ["ActionName"] = dialogTitle,
             ["DefaultModel"] = ri,
             ["IndicatorList"] = IndicatorList,
             ["RowIndex"] = rowIndex,
@@ -325,10 +325,10 @@ public partial class TemplateSpotOp : ProtectedPageBase
     private async Task SelectTemplate()
     {
         // 将参数放入DialogParameters中传递给弹出窗口
-        string _cname = L["Select_Spot_Template"];
+        string dialogTitle = L["Select_Spot_Template"];
         var parameters = new DialogParameters
         {
-            ["ActionName"] = _cname,
+            ["ActionName"] = dialogTitle,
         };
 
         DialogOptions? dialogOptions = new DialogOptions()
@@ -351,9 +351,9 @@ public partial class TemplateSpotOp : ProtectedPageBase
             // The selected template replaces the whole model, so the current GID is kept first;
             // when editing, saving then overwrites this template instead of the copied one, and
             // when creating it stays as it was before the copy.
-            string tmp_gid = model.GID;
+            string currentGid = model.GID;
             model = _spotTemplate;
-            model.GID = tmp_gid;
+            model.GID = currentGid;
 
             // The top-up mode follows the copied template: rows present selects the row-based
             // mode, otherwise the simple rate and percent mode, so an earlier choice never
