@@ -381,8 +381,8 @@ namespace CaltaZa.Components.Dialogs
         private static void AddSummaryChip(RenderTreeBuilder builder, int sequence, Color color, string icon, string label, decimal value)
         {
             builder.OpenComponent<MudChip<string>>(sequence);
-            builder.AddComponentParameter(sequence + 1, "Color", (Color?)color);
-            builder.AddComponentParameter(sequence + 2, "Variant", (Variant?)Variant.Text);
+            builder.AddComponentParameter(sequence + 1, "Color", color);
+            builder.AddComponentParameter(sequence + 2, "Variant", Variant.Text);
             builder.AddComponentParameter(sequence + 3, "Icon", icon);
             builder.AddComponentParameter(sequence + 4, "Class", "ma-0");
             builder.AddComponentParameter(sequence + 5, "ChildContent", (RenderFragment)(chip =>

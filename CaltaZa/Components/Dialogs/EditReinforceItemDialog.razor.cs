@@ -148,7 +148,7 @@ public class EditReinforceItemDialog : ComponentBase
     private void RenderForm(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudForm>(0);
-        builder.AddComponentParameter(1, "Model", (object)model);
+        builder.AddComponentParameter(1, "Model", model);
         builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(content =>
         {
             content.AddContent(0, Grid(rows =>

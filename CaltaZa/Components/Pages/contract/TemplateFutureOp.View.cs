@@ -708,7 +708,7 @@ namespace CaltaZa.Components.Pages.contract
             builder.OpenRegion(sequence);
             builder.OpenComponent<MudStack>(0);
             builder.AddComponentParameter(1, "Row", true);
-            builder.AddComponentParameter(2, "Justify", (Justify?)Justify.FlexEnd);
+            builder.AddComponentParameter(2, "Justify", Justify.FlexEnd);
             builder.AddComponentParameter(3, "Class", "pa-1");
             builder.AddAttribute(4, "ChildContent", buttons);
             builder.CloseComponent();

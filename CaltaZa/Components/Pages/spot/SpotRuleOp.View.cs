@@ -612,15 +612,15 @@ namespace CaltaZa.Components.Pages.spot
         }
 
         /// <summary>
-        /// L is cast to the non-generic IStringLocalizer so lookups use plain string keys.
+        /// Looks the text up in L by its plain string key.
         /// </summary>
-        private string Loc(string key) => ((IStringLocalizer)L)[key];
+        private string Loc(string key) => L[key];
 
         /// <summary>
         /// The arguments fill format placeholders in the localized text, for example minute_n with
         /// 5.
         /// </summary>
-        private string Loc(string key, params object[] arguments) => ((IStringLocalizer)L)[key, arguments];
+        private string Loc(string key, params object[] arguments) => L[key, arguments];
 
         /// <summary>
         /// Using this component as the receiver makes Blazor re-render the page after each change,
@@ -835,9 +835,7 @@ namespace CaltaZa.Components.Pages.spot
             b.OpenRegion(seq);
             b.OpenComponent<MudStack>(0);
             b.AddComponentParameter(1, "Row", true);
-            // The cast to Justify? matches the nullable parameter type. Passing the bare enum
-            // would make the parameter type check fail at runtime.
-            b.AddComponentParameter(2, "Justify", (Justify?)Justify.FlexEnd);
+            b.AddComponentParameter(2, "Justify", Justify.FlexEnd);
             b.AddComponentParameter(3, "Class", "pa-1");
             b.AddAttribute(4, "ChildContent", buttons);
             b.CloseComponent();

@@ -535,7 +535,7 @@ namespace CaltaZa.Components.Pages.spot
             builder.OpenRegion(sequence);
             builder.OpenComponent<MudStack>(0);
             builder.AddAttribute(1, "Row", true);
-            builder.AddAttribute(2, "Justify", (Justify?)Justify.FlexEnd);
+            builder.AddAttribute(2, "Justify", Justify.FlexEnd);
             builder.AddAttribute(3, "Class", "pa-1");
             builder.AddAttribute(4, "ChildContent", content);
             builder.CloseComponent();
