@@ -196,7 +196,7 @@ namespace CaltaZa.Components.Pages.contract
             {
                 // IndexOf finds the row's current position. For example, copying row 2 inserts the
                 // copy at index 3, and the later rows move down by one.
-                var rowIndex = model.ReinforceConfig.ToList().IndexOf(ri);
+                var rowIndex = model.ReinforceConfig.IndexOf(ri);
                 var copyModel = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
                 model.ReinforceConfig.Insert(rowIndex + 1, copyModel);
             }
@@ -269,7 +269,7 @@ namespace CaltaZa.Components.Pages.contract
             var result = await ActionConfirmDialog(L["Confirm"], L["Confirm_Action"], L["Copy_parameters_to_subsequent_rows"], false, Color.Warning);
             if (result)
             {
-                var rowIndex = model.ResistanceConfig.ToList().IndexOf(ri);
+                var rowIndex = model.ResistanceConfig.IndexOf(ri);
                 var copyModel = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
                 model.ResistanceConfig.Insert(rowIndex + 1, copyModel);
             }

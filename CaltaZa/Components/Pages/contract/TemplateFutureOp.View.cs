@@ -374,7 +374,7 @@ namespace CaltaZa.Components.Pages.contract
                     c.AddContent(1, " \u00A0No.");
                     // Row numbers start at 1 and come from the row's current position, so the
                     // third row shows No.3 and numbers shift after a delete.
-                    c.AddContent(2, model.ReinforceConfig.ToList().IndexOf(context) + 1);
+                    c.AddContent(2, model.ReinforceConfig.IndexOf(context) + 1);
                     c.AddMarkupContent(3, "<br>");
                     // Values 0 to 2 have their own labels. Any other value is shown as the
                     // either-condition label.
@@ -393,7 +393,7 @@ namespace CaltaZa.Components.Pages.contract
                     c.AddMarkupContent(1, " &nbsp; ");
                     // The index is looked up at click time, so a row that has moved since
                     // rendering is still edited at its current position.
-                    IconButton(c, 2, EditIcon, Color.Primary, () => EditReinforceItemDialog(model.ReinforceConfig.ToList().IndexOf(context), context));
+                    IconButton(c, 2, EditIcon, Color.Primary, () => EditReinforceItemDialog(model.ReinforceConfig.IndexOf(context), context));
                     c.AddMarkupContent(3, " &nbsp; ");
                     IconButton(c, 4, DeleteIcon, Color.Error, () => DeleteReinforceItem(context));
                 });
@@ -438,7 +438,7 @@ namespace CaltaZa.Components.Pages.contract
                     // take-profit.
                     c.AddContent(0, (string)(context.ResistanceType == 0 ? L["Total_TP"] : L["Single_TP"]));
                     c.AddContent(1, " \u00A0No.");
-                    c.AddContent(2, model.ResistanceConfig.ToList().IndexOf(context) + 1);
+                    c.AddContent(2, model.ResistanceConfig.IndexOf(context) + 1);
                     c.AddMarkupContent(3, "<br>");
                     // Values 0 to 3 have their own labels. Any value above 3 shows as "either met
                     // and in profit".
@@ -456,7 +456,7 @@ namespace CaltaZa.Components.Pages.contract
                 {
                     IconButton(c, 0, CopyIcon, Color.Info, () => CopyResistanceItem(context));
                     c.AddMarkupContent(1, " &nbsp; ");
-                    IconButton(c, 2, EditIcon, Color.Primary, () => EditResistanceItemDialog(model.ResistanceConfig.ToList().IndexOf(context), context));
+                    IconButton(c, 2, EditIcon, Color.Primary, () => EditResistanceItemDialog(model.ResistanceConfig.IndexOf(context), context));
                     c.AddMarkupContent(3, " &nbsp; ");
                     IconButton(c, 4, DeleteIcon, Color.Warning, () => DeleteResistanceItem(context));
                 });

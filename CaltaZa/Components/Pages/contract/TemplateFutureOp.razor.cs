@@ -165,7 +165,7 @@ namespace CaltaZa.Components.Pages.contract
             {
                 // Insert directly after the source row. For example, copying the row at index 0
                 // puts the copy at index 1 and shifts the former rows 1..n down by one.
-                var index = model.ReinforceConfig.ToList().IndexOf(ri);
+                var index = model.ReinforceConfig.IndexOf(ri);
                 var item = ri;
 
                 // A JSON round trip makes a separate object. Later edits to the copy therefore do
@@ -260,7 +260,7 @@ namespace CaltaZa.Components.Pages.contract
             {
                 // Same placement rule as for addition rows: the copy lands right after the row it
                 // came from.
-                var index = model.ResistanceConfig.ToList().IndexOf(ri);
+                var index = model.ResistanceConfig.IndexOf(ri);
                 var item = ri;
 
                 var newItem = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(item));

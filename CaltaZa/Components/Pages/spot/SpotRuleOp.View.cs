@@ -493,7 +493,7 @@ namespace CaltaZa.Components.Pages.spot
                         // The row number comes from IndexOf on a fresh copy of the list for every
                         // row, so it depends on how the item type defines equality. An item that
                         // cannot be found shows as 0. Equal items show the first match's number.
-                        cell.AddContent(4, model.ReinforceConfig.ToList().IndexOf(context) + 1);
+                        cell.AddContent(4, model.ReinforceConfig.IndexOf(context) + 1);
                         cell.AddMarkupContent(5, "<br>");
                         // Indicator options 0 to 2 have their own labels. Every other value is
                         // shown as either-condition.
@@ -517,7 +517,7 @@ namespace CaltaZa.Components.Pages.spot
                         cell.AddMarkupContent(14, " &nbsp; ");
                         // Edit is given the row's current index. Passing -1 with a null item from
                         // the Add button means "new item".
-                        IconAction(cell, 15, EditIconSvg, Color.Primary, () => EditReinforceItemDialog(model.ReinforceConfig.ToList().IndexOf(context), context));
+                        IconAction(cell, 15, EditIconSvg, Color.Primary, () => EditReinforceItemDialog(model.ReinforceConfig.IndexOf(context), context));
                         cell.AddMarkupContent(16, " &nbsp; ");
                         IconAction(cell, 17, DeleteIconSvg, Color.Error, () => DeleteReinforceItem(context));
                     }));
@@ -572,7 +572,7 @@ namespace CaltaZa.Components.Pages.spot
                     cell.AddContent(2, context.ResistanceType == 0 ? Loc("Total_TP") : Loc("Single_TP"));
                     cell.AddContent(3, " \u00A0No.");
                     // The numbering uses the same IndexOf-based rule as the scaling table.
-                    cell.AddContent(4, model.ResistanceConfig.ToList().IndexOf(context) + 1);
+                    cell.AddContent(4, model.ResistanceConfig.IndexOf(context) + 1);
                     cell.AddMarkupContent(5, "<br>");
                     // This switch has a fifth label: any value above 3 is shown as
                     // either-met-and-in-profit.
@@ -595,7 +595,7 @@ namespace CaltaZa.Components.Pages.spot
                 {
                     IconAction(cell, 13, CopyIconSvg, Color.Info, () => CopyResistanceItem(context));
                     cell.AddMarkupContent(14, " &nbsp; ");
-                    IconAction(cell, 15, EditIconSvg, Color.Primary, () => EditResistanceItemDialog(model.ResistanceConfig.ToList().IndexOf(context), context));
+                    IconAction(cell, 15, EditIconSvg, Color.Primary, () => EditResistanceItemDialog(model.ResistanceConfig.IndexOf(context), context));
                     cell.AddMarkupContent(16, " &nbsp; ");
                     // Delete uses the warning colour here, while the scaling table uses the error
                     // colour.

@@ -148,7 +148,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         {
             // The copy goes directly after the source row, so the tiers below it shift down by
             // one.
-            int index = model.ReinforceConfig.ToList().IndexOf(ri);
+            int index = model.ReinforceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
             string _ri = JsonHelper.Serialize(ri);
@@ -221,7 +221,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         {
             // The copy goes directly after the source row, so the tiers below it shift down by
             // one.
-            int index = model.ResistanceConfig.ToList().IndexOf(ri);
+            int index = model.ResistanceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
             string _ri = JsonHelper.Serialize(ri);

@@ -156,7 +156,7 @@ public partial class TemplateSpotOp : ProtectedPageBase
             // The row is located by reference, so a duplicate object appears only once. The copy
             // goes right after the source row, pushing later rows down by one; with three rows,
             // copying row 0 makes the copy the new row 1.
-            int ind = model.ReinforceConfig.ToList().IndexOf(ri);
+            int ind = model.ReinforceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row later does not
             // change the source row.
             ReinforceItemInfo newRow = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
@@ -253,7 +253,7 @@ public partial class TemplateSpotOp : ProtectedPageBase
 
         if (isConfirmed)
         {
-            int ind = model.ResistanceConfig.ToList().IndexOf(ri);
+            int ind = model.ResistanceConfig.IndexOf(ri);
             ResistanceItemInfo newRow = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
             model.ResistanceConfig.Insert(ind + 1, newRow);
         }
