@@ -168,7 +168,6 @@ namespace CaltaZa.Components.Pages.contract
         {
             lock (ToggleSelectionLockHelper)
             {
-                var tempSelectedItems = new HashSet<FutureRule>();
                 // A rule counts as selected when any selected entry has the same GID, even if it
                 // is a different object instance.
                 if (_selectedItems.Any((old) =>

@@ -117,8 +117,7 @@ namespace CaltaZa.Components.Pages.contract
         /// </summary>
         private async Task GetRuleItem(string GID)
         {
-            var Para = $"GID={GID}";
-            var result = await ApiService.GetAsync<FutureRule>("/api/FutureRuleItem", Para);
+            var result = await ApiService.GetAsync<FutureRule>("/api/FutureRuleItem", $"GID={GID}");
             if (result.Success)
             {
                 if (result.Data != null)
@@ -454,8 +453,7 @@ namespace CaltaZa.Components.Pages.contract
             // IsLoading is set for the length of the save request. On success the page returns to
             // the list for the same ProductType, and on failure the server message is shown.
             State.IsLoading = true;
-            var para = $"ProductType={ProductType}";
-            var result = await ApiService.PostAsync<FutureRule, ApiResponse<string>>("/api/FutureRuleSave", para, model);
+            var result = await ApiService.PostAsync<FutureRule, ApiResponse<string>>("/api/FutureRuleSave", $"ProductType={ProductType}", model);
 
             if (result.Success)
             {
@@ -475,8 +473,7 @@ namespace CaltaZa.Components.Pages.contract
         private async Task GetApiTypeList()
         {
 
-            var Para = $"ApiType=1&ProductCode={ProductType}";
-            var result = await ApiService.GetAsync<ExchangeApi[]>("/api/ApiTypeList", Para);
+            var result = await ApiService.GetAsync<ExchangeApi[]>("/api/ApiTypeList", $"ApiType=1&ProductCode={ProductType}");
             if (result.Success)
             {
                 ApiTypeList = result.Data ?? Array.Empty<ExchangeApi>();
@@ -502,8 +499,7 @@ namespace CaltaZa.Components.Pages.contract
             if (!string.IsNullOrEmpty(coinsName) && !string.IsNullOrEmpty(apicode))
             {
                 model.EqualCoinName = "";
-                var Para = $"ApiCode={apicode}&CoinsName={coinsName}";
-                var FutureTimeTypeResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", Para);
+                var FutureTimeTypeResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", $"ApiCode={apicode}&CoinsName={coinsName}");
                 if (FutureTimeTypeResult.Success)
                 {
                     var Data = FutureTimeTypeResult.Data ?? Array.Empty<StrKeyValueInfo>();
@@ -540,8 +536,7 @@ namespace CaltaZa.Components.Pages.contract
             if (!string.IsNullOrEmpty(apicode))
             {
                 //ApiAccount
-                var AccountPara = $"ApiCode={apicode}";
-                var AccountResult = await ApiService.GetAsync<ApiAccount[]>("/api/ApiList", AccountPara);
+                var AccountResult = await ApiService.GetAsync<ApiAccount[]>("/api/ApiList", $"ApiCode={apicode}");
                 if (AccountResult.Success)
                 {
                     ApiAccountList = AccountResult.Data ?? Array.Empty<ApiAccount>();
@@ -550,8 +545,7 @@ namespace CaltaZa.Components.Pages.contract
                 {
                     ApiAccountList = Array.Empty<ApiAccount>();
                 }
-                var FutureTimeTypePara = $"ApiCode={apicode}&CoinsName={coinsName}";
-                var FutureTimeTypeListResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", FutureTimeTypePara);
+                var FutureTimeTypeListResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", $"ApiCode={apicode}&CoinsName={coinsName}");
                 if (FutureTimeTypeListResult.Success)
                 {
                     var Data = FutureTimeTypeListResult.Data ?? Array.Empty<StrKeyValueInfo>();
@@ -569,8 +563,7 @@ namespace CaltaZa.Components.Pages.contract
                     FutureTimeTypeList = Array.Empty<StrKeyValueInfo>();
                 }
                 //ProductInst
-                var CoinsPara = $"ApiCode={apicode}";
-                var CoinListResult = await ApiService.GetAsync<string[]>("/api/FutureCoinList", CoinsPara);
+                var CoinListResult = await ApiService.GetAsync<string[]>("/api/FutureCoinList", $"ApiCode={apicode}");
                 if (CoinListResult.Success)
                 {
                     var Data = CoinListResult.Data ?? Array.Empty<string>();

@@ -129,11 +129,10 @@ namespace CaltaZa.Components.Pages.contract
             }
             //模板外置指标增加
 
-            var json = JsonHelper.Serialize(template);
             // The template is cloned through a JSON round trip so that blanking GID and
             // FeeSolutionGID below changes only the exported copy, not the row object still bound
             // to the table.
-            FutureTemplate deTemplate = JsonHelper.Deserialize<FutureTemplate>(json);
+            FutureTemplate deTemplate = JsonHelper.Deserialize<FutureTemplate>(JsonHelper.Serialize(template));
             // Exported templates carry no GID or fee solution, so an import creates a new template
             // instead of overwriting one, and the fee solution is left to the importing account.
             deTemplate.GID = "";

@@ -166,11 +166,10 @@ namespace CaltaZa.Components.Pages.contract
                 // Insert directly after the source row. For example, copying the row at index 0
                 // puts the copy at index 1 and shifts the former rows 1..n down by one.
                 var index = model.ReinforceConfig.IndexOf(ri);
-                var item = ri;
 
                 // A JSON round trip makes a separate object. Later edits to the copy therefore do
                 // not change the source row, and both rows stay distinct entries in the list.
-                var newItem = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(item));
+                var newItem = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
 
                 // 插入行索引是以0行开始的
                 model.ReinforceConfig.Insert(index + 1, newItem);
@@ -261,9 +260,8 @@ namespace CaltaZa.Components.Pages.contract
                 // Same placement rule as for addition rows: the copy lands right after the row it
                 // came from.
                 var index = model.ResistanceConfig.IndexOf(ri);
-                var item = ri;
 
-                var newItem = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(item));
+                var newItem = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
 
                 // 插入行索引是以0行开始的
                 model.ResistanceConfig.Insert(index + 1, newItem);

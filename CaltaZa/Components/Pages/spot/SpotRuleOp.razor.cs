@@ -151,8 +151,7 @@ public partial class SpotRuleOp : ProtectedPageBase
             int index = model.ReinforceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
-            string _ri = JsonHelper.Serialize(ri);
-            var copy = JsonHelper.Deserialize<ReinforceItemInfo>(_ri);
+            var copy = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
             model.ReinforceConfig.Insert(index+1,copy);
         }
     }
@@ -224,8 +223,7 @@ public partial class SpotRuleOp : ProtectedPageBase
             int index = model.ResistanceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
-            string _ri = JsonHelper.Serialize(ri);
-            var copy = JsonHelper.Deserialize<ResistanceItemInfo>(_ri);
+            var copy = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
             model.ResistanceConfig.Insert(index+1,copy);
         }
     }
