@@ -90,7 +90,7 @@ namespace CaltaZa.Components.Pages.contract
             {
                 IsCreate = false;
                 ActionName = L["Edit"];
-                await GetTemplateItem(GID);
+                await GetRuleItem(GID);
                 // An existing rule that already has scale-in rows opens in per-row mode, so those
                 // rows are shown and validated instead of the single rate/percent pair.
                 if (model != null && model.ReinforceConfig != null && model.ReinforceConfig.Count > 0)
@@ -115,10 +115,9 @@ namespace CaltaZa.Components.Pages.contract
         /// Loads one rule by GID into model. A failed call, or a successful call with no data,
         /// shows an error and sends the user back to the rule list for the same ProductType.
         /// </summary>
-        private async Task GetTemplateItem(string GID)
+        private async Task GetRuleItem(string GID)
         {
-            var Para = $"GID={GID}";
-            var result = await ApiService.GetAsync<FutureRule>("/api/FutureRuleItem", Para);
+            var result = await ApiService.GetAsync<FutureRule>("/api/FutureRuleItem", $"GID={GID}");
             if (result.Success)
             {
                 if (result.Data != null)
@@ -196,7 +195,7 @@ namespace CaltaZa.Components.Pages.contract
             {
                 // IndexOf finds the row's current position. For example, copying row 2 inserts the
                 // copy at index 3, and the later rows move down by one.
-                var rowIndex = model.ReinforceConfig.ToList().IndexOf(ri);
+                var rowIndex = model.ReinforceConfig.IndexOf(ri);
                 var copyModel = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
                 model.ReinforceConfig.Insert(rowIndex + 1, copyModel);
             }
@@ -269,7 +268,7 @@ namespace CaltaZa.Components.Pages.contract
             var result = await ActionConfirmDialog(L["Confirm"], L["Confirm_Action"], L["Copy_parameters_to_subsequent_rows"], false, Color.Warning);
             if (result)
             {
-                var rowIndex = model.ResistanceConfig.ToList().IndexOf(ri);
+                var rowIndex = model.ResistanceConfig.IndexOf(ri);
                 var copyModel = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
                 model.ResistanceConfig.Insert(rowIndex + 1, copyModel);
             }
@@ -335,11 +334,11 @@ namespace CaltaZa.Components.Pages.contract
             var result = await dialogRes.Result;
             if (result != null && !result.Canceled && result.Data != null)
             {
-                var riData = (FutureTemplate)result.Data;
+                var template = (FutureTemplate)result.Data;
                 // The template's values are copied into the current model. The scale-in mode is
                 // then recomputed from the resulting ReinforceConfig, so a template without rows
                 // switches back to the single rate/percent mode.
-                RuleUtils.CopyFutureRuleFromTemplate(model, riData);
+                RuleUtils.CopyFutureRuleFromTemplate(model, template);
                 if (model != null && model.ReinforceConfig != null && model.ReinforceConfig.Count > 0)
                 {
                     IsSuperReInforce = 1;
@@ -454,8 +453,7 @@ namespace CaltaZa.Components.Pages.contract
             // IsLoading is set for the length of the save request. On success the page returns to
             // the list for the same ProductType, and on failure the server message is shown.
             State.IsLoading = true;
-            var para = $"ProductType={ProductType}";
-            var result = await ApiService.PostAsync<FutureRule, ApiResponse<string>>("/api/FutureRuleSave", para, model);
+            var result = await ApiService.PostAsync<FutureRule, ApiResponse<string>>("/api/FutureRuleSave", $"ProductType={ProductType}", model);
 
             if (result.Success)
             {
@@ -475,8 +473,7 @@ namespace CaltaZa.Components.Pages.contract
         private async Task GetApiTypeList()
         {
 
-            var Para = $"ApiType=1&ProductCode={ProductType}";
-            var result = await ApiService.GetAsync<ExchangeApi[]>("/api/ApiTypeList", Para);
+            var result = await ApiService.GetAsync<ExchangeApi[]>("/api/ApiTypeList", $"ApiType=1&ProductCode={ProductType}");
             if (result.Success)
             {
                 ApiTypeList = result.Data ?? Array.Empty<ExchangeApi>();
@@ -502,8 +499,7 @@ namespace CaltaZa.Components.Pages.contract
             if (!string.IsNullOrEmpty(coinsName) && !string.IsNullOrEmpty(apicode))
             {
                 model.EqualCoinName = "";
-                var Para = $"ApiCode={apicode}&CoinsName={coinsName}";
-                var FutureTimeTypeResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", Para);
+                var FutureTimeTypeResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", $"ApiCode={apicode}&CoinsName={coinsName}");
                 if (FutureTimeTypeResult.Success)
                 {
                     var Data = FutureTimeTypeResult.Data ?? Array.Empty<StrKeyValueInfo>();
@@ -540,8 +536,7 @@ namespace CaltaZa.Components.Pages.contract
             if (!string.IsNullOrEmpty(apicode))
             {
                 //ApiAccount
-                var AccountPara = $"ApiCode={apicode}";
-                var AccountResult = await ApiService.GetAsync<ApiAccount[]>("/api/ApiList", AccountPara);
+                var AccountResult = await ApiService.GetAsync<ApiAccount[]>("/api/ApiList", $"ApiCode={apicode}");
                 if (AccountResult.Success)
                 {
                     ApiAccountList = AccountResult.Data ?? Array.Empty<ApiAccount>();
@@ -550,8 +545,7 @@ namespace CaltaZa.Components.Pages.contract
                 {
                     ApiAccountList = Array.Empty<ApiAccount>();
                 }
-                var FutureTimeTypePara = $"ApiCode={apicode}&CoinsName={coinsName}";
-                var FutureTimeTypeListResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", FutureTimeTypePara);
+                var FutureTimeTypeListResult = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/FutureTimeTypeList", $"ApiCode={apicode}&CoinsName={coinsName}");
                 if (FutureTimeTypeListResult.Success)
                 {
                     var Data = FutureTimeTypeListResult.Data ?? Array.Empty<StrKeyValueInfo>();
@@ -569,8 +563,7 @@ namespace CaltaZa.Components.Pages.contract
                     FutureTimeTypeList = Array.Empty<StrKeyValueInfo>();
                 }
                 //ProductInst
-                var CoinsPara = $"ApiCode={apicode}";
-                var CoinListResult = await ApiService.GetAsync<string[]>("/api/FutureCoinList", CoinsPara);
+                var CoinListResult = await ApiService.GetAsync<string[]>("/api/FutureCoinList", $"ApiCode={apicode}");
                 if (CoinListResult.Success)
                 {
                     var Data = CoinListResult.Data ?? Array.Empty<string>();

@@ -165,12 +165,11 @@ namespace CaltaZa.Components.Pages.contract
             {
                 // Insert directly after the source row. For example, copying the row at index 0
                 // puts the copy at index 1 and shifts the former rows 1..n down by one.
-                var index = model.ReinforceConfig.ToList().IndexOf(ri);
-                var item = ri;
+                var index = model.ReinforceConfig.IndexOf(ri);
 
                 // A JSON round trip makes a separate object. Later edits to the copy therefore do
                 // not change the source row, and both rows stay distinct entries in the list.
-                var newItem = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(item));
+                var newItem = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
 
                 // 插入行索引是以0行开始的
                 model.ReinforceConfig.Insert(index + 1, newItem);
@@ -207,12 +206,12 @@ namespace CaltaZa.Components.Pages.contract
         }
         private async Task EditReinforceItemDialog(int rowIndex, ReinforceItemInfo? ri = null)
         {
-            // This local name hides the page's ActionName, so the dialog title does not change the
-            // page title.
-            string ActionName = L["Create"];
+            // The dialog title is kept in its own local, apart from the page's ActionName, so it
+            // does not change the page title.
+            string dialogTitle = L["Create"];
             if (rowIndex > -1)
             {
-                ActionName = L["Edit"];
+                dialogTitle = L["Edit"];
             }
             if (ri == null)
             {
@@ -221,7 +220,7 @@ namespace CaltaZa.Components.Pages.contract
             }
             var parameters = new DialogParameters
             {
-                { "ActionName", ActionName },
+                { "ActionName", dialogTitle },
                 { "DefaultModel", ri },
                 { "IndicatorList", this.IndicatorList },
                 { "RowIndex", rowIndex },
@@ -260,10 +259,9 @@ namespace CaltaZa.Components.Pages.contract
             {
                 // Same placement rule as for addition rows: the copy lands right after the row it
                 // came from.
-                var index = model.ResistanceConfig.ToList().IndexOf(ri);
-                var item = ri;
+                var index = model.ResistanceConfig.IndexOf(ri);
 
-                var newItem = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(item));
+                var newItem = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
 
                 // 插入行索引是以0行开始的
                 model.ResistanceConfig.Insert(index + 1, newItem);
@@ -279,10 +277,10 @@ namespace CaltaZa.Components.Pages.contract
         }
         private async Task EditResistanceItemDialog(int rowIndex, ResistanceItemInfo? ri = null)
         {
-            string ActionName = L["Create"];
+            string dialogTitle = L["Create"];
             if (rowIndex > -1)
             {
-                ActionName = L["Edit"];
+                dialogTitle = L["Edit"];
             }
             if (ri == null)
             {
@@ -290,7 +288,7 @@ namespace CaltaZa.Components.Pages.contract
             }
             var parameters = new DialogParameters
             {
-                { "ActionName", ActionName },
+                { "ActionName", dialogTitle },
                 { "DefaultModel", ri },
                 { "IndicatorList", this.IndicatorList },
                 { "RowIndex", rowIndex },
@@ -323,11 +321,11 @@ namespace CaltaZa.Components.Pages.contract
         }
         private async Task SelectTemplate()
         {
-            string ActionName = L["Select_Contract_Template"];
+            string dialogTitle = L["Select_Contract_Template"];
 
             var parameters = new DialogParameters
             {
-                { "ActionName", ActionName },
+                { "ActionName", dialogTitle },
             };
 
             // Start the dialog and display it on screen. The dialog will be async
@@ -346,9 +344,9 @@ namespace CaltaZa.Components.Pages.contract
                 // Keep the GID of the record being edited, so choosing a template copies only its
                 // settings and the picked template's GID never replaces it. When creating, this
                 // keeps the empty GID.
-                var _tmpGID = model.GID;
+                var currentGid = model.GID;
                 model = res;
-                model.GID = _tmpGID;
+                model.GID = currentGid;
                 // Recompute the mode from the copied template. 1 means tiered additions and 0
                 // means simple additions, so the form shows the section that matches the rows just
                 // loaded.

@@ -68,7 +68,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         if(!string.IsNullOrEmpty(GID)){
             IsCreate = false;
             ActionName = L["Edit"];
-            await GetTemplateItem(GID);
+            await GetRuleItem(GID);
             // A saved rule that already has tiered additional entries opens in tiered mode;
             // otherwise the fixed multiplier and price change fields apply.
             if(model != null && model.ReinforceConfig != null && model.ReinforceConfig.Count > 0){
@@ -80,7 +80,7 @@ public partial class SpotRuleOp : ProtectedPageBase
         }
     }
 
-    private async Task GetTemplateItem(string GID){
+    private async Task GetRuleItem(string GID){
         var result = await ApiService.GetAsync<SpotRule>("/api/SpotRuleItem", $"GID={GID}");
         if (result.Success)
         {
@@ -148,12 +148,11 @@ public partial class SpotRuleOp : ProtectedPageBase
         {
             // The copy goes directly after the source row, so the tiers below it shift down by
             // one.
-            int xindex = model.ReinforceConfig.ToList().IndexOf(ri);
+            int index = model.ReinforceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
-            string _ri = JsonHelper.Serialize(ri);
-            var xri = JsonHelper.Deserialize<ReinforceItemInfo>(_ri);
-            model.ReinforceConfig.Insert(xindex+1,xri);
+            var copy = JsonHelper.Deserialize<ReinforceItemInfo>(JsonHelper.Serialize(ri));
+            model.ReinforceConfig.Insert(index+1,copy);
         }
     }
     /// <summary>
@@ -182,15 +181,15 @@ public partial class SpotRuleOp : ProtectedPageBase
     /// that position.
     /// </summary>
     private async Task EditReinforceItemDialog(int rowIndex,ReinforceItemInfo? ri = null){
-        string ActionName = L["Create"];
+        string dialogTitle = L["Create"];
         if(rowIndex > -1){
-            ActionName = L["Edit"];
+            dialogTitle = L["Edit"];
         }
         if(ri == null){
             ri = new ReinforceItemInfo();
         }
         var parameters = new DialogParameters();
-        parameters.Add("ActionName",ActionName);
+        parameters.Add("ActionName",dialogTitle);
         parameters.Add("DefaultModel",ri);
         parameters.Add("IndicatorList",IndicatorList);
         parameters.Add("RowIndex",rowIndex);
@@ -221,12 +220,11 @@ public partial class SpotRuleOp : ProtectedPageBase
         {
             // The copy goes directly after the source row, so the tiers below it shift down by
             // one.
-            int xindex = model.ResistanceConfig.ToList().IndexOf(ri);
+            int index = model.ResistanceConfig.IndexOf(ri);
             // A JSON round trip gives an independent copy, so editing the new row does not change
             // the one it came from.
-            string _ri = JsonHelper.Serialize(ri);
-            var xri = JsonHelper.Deserialize<ResistanceItemInfo>(_ri);
-            model.ResistanceConfig.Insert(xindex+1,xri);
+            var copy = JsonHelper.Deserialize<ResistanceItemInfo>(JsonHelper.Serialize(ri));
+            model.ResistanceConfig.Insert(index+1,copy);
         }
     }
     private async Task DeleteResistanceItem(ResistanceItemInfo ri){
@@ -241,15 +239,15 @@ public partial class SpotRuleOp : ProtectedPageBase
     /// that position.
     /// </summary>
     private async Task EditResistanceItemDialog(int rowIndex,ResistanceItemInfo? ri = null){
-        string ActionName = L["Create"];
+        string dialogTitle = L["Create"];
         if(rowIndex > -1){
-            ActionName = L["Edit"];
+            dialogTitle = L["Edit"];
         }
         if(ri == null){
             ri = new ResistanceItemInfo();
         }
         var parameters = new DialogParameters();
-        parameters.Add("ActionName",ActionName);
+        parameters.Add("ActionName",dialogTitle);
         parameters.Add("DefaultModel",ri);
         parameters.Add("IndicatorList",IndicatorList);
         parameters.Add("RowIndex",rowIndex);
@@ -276,10 +274,10 @@ public partial class SpotRuleOp : ProtectedPageBase
     }
     
     private async Task SelectTemplate(){
-        string ActionName = L["Select_Spot_Template"];
+        string dialogTitle = L["Select_Spot_Template"];
         
         var parameters = new DialogParameters();
-        parameters.Add("ActionName",ActionName);
+        parameters.Add("ActionName",dialogTitle);
       
         var options = new DialogOptions { NoHeader = true,BackdropClick = false, CloseOnEscapeKey = false,MaxWidth = MaxWidth.Small, FullWidth = true };
         
@@ -474,20 +472,20 @@ public partial class SpotRuleOp : ProtectedPageBase
                 ApiAccountList = [];
             }
 
-            var result2 = await ApiService.GetAsync<string[]>("/api/SpotEqualCoinList", $"ApiCode={apicode}");
-            if (result2.Success)
+            var equalCoinsResponse = await ApiService.GetAsync<string[]>("/api/SpotEqualCoinList", $"ApiCode={apicode}");
+            if (equalCoinsResponse.Success)
             {
-                EqualCoinsList = result2.Data ?? [];
+                EqualCoinsList = equalCoinsResponse.Data ?? [];
             }
             else
             {
                 EqualCoinsList = [];
             }
 
-            var result3 = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/SpotLeverageTypeList", $"ApiCode={apicode}");
-            if (result3.Success)
+            var leverageTypesResponse = await ApiService.GetAsync<StrKeyValueInfo[]>("/api/SpotLeverageTypeList", $"ApiCode={apicode}");
+            if (leverageTypesResponse.Success)
             {
-                LeverageTypeList = result3.Data ?? [];
+                LeverageTypeList = leverageTypesResponse.Data ?? [];
             }
             else
             {
