@@ -163,7 +163,7 @@ public partial class HttpProxyList : ProtectedPageBase
     /// </summary>
     /// <param name="GID"></param>
     /// <returns></returns>
-    private async Task DeleteKlineTypeItem(string GID)
+    private async Task DeleteHttpProxyItem(string GID)
     {
         // Nothing is sent unless the confirmation prompt returns true.
         if (await ActionConfirmDialog(L["Confirm"], L["Confirm_Deletion"], L["Confirm_Deletion_FinalConfirm"]))

@@ -147,12 +147,12 @@ namespace CaltaZa.Components.Pages
                 // throw, which lands in the catch below and is reported as a read error.
                 using var stream = file.OpenReadStream(512 * 1024);
                 using var reader = new StreamReader(stream);
-                var jsonText = await reader.ReadToEndAsync();
+                var encryptedText = await reader.ReadToEndAsync();
                 var FileName = file.Name;
                 var parameters = new DialogParameters
                 {
                     ["TemplateFileName"] = FileName,
-                    ["EncryptedTemplateString"] = jsonText
+                    ["EncryptedTemplateString"] = encryptedText
                 };
                 var options = new DialogOptions
                 {

@@ -55,12 +55,12 @@ public partial class Reports : ProtectedPageBase
 
         // Loads the report before the exchange list, so the first table shows with the default
         // filters (last 7 days, all directions) while the exchange dropdown may still be empty.
-        await SearchOrders();
+        await SearchReports();
         await GetCryptoApiTypeList();
         
     }
 
-    private async Task SearchOrders()
+    private async Task SearchReports()
     {
         _loading = true;
         // Filter values go into the query unescaped; an empty ApiCode, AccountGID or CoinName is
@@ -115,7 +115,7 @@ public partial class Reports : ProtectedPageBase
             }
             else
             {
-                // A failed lookup empties the account list without a message, unlike SearchOrders,
+                // A failed lookup empties the account list without a message, unlike SearchReports,
                 // which shows the error.
                 ApiAccountList = Array.Empty<ApiAccount>();
             }
