@@ -9,78 +9,78 @@ namespace CaltaZa.DataProcess
         /// identity fields such as GID and name are not touched.
         /// </summary>
         public static void CopyFutureRuleFromTemplate(
-            FutureRule sri,
-            FutureTemplate sti)
+            FutureRule rule,
+            FutureTemplate template)
         {
-            sri.OpenTimeLimit = sti.OpenTimeLimit;
-            sri.OpenPercentLimit = sti.OpenPercentLimit;
-            sri.OpenPercentBack = sti.OpenPercentBack;
+            rule.OpenTimeLimit = template.OpenTimeLimit;
+            rule.OpenPercentLimit = template.OpenPercentLimit;
+            rule.OpenPercentBack = template.OpenPercentBack;
 
-            sri.ClosePercentLimit = sti.ClosePercentLimit;
-            sri.ClosePercentBack = sti.ClosePercentBack;
+            rule.ClosePercentLimit = template.ClosePercentLimit;
+            rule.ClosePercentBack = template.ClosePercentBack;
 
-            sri.DropPercent = sti.DropPercent;
-            sri.LoopStop = sti.LoopStop;
-            sri.ReinforceRate = sti.ReinforceRate;
-            sri.ReinforcePercent = sti.ReinforcePercent;
-            sri.ReinforcePercentBack = sti.ReinforcePercentBack;
-            sri.ReinforceType = sti.ReinforceType;
-            sri.ReinforceFeeType = sti.ReinforceFeeType;
-            sri.CancelExpireLen = sti.CancelExpireLen;
+            rule.DropPercent = template.DropPercent;
+            rule.LoopStop = template.LoopStop;
+            rule.ReinforceRate = template.ReinforceRate;
+            rule.ReinforcePercent = template.ReinforcePercent;
+            rule.ReinforcePercentBack = template.ReinforcePercentBack;
+            rule.ReinforceType = template.ReinforceType;
+            rule.ReinforceFeeType = template.ReinforceFeeType;
+            rule.CancelExpireLen = template.CancelExpireLen;
 
             // Assigns the same list instance, not a copy, so later edits through either object
             // also show in the other.
-            sri.ReinforceConfig = sti.ReinforceConfig;
-            sri.AmendPercentBack = sti.AmendPercentBack;
+            rule.ReinforceConfig = template.ReinforceConfig;
+            rule.AmendPercentBack = template.AmendPercentBack;
 
-            sri.StopOpen = sti.StopOpen;
+            rule.StopOpen = template.StopOpen;
 
-            sri.DropAmt = sti.DropAmt;
-            sri.OpenDirect = sti.OpenDirect;
-            sri.EnablePreOpen = sti.EnablePreOpen;
-            sri.PreOpenPriceDiff = sti.PreOpenPriceDiff;
-            sri.EnablePreClose = sti.EnablePreClose;
-            sri.PreClosePriceDiff = sti.PreClosePriceDiff;
-            sri.PreClosePositionAmt = sti.PreClosePositionAmt;
-            sri.StopLoopAfterLoss = sti.StopLoopAfterLoss;
-            sri.DynamicTimeEnable = sti.DynamicTimeEnable;
-            sri.MarketOrderEnabled = sti.MarketOrderEnabled;
-            sri.StopOpenTimeAfterLoss = sti.StopOpenTimeAfterLoss;
-            sri.IndicatorGID = sti.IndicatorGID;
+            rule.DropAmt = template.DropAmt;
+            rule.OpenDirect = template.OpenDirect;
+            rule.EnablePreOpen = template.EnablePreOpen;
+            rule.PreOpenPriceDiff = template.PreOpenPriceDiff;
+            rule.EnablePreClose = template.EnablePreClose;
+            rule.PreClosePriceDiff = template.PreClosePriceDiff;
+            rule.PreClosePositionAmt = template.PreClosePositionAmt;
+            rule.StopLoopAfterLoss = template.StopLoopAfterLoss;
+            rule.DynamicTimeEnable = template.DynamicTimeEnable;
+            rule.MarketOrderEnabled = template.MarketOrderEnabled;
+            rule.StopOpenTimeAfterLoss = template.StopOpenTimeAfterLoss;
+            rule.IndicatorGID = template.IndicatorGID;
             // Shared list reference as well; editing the rule's resistance list also changes the
             // template.
-            sri.ResistanceConfig = sti.ResistanceConfig;
-            sri.ClosePositionSync = sti.ClosePositionSync;
+            rule.ResistanceConfig = template.ResistanceConfig;
+            rule.ClosePositionSync = template.ClosePositionSync;
 
-            sri.ProfitSettleType = sti.ProfitSettleType;
-            sri.ConstraintIndicatorGID = sti.ConstraintIndicatorGID;
-            sri.IndicatorFloatRate = sti.IndicatorFloatRate;
-            sri.HoldTimeOption = sti.HoldTimeOption;
-            sri.HoldTimeLimit = sti.HoldTimeLimit;
-            sri.HoldAmtLimit = sti.HoldAmtLimit;
-            sri.LimitDepthOption = sti.LimitDepthOption;
-            sri.LimitPriceOption = sti.LimitPriceOption;
+            rule.ProfitSettleType = template.ProfitSettleType;
+            rule.ConstraintIndicatorGID = template.ConstraintIndicatorGID;
+            rule.IndicatorFloatRate = template.IndicatorFloatRate;
+            rule.HoldTimeOption = template.HoldTimeOption;
+            rule.HoldTimeLimit = template.HoldTimeLimit;
+            rule.HoldAmtLimit = template.HoldAmtLimit;
+            rule.LimitDepthOption = template.LimitDepthOption;
+            rule.LimitPriceOption = template.LimitPriceOption;
             // The template getters apply their option gates, so a rule whose option is not enabled
             // receives "" even when the template stored a GID.
-            sri.CloseIndicatorGID = sti.CloseIndicatorGID;
-            sri.CloseOption = sti.CloseOption;
-            sri.CancelExpireKeepDepth = sti.CancelExpireKeepDepth;
-            sri.FeeSolutionGID = sti.FeeSolutionGID;
-            sri.DropOption = sti.DropOption;
-            sri.DropIndicatorGID = sti.DropIndicatorGID;
-            sri.MaxClosePercentLimit = sti.MaxClosePercentLimit;
-            sri.MaxClosePercentBack = sti.MaxClosePercentBack;
-            sri.FullPositionDropFirst = sti.FullPositionDropFirst;
-            sri.MinClosePercentLimit = sti.MinClosePercentLimit;
-            sri.FirstPositionDropPercent = sti.FirstPositionDropPercent;
+            rule.CloseIndicatorGID = template.CloseIndicatorGID;
+            rule.CloseOption = template.CloseOption;
+            rule.CancelExpireKeepDepth = template.CancelExpireKeepDepth;
+            rule.FeeSolutionGID = template.FeeSolutionGID;
+            rule.DropOption = template.DropOption;
+            rule.DropIndicatorGID = template.DropIndicatorGID;
+            rule.MaxClosePercentLimit = template.MaxClosePercentLimit;
+            rule.MaxClosePercentBack = template.MaxClosePercentBack;
+            rule.FullPositionDropFirst = template.FullPositionDropFirst;
+            rule.MinClosePercentLimit = template.MinClosePercentLimit;
+            rule.FirstPositionDropPercent = template.FirstPositionDropPercent;
 
-            sri.AbsLossDrop = sti.AbsLossDrop;
+            rule.AbsLossDrop = template.AbsLossDrop;
 
-            sri.OpenAmt = sti.OpenAmt;
-            sri.MaxReinforceAmount = sti.MaxReinforceAmount;
-            sri.LeverageType = sti.LeverageType;
-            sri.SwitchInstrumentBeforeDelivery = sti.SwitchInstrumentBeforeDelivery;
-            sri.SwitchInstrumentType = sti.SwitchInstrumentType;
+            rule.OpenAmt = template.OpenAmt;
+            rule.MaxReinforceAmount = template.MaxReinforceAmount;
+            rule.LeverageType = template.LeverageType;
+            rule.SwitchInstrumentBeforeDelivery = template.SwitchInstrumentBeforeDelivery;
+            rule.SwitchInstrumentType = template.SwitchInstrumentType;
         }
 
         /// <summary>
@@ -88,69 +88,69 @@ namespace CaltaZa.DataProcess
         /// OpenType and CreateTime are not copied.
         /// </summary>
         public static void CopySpotRuleFromTemplate(
-            SpotRule sri,
-            SpotTemplate sti)
+            SpotRule rule,
+            SpotTemplate template)
         {
-            sri.OpenTimeLimit = sti.OpenTimeLimit;
-            sri.OpenPercentLimit = sti.OpenPercentLimit;
-            sri.OpenPercentBack = sti.OpenPercentBack;
+            rule.OpenTimeLimit = template.OpenTimeLimit;
+            rule.OpenPercentLimit = template.OpenPercentLimit;
+            rule.OpenPercentBack = template.OpenPercentBack;
 
-            sri.ClosePercentLimit = sti.ClosePercentLimit;
-            sri.ClosePercentBack = sti.ClosePercentBack;
+            rule.ClosePercentLimit = template.ClosePercentLimit;
+            rule.ClosePercentBack = template.ClosePercentBack;
 
-            sri.DropPercent = sti.DropPercent;
-            sri.LoopStop = sti.LoopStop;
-            sri.ReinforceRate = sti.ReinforceRate;
-            sri.ReinforcePercent = sti.ReinforcePercent;
-            sri.ReinforcePercentBack = sti.ReinforcePercentBack;
-            sri.ReinforceType = sti.ReinforceType;
-            sri.ReinforceFeeType = sti.ReinforceFeeType;
+            rule.DropPercent = template.DropPercent;
+            rule.LoopStop = template.LoopStop;
+            rule.ReinforceRate = template.ReinforceRate;
+            rule.ReinforcePercent = template.ReinforcePercent;
+            rule.ReinforcePercentBack = template.ReinforcePercentBack;
+            rule.ReinforceType = template.ReinforceType;
+            rule.ReinforceFeeType = template.ReinforceFeeType;
             // ReinforceConfig and ResistanceConfig are shared list references, not copies;
             // changing a list on the rule also changes the template.
-            sri.ReinforceConfig = sti.ReinforceConfig;
-            sri.ResistanceConfig = sti.ResistanceConfig;
+            rule.ReinforceConfig = template.ReinforceConfig;
+            rule.ResistanceConfig = template.ResistanceConfig;
             // Reads the template getter, so an unset or non-positive length reaches the rule as
             // 10.
-            sri.CancelExpireLen = sti.CancelExpireLen;
+            rule.CancelExpireLen = template.CancelExpireLen;
 
-            sri.AmendPercentBack = sti.AmendPercentBack;
+            rule.AmendPercentBack = template.AmendPercentBack;
 
-            sri.DropAmt = sti.DropAmt;
-            sri.OpenDirect = sti.OpenDirect;
-            sri.StopLoopAfterLoss = sti.StopLoopAfterLoss;
-            sri.DynamicTimeEnable = sti.DynamicTimeEnable;
-            sri.MarketOrderEnabled = sti.MarketOrderEnabled;
-            sri.StopOpenTimeAfterLoss = sti.StopOpenTimeAfterLoss;
+            rule.DropAmt = template.DropAmt;
+            rule.OpenDirect = template.OpenDirect;
+            rule.StopLoopAfterLoss = template.StopLoopAfterLoss;
+            rule.DynamicTimeEnable = template.DynamicTimeEnable;
+            rule.MarketOrderEnabled = template.MarketOrderEnabled;
+            rule.StopOpenTimeAfterLoss = template.StopOpenTimeAfterLoss;
             // IndicatorGID arrives as "" when the template's OpenDirect is below 2, whatever GID
             // was stored.
-            sri.IndicatorGID = sti.IndicatorGID;
+            rule.IndicatorGID = template.IndicatorGID;
 
-            sri.ProfitSettleType = sti.ProfitSettleType;
-            sri.ConstraintIndicatorGID = sti.ConstraintIndicatorGID;
-            sri.IndicatorFloatRate = sti.IndicatorFloatRate;
-            sri.HoldTimeOption = sti.HoldTimeOption;
-            sri.HoldTimeLimit = sti.HoldTimeLimit;
-            sri.HoldAmtLimit = sti.HoldAmtLimit;
-            sri.LimitDepthOption = sti.LimitDepthOption;
-            sri.LimitPriceOption = sti.LimitPriceOption;
+            rule.ProfitSettleType = template.ProfitSettleType;
+            rule.ConstraintIndicatorGID = template.ConstraintIndicatorGID;
+            rule.IndicatorFloatRate = template.IndicatorFloatRate;
+            rule.HoldTimeOption = template.HoldTimeOption;
+            rule.HoldTimeLimit = template.HoldTimeLimit;
+            rule.HoldAmtLimit = template.HoldAmtLimit;
+            rule.LimitDepthOption = template.LimitDepthOption;
+            rule.LimitPriceOption = template.LimitPriceOption;
             // CloseIndicatorGID arrives as "" unless CloseOption is above zero.
-            sri.CloseIndicatorGID = sti.CloseIndicatorGID;
-            sri.CloseOption = sti.CloseOption;
-            sri.CancelExpireKeepDepth = sti.CancelExpireKeepDepth;
-            sri.FeeSolutionGID = sti.FeeSolutionGID;
-            sri.DropOption = sti.DropOption;
+            rule.CloseIndicatorGID = template.CloseIndicatorGID;
+            rule.CloseOption = template.CloseOption;
+            rule.CancelExpireKeepDepth = template.CancelExpireKeepDepth;
+            rule.FeeSolutionGID = template.FeeSolutionGID;
+            rule.DropOption = template.DropOption;
             // DropIndicatorGID arrives as "" unless DropOption is above zero.
-            sri.DropIndicatorGID = sti.DropIndicatorGID;
-            sri.MaxClosePercentLimit = sti.MaxClosePercentLimit;
-            sri.MaxClosePercentBack = sti.MaxClosePercentBack;
-            sri.FullPositionDropFirst = sti.FullPositionDropFirst;
-            sri.MinClosePercentLimit = sti.MinClosePercentLimit;
+            rule.DropIndicatorGID = template.DropIndicatorGID;
+            rule.MaxClosePercentLimit = template.MaxClosePercentLimit;
+            rule.MaxClosePercentBack = template.MaxClosePercentBack;
+            rule.FullPositionDropFirst = template.FullPositionDropFirst;
+            rule.MinClosePercentLimit = template.MinClosePercentLimit;
 
-            sri.AutoBackupTime = sti.AutoBackupTime;
-            sri.AbsLossDrop = sti.AbsLossDrop;
+            rule.AutoBackupTime = template.AutoBackupTime;
+            rule.AbsLossDrop = template.AbsLossDrop;
 
-            sri.OpenAmt = sti.OpenAmt;
-            sri.MaxReinforceAmount = sti.MaxReinforceAmount;
+            rule.OpenAmt = template.OpenAmt;
+            rule.MaxReinforceAmount = template.MaxReinforceAmount;
         }
     }
 }

@@ -218,7 +218,7 @@ namespace CaltaZa.Services
             }
             // Encodes before checking the method, so a null DataToSend throws even for a GET and
             // the caller sees it as a "502" error.
-            byte[] vdata = encoding.GetBytes(DataToSend);
+            byte[] bodyBytes = encoding.GetBytes(DataToSend);
             var request = new HttpRequestMessage();
             request.Method = GetMethod(Method);
             request.RequestUri = new Uri(Url);
@@ -230,11 +230,11 @@ namespace CaltaZa.Services
             {
                 // Only a single "name:value" pair is accepted; a value containing another colon
                 // (such as a URL) splits into more than two parts and is dropped.
-                string[] ps = HeaderString.Split(':');
-                if (ps.Length == 2)
+                string[] parts = HeaderString.Split(':');
+                if (parts.Length == 2)
                 {
-                    string hname = ps[0];
-                    string hvalue = ps[1];
+                    string hname = parts[0];
+                    string hvalue = parts[1];
                     hname = hname.Trim();
                     hvalue = hvalue.Trim();
                     if (hname != "" && hvalue != "")
@@ -252,17 +252,17 @@ namespace CaltaZa.Services
             {
                 for (int i = 0; i < HeaderArr.Length; i++)
                 {
-                    string eitem = HeaderArr[i];
-                    string vitem = eitem.Trim();
-                    if (vitem.Trim() != "")
+                    string rawHeader = HeaderArr[i];
+                    string header = rawHeader.Trim();
+                    if (header.Trim() != "")
                     {
-                        int vitemindex = vitem.IndexOf(':');
+                        int colonIndex = header.IndexOf(':');
                         // A leading colon (index 0) or no colon is skipped. The name is not
                         // trimmed, and the value keeps any space after the colon.
-                        if (vitemindex > 0 && vitemindex < vitem.Length)
+                        if (colonIndex > 0 && colonIndex < header.Length)
                         {
-                            string HeaderName = vitem.Substring(0, vitemindex);
-                            string HeaderValue = vitem.Substring(vitemindex + 1, (vitem.Length) - vitemindex - 1);
+                            string HeaderName = header.Substring(0, colonIndex);
+                            string HeaderValue = header.Substring(colonIndex + 1, (header.Length) - colonIndex - 1);
                             if (!request.Headers.Contains(HeaderName))
                             {
                                 request.Headers.Add(HeaderName, HeaderValue);
@@ -295,7 +295,7 @@ namespace CaltaZa.Services
             // Only these methods carry a body; the bytes are sent even when empty.
             if (request.Method == HttpMethod.Post || request.Method == HttpMethod.Put || request.Method == HttpMethod.Patch || request.Method == HttpMethod.Delete)
             {
-                var body = new ByteArrayContent(vdata);
+                var body = new ByteArrayContent(bodyBytes);
                 if (ContentType != null && ContentType.Trim() != "")
                 {
                     body.Headers.ContentType = new MediaTypeHeaderValue(ContentType);

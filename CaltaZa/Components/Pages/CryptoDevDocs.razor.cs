@@ -56,11 +56,11 @@ public class CryptoDevDocs : ProtectedPageBase
             var mdContent = await JS.InvokeAsync<string>("fileHelper.readTextFile", docPath);
             markdownContent = mdContent;
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
             // A failed read shows its error in place of the document as well as in the snackbar,
             // so the page does not stay on the spinner.
-            markdownContent = "error: " + ex2.Message;
+            markdownContent = "error: " + ex.Message;
             Snackbar.Add(markdownContent, Severity.Error);
         }
     }

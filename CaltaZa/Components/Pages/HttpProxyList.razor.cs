@@ -129,8 +129,8 @@ public partial class HttpProxyList : ProtectedPageBase
                         {
                             StateHasChanged();
                             State.IsLoading = true;
-                            ApiResponse<ApiResponse<string>> res2 = await ApiService.PostAsync<HttpProxy, ApiResponse<string>>("/api/HttpProxyUpdate", "", result);
-                            if (res2.Success)
+                            ApiResponse<ApiResponse<string>> saveResponse = await ApiService.PostAsync<HttpProxy, ApiResponse<string>>("/api/HttpProxyUpdate", "", result);
+                            if (saveResponse.Success)
                             {
                                 // The list is reloaded from the server instead of patched locally,
                                 // so rows show what was actually saved.
@@ -138,7 +138,7 @@ public partial class HttpProxyList : ProtectedPageBase
                             }
                             else
                             {
-                                Snackbar?.Add(res2.Message ?? L["Unknown_Error"], Severity.Error);
+                                Snackbar?.Add(saveResponse.Message ?? L["Unknown_Error"], Severity.Error);
                             }
                             // Reset on both branches; an exception from the post or reload would
                             // skip it and leave State.IsLoading true.

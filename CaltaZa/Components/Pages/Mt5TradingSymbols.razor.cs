@@ -80,19 +80,19 @@ namespace CaltaZa.Components.Pages
 
             // Filter values are concatenated as typed, with no URL encoding; an empty box sends an
             // empty filter and ApiCode is always mt5.
-            var op = await ApiService.GetAsync<SymbolPair[]>("/api/SymbolPairList", "ApiCode=mt5&CoinsName=" + SearchCoinName + "&EqualCoinName=" + SearchEqualCoinName);
-            if (op.Success)
+            var response = await ApiService.GetAsync<SymbolPair[]>("/api/SymbolPairList", "ApiCode=mt5&CoinsName=" + SearchCoinName + "&EqualCoinName=" + SearchEqualCoinName);
+            if (response.Success)
             {
                 // A successful response with no data becomes an empty array, so the table shows
                 // its no-records text instead of failing on null.
-                Elements = op.Data ?? Array.Empty<SymbolPair>();
+                Elements = response.Data ?? Array.Empty<SymbolPair>();
             }
             else
             {
                 // On failure the old rows are cleared so stale results never sit under an error
                 // message.
                 Elements = new List<SymbolPair>();
-                Snackbar.Add(string.IsNullOrEmpty(op.Message) ? L["Failed_to_load_data_s"] : op.Message, Severity.Error);
+                Snackbar.Add(string.IsNullOrEmpty(response.Message) ? L["Failed_to_load_data_s"] : response.Message, Severity.Error);
             }
             // Resetting _loading re-enables the Search button, which stays disabled while a
             // request is in flight.

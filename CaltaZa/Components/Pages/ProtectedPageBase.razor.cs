@@ -24,82 +24,82 @@ namespace CaltaZa.Components.Pages
             // Relies on the browser history; with no previous entry the page stays put.
             await JSRuntime.InvokeVoidAsync("history.back");
         }
-        public string GetIndicatorTypeName(int idttype)
+        public string GetIndicatorTypeName(int indicatorType)
         {
             // Every non-zero code, including negatives, maps to Sell, so the Unknown label
             // assigned first is never returned.
-            string strRt = L["Unknown"];
-            if (idttype == 0)
+            string label = L["Unknown"];
+            if (indicatorType == 0)
             {
-                strRt = L["Buy"];
+                label = L["Buy"];
             }
             else
             {
-                strRt = L["Sell"];
+                label = L["Sell"];
             }
-            return strRt;
+            return label;
         }
         public string GetIndicatorValueCompareName(decimal ValueCompare)
         {
-            string strRt = L["Unknown"];
+            string label = L["Unknown"];
             // Codes are compared as decimals, so 1.0 matches but 1.5 or any other value outside
             // -1, 0, 1 and 2 falls through to Unknown.
             if (ValueCompare == 0)
             {
-                strRt = L["Greater_than"];
+                label = L["Greater_than"];
             }
             else if (ValueCompare == 1)
             {
-                strRt = L["Equal_to"];
+                label = L["Equal_to"];
             }
             else if (ValueCompare == 2)
             {
-                strRt = L["Less_than"];
+                label = L["Less_than"];
             }
             else if (ValueCompare == -1)
             {
-                strRt = L["Ignore"];
+                label = L["Ignore"];
             }
-            return strRt;
+            return label;
         }
         public string GetIndicatorSugguestName(int SugguestCode)
         {
             // Codes 0 to 7 map to labels; anything else stays Unknown. Codes 3 and 6 reuse the Buy
             // and Sell labels of the signal type.
-            string strRt = L["Unknown"];
+            string label = L["Unknown"];
             if (SugguestCode == 0)
             {
-                strRt = L["Wait"];
+                label = L["Wait"];
             }
             else if (SugguestCode == 1)
             {
-                strRt = L["Bearish_Bias"];
+                label = L["Bearish_Bias"];
             }
             else if (SugguestCode == 2)
             {
-                strRt = L["Bearish_Weakness"];
+                label = L["Bearish_Weakness"];
             }
             else if (SugguestCode == 3)
             {
-                strRt = L["Buy"];
+                label = L["Buy"];
             }
             else if (SugguestCode == 4)
             {
-                strRt = L["Bullish_Bias"];
+                label = L["Bullish_Bias"];
             }
             else if (SugguestCode == 5)
             {
-                strRt = L["Bullish_Weakness"];
+                label = L["Bullish_Weakness"];
             }
             else if (SugguestCode == 6)
             {
-                strRt = L["Sell"];
+                label = L["Sell"];
             }
             else if (SugguestCode == 7)
             {
-                strRt = L["Ignore"];
+                label = L["Ignore"];
             }
-            return strRt;
+            return label;
         }
         public async Task<(string DefaultAccount, string DefaultSmsCode, string AddedModuleCodeList)?> OpenCreateModuleDialog(string DefaultAccount, string DefaultSmsCode, string AddedModuleCodeList, bool isFullWidth = false, Color color = Color.Default)
         {
