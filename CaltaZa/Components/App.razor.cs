@@ -41,39 +41,39 @@ public class App : ComponentBase
     //           GUI  
     // =======================
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // 包裹多语言容器
         // 将 Router 和 LayoutView 整体移入 LanguageContainer
         // 这样 LanguageContainer 在等待 LocalStorage 时，会显示 Loading。
-        __builder.OpenComponent<LanguageContainer>(0);
+        builder.OpenComponent<LanguageContainer>(0);
         // Wrapping the whole Router in the language container means no page renders before the
         // stored culture is applied, so pages never format text with the wrong culture first.
-        __builder.AddAttribute(1, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.AddAttribute(1, "ChildContent", (RenderFragment)(content =>
         {
-            __builder2.OpenComponent<Router>(2);
-            __builder2.AddComponentParameter(3, "AppAssembly", typeof(App).Assembly);
+            content.OpenComponent<Router>(2);
+            content.AddComponentParameter(3, "AppAssembly", typeof(App).Assembly);
             // Unmatched URLs render the NotFound page type.
-            __builder2.AddComponentParameter(4, "NotFoundPage", typeof(Pages.NotFound));
+            content.AddComponentParameter(4, "NotFoundPage", typeof(Pages.NotFound));
             // Found is a RenderFragment<RouteData>, so this lambda runs again for every matched
             // route and receives that route's data.
-            __builder2.AddAttribute(5, "Found", (RenderFragment<RouteData>)(routeData => __builder3 =>
+            content.AddAttribute(5, "Found", (RenderFragment<RouteData>)(routeData => found =>
             {
-                __builder3.OpenComponent<RouteView>(6);
-                __builder3.AddComponentParameter(7, "RouteData", routeData);
+                found.OpenComponent<RouteView>(6);
+                found.AddComponentParameter(7, "RouteData", routeData);
                 // Pages without their own layout are placed inside MainLayout.
-                __builder3.AddComponentParameter(8, "DefaultLayout", typeof(MainLayout));
-                __builder3.CloseComponent();
+                found.AddComponentParameter(8, "DefaultLayout", typeof(MainLayout));
+                found.CloseComponent();
                 // After navigation, focus moves to the first h1 of the new page; the same
                 // routeData is passed so it fires on route changes.
-                __builder3.OpenComponent<FocusOnNavigate>(10);
-                __builder3.AddComponentParameter(11, "RouteData", routeData);
-                __builder3.AddComponentParameter(12, "Selector", "h1");
-                __builder3.CloseComponent();
+                found.OpenComponent<FocusOnNavigate>(10);
+                found.AddComponentParameter(11, "RouteData", routeData);
+                found.AddComponentParameter(12, "Selector", "h1");
+                found.CloseComponent();
             }));
-            __builder2.CloseComponent();
+            content.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
   
 

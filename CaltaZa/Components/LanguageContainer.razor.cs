@@ -203,7 +203,7 @@ public class LanguageContainer : ComponentBase
     /// <summary>  
     /// Constructs the Blazor component tree for rendering.  
     /// </summary>  
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Child content is withheld until the culture is applied, so no child sees the initial
         // placeholder culture.
@@ -211,18 +211,18 @@ public class LanguageContainer : ComponentBase
         {
             // Descendants can take the culture through [CascadingParameter] and re-render when the
             // app passes a new value.
-            __builder.OpenComponent<CascadingValue<CultureInfo>>(0);
-            __builder.AddComponentParameter(1, "Value", _currentCulture);
-            __builder.AddComponentParameter(2, "ChildContent", (RenderFragment)((__builder2) => {
-                    __builder2.AddContent(3, ChildContent);
+            builder.OpenComponent<CascadingValue<CultureInfo>>(0);
+            builder.AddComponentParameter(1, "Value", _currentCulture);
+            builder.AddComponentParameter(2, "ChildContent", (RenderFragment)((content) => {
+                    content.AddContent(3, ChildContent);
                 }
                 ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
         else
         {
             // Shown until OnAfterRenderAsync sets _isInitialized and triggers StateHasChanged
-            __builder.AddMarkupContent(4, "<div style=\"display:flex; justify-content:center; align-items:center; height:100vh; background-color:#fafafa;\"><p style=\"font-family:sans-serif; color:#666; font-size: 14px;\">Loading Preferences...</p></div>");
+            builder.AddMarkupContent(4, "<div style=\"display:flex; justify-content:center; align-items:center; height:100vh; background-color:#fafafa;\"><p style=\"font-family:sans-serif; color:#666; font-size: 14px;\">Loading Preferences...</p></div>");
         }
     }
 

@@ -53,65 +53,65 @@ public class Mt5SymbolImport : ProtectedPageBase
     string _TokenAddress = "";
     private bool IsAdding;
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<MudBlazor.MudContainer>(0);
-        __builder.AddComponentParameter(1, "MaxWidth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.MaxWidth>(MudBlazor.MaxWidth.Medium));
-        __builder.AddComponentParameter(2, "Class", (object)"mt-8");
-        __builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
+        builder.OpenComponent<MudBlazor.MudContainer>(0);
+        builder.AddComponentParameter(1, "MaxWidth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.MaxWidth>(MudBlazor.MaxWidth.Medium));
+        builder.AddComponentParameter(2, "Class", (object)"mt-8");
+        builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder container) =>
         {
-            __builder2.OpenComponent<MudBlazor.MudPaper>(4);
-            __builder2.AddComponentParameter(5, "Elevation", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
-            __builder2.AddComponentParameter(6, "Class", (object)"pa-6");
-            __builder2.AddAttribute(7, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) =>
+            container.OpenComponent<MudBlazor.MudPaper>(4);
+            container.AddComponentParameter(5, "Elevation", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
+            container.AddComponentParameter(6, "Class", (object)"pa-6");
+            container.AddAttribute(7, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder paper) =>
             {
-                __builder3.OpenComponent<MudBlazor.MudStack>(8);
-                __builder3.AddComponentParameter(9, "Spacing", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
-                __builder3.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder4) =>
+                paper.OpenComponent<MudBlazor.MudStack>(8);
+                paper.AddComponentParameter(9, "Spacing", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
+                paper.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder stack) =>
                 {
                     // This is a two-way binding. _CoinName holds the display name typed here, and
                     // it is sent as CoinName.
-                    __builder4.OpenComponent<MudBlazor.MudTextField<string>>(11);
-                    __builder4.AddComponentParameter(12, "Label", (string)(L["Instrument_Name"]));
-                    __builder4.AddComponentParameter(13, "HelperText", (string)(L["The_symbol_name_displayed_e_g_XAU"]));
-                    __builder4.AddComponentParameter(14, "Variant", MudBlazor.Variant.Outlined);
-                    __builder4.AddComponentParameter(15, "Margin", MudBlazor.Margin.Dense);
-                    __builder4.AddComponentParameter(16, "Value", _CoinName);
-                    __builder4.AddComponentParameter(17, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _CoinName = __value, _CoinName)));
-                    __builder4.CloseComponent();
-                    __builder4.AddMarkupContent(18, "\r\n            ");
+                    stack.OpenComponent<MudBlazor.MudTextField<string>>(11);
+                    stack.AddComponentParameter(12, "Label", (string)(L["Instrument_Name"]));
+                    stack.AddComponentParameter(13, "HelperText", (string)(L["The_symbol_name_displayed_e_g_XAU"]));
+                    stack.AddComponentParameter(14, "Variant", MudBlazor.Variant.Outlined);
+                    stack.AddComponentParameter(15, "Margin", MudBlazor.Margin.Dense);
+                    stack.AddComponentParameter(16, "Value", _CoinName);
+                    stack.AddComponentParameter(17, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => _CoinName = value, _CoinName)));
+                    stack.CloseComponent();
+                    stack.AddMarkupContent(18, "\r\n            ");
                     // This is a two-way binding. _TokenAddress holds the MT5 symbol name, and it
                     // is sent as TokenAddress.
-                    __builder4.OpenComponent<MudBlazor.MudTextField<string>>(19);
-                    __builder4.AddComponentParameter(20, "Label", (string)(L["Symbol_name_in_MT5"]));
-                    __builder4.AddComponentParameter(21, "HelperText", (string)(L["Enter_the_symbol_name_from_MT5_standard_accounts_typically_end_with_m"]));
-                    __builder4.AddComponentParameter(22, "Variant", MudBlazor.Variant.Outlined);
-                    __builder4.AddComponentParameter(23, "Margin", MudBlazor.Margin.Dense);
-                    __builder4.AddComponentParameter(24, "Value", _TokenAddress);
-                    __builder4.AddComponentParameter(25, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _TokenAddress = __value, _TokenAddress)));
-                    __builder4.CloseComponent();
-                    __builder4.AddMarkupContent(26, "\r\n            ");
-                    __builder4.OpenComponent<MudBlazor.MudButton>(27);
-                    __builder4.AddComponentParameter(28, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled));
-                    __builder4.AddComponentParameter(29, "Color", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary));
-                    __builder4.AddComponentParameter(30, "FullWidth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder4.AddComponentParameter(31, "Disabled", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(IsAdding));
-                    __builder4.AddComponentParameter(32, "OnClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(HandleSubmit))));
-                    __builder4.AddAttribute(33, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder5) =>
+                    stack.OpenComponent<MudBlazor.MudTextField<string>>(19);
+                    stack.AddComponentParameter(20, "Label", (string)(L["Symbol_name_in_MT5"]));
+                    stack.AddComponentParameter(21, "HelperText", (string)(L["Enter_the_symbol_name_from_MT5_standard_accounts_typically_end_with_m"]));
+                    stack.AddComponentParameter(22, "Variant", MudBlazor.Variant.Outlined);
+                    stack.AddComponentParameter(23, "Margin", MudBlazor.Margin.Dense);
+                    stack.AddComponentParameter(24, "Value", _TokenAddress);
+                    stack.AddComponentParameter(25, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => _TokenAddress = value, _TokenAddress)));
+                    stack.CloseComponent();
+                    stack.AddMarkupContent(26, "\r\n            ");
+                    stack.OpenComponent<MudBlazor.MudButton>(27);
+                    stack.AddComponentParameter(28, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled));
+                    stack.AddComponentParameter(29, "Color", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary));
+                    stack.AddComponentParameter(30, "FullWidth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    stack.AddComponentParameter(31, "Disabled", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(IsAdding));
+                    stack.AddComponentParameter(32, "OnClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(HandleSubmit))));
+                    stack.AddAttribute(33, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder text) =>
                     {
-                        __builder5.AddContent(34, (string)(L["Save"]));
+                        text.AddContent(34, (string)(L["Save"]));
                     }
                     ));
-                    __builder4.CloseComponent();
+                    stack.CloseComponent();
                 }
                 ));
-                __builder3.CloseComponent();
+                paper.CloseComponent();
             }
             ));
-            __builder2.CloseComponent();
+            container.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     private async Task HandleSubmit()
