@@ -56,17 +56,17 @@ public class Mt5SymbolImport : ProtectedPageBase
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudBlazor.MudContainer>(0);
-        builder.AddComponentParameter(1, "MaxWidth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.MaxWidth>(MudBlazor.MaxWidth.Medium));
-        builder.AddComponentParameter(2, "Class", (object)"mt-8");
+        builder.AddComponentParameter(1, "MaxWidth", MudBlazor.MaxWidth.Medium);
+        builder.AddComponentParameter(2, "Class", "mt-8");
         builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder container) =>
         {
             container.OpenComponent<MudBlazor.MudPaper>(4);
-            container.AddComponentParameter(5, "Elevation", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
-            container.AddComponentParameter(6, "Class", (object)"pa-6");
+            container.AddComponentParameter(5, "Elevation", 4);
+            container.AddComponentParameter(6, "Class", "pa-6");
             container.AddAttribute(7, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder paper) =>
             {
                 paper.OpenComponent<MudBlazor.MudStack>(8);
-                paper.AddComponentParameter(9, "Spacing", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
+                paper.AddComponentParameter(9, "Spacing", 4);
                 paper.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder stack) =>
                 {
                     // This is a two-way binding. _CoinName holds the display name typed here, and
@@ -92,11 +92,11 @@ public class Mt5SymbolImport : ProtectedPageBase
                     stack.CloseComponent();
                     stack.AddMarkupContent(26, "\r\n            ");
                     stack.OpenComponent<MudBlazor.MudButton>(27);
-                    stack.AddComponentParameter(28, "Variant", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled));
-                    stack.AddComponentParameter(29, "Color", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Primary));
-                    stack.AddComponentParameter(30, "FullWidth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    stack.AddComponentParameter(31, "Disabled", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(IsAdding));
-                    stack.AddComponentParameter(32, "OnClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(HandleSubmit))));
+                    stack.AddComponentParameter(28, "Variant", MudBlazor.Variant.Filled);
+                    stack.AddComponentParameter(29, "Color", MudBlazor.Color.Primary);
+                    stack.AddComponentParameter(30, "FullWidth", true);
+                    stack.AddComponentParameter(31, "Disabled", IsAdding);
+                    stack.AddComponentParameter(32, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(HandleSubmit)));
                     stack.AddAttribute(33, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder text) =>
                     {
                         text.AddContent(34, (string)(L["Save"]));
