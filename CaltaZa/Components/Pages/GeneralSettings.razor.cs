@@ -71,7 +71,7 @@ public class GeneralSettings : ProtectedPageBase
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(container =>
         {
             container.OpenComponent<MudForm>(0);
-            container.AddAttribute(1, "Model", (object)model);
+            container.AddAttribute(1, "Model", model);
             // The "form" reference is captured here and used by SaveSettings, so this capture must
             // stay on this form.
             container.AddAttribute(2, "ChildContent", (RenderFragment)(content => RenderSection(content, L["General_Settings"], BuildSettingsGrid)));

@@ -371,7 +371,7 @@ namespace CaltaZa.Components.Pages
 
                             paper.OpenComponent<MudStack>(95);
                             paper.AddComponentParameter(96, "Row", true);
-                            paper.AddComponentParameter(97, "AlignItems", (AlignItems?)AlignItems.Center);
+                            paper.AddComponentParameter(97, "AlignItems", AlignItems.Center);
                             paper.AddAttribute(98, "ChildContent", (RenderFragment)(stack =>
                             {
                                 stack.OpenComponent<MudIcon>(99);
@@ -413,7 +413,7 @@ namespace CaltaZa.Components.Pages
                         {
                             paper.OpenComponent<MudStack>(120);
                             paper.AddComponentParameter(121, "Row", true);
-                            paper.AddComponentParameter(122, "AlignItems", (AlignItems?)AlignItems.Center);
+                            paper.AddComponentParameter(122, "AlignItems", AlignItems.Center);
                             paper.AddAttribute(123, "ChildContent", (RenderFragment)(stack =>
                             {
                                 stack.OpenComponent<MudIcon>(124);
@@ -438,7 +438,7 @@ namespace CaltaZa.Components.Pages
 
                             paper.OpenComponent<MudStack>(135);
                             paper.AddComponentParameter(136, "Row", true);
-                            paper.AddComponentParameter(137, "AlignItems", (AlignItems?)AlignItems.Center);
+                            paper.AddComponentParameter(137, "AlignItems", AlignItems.Center);
                             paper.AddAttribute(138, "ChildContent", (RenderFragment)(stack =>
                             {
                                 stack.OpenComponent<MudIcon>(139);
@@ -477,7 +477,7 @@ namespace CaltaZa.Components.Pages
                         {
                             paper.OpenComponent<MudStack>(159);
                             paper.AddComponentParameter(160, "Row", true);
-                            paper.AddComponentParameter(161, "AlignItems", (AlignItems?)AlignItems.Center);
+                            paper.AddComponentParameter(161, "AlignItems", AlignItems.Center);
                             paper.AddAttribute(162, "ChildContent", (RenderFragment)(stack =>
                             {
                                 stack.OpenComponent<MudIcon>(163);
@@ -500,7 +500,7 @@ namespace CaltaZa.Components.Pages
 
                             paper.OpenComponent<MudStack>(174);
                             paper.AddComponentParameter(175, "Row", true);
-                            paper.AddComponentParameter(176, "AlignItems", (AlignItems?)AlignItems.Center);
+                            paper.AddComponentParameter(176, "AlignItems", AlignItems.Center);
                             paper.AddAttribute(177, "ChildContent", (RenderFragment)(stack =>
                             {
                                 stack.OpenComponent<MudIcon>(178);

@@ -108,7 +108,7 @@ public partial class KlineTypeList : ProtectedPageBase
         }
         var parameters = new DialogParameters
         {
-            { "ActionName", (object?)ActionName },
+            { "ActionName", ActionName },
             { "DefaultModel", kt }
         };
         var options = new DialogOptions()

@@ -187,7 +187,7 @@ namespace CaltaZa.Components.Pages
                     // A confirm with no data falls back to the original value, which is never null
                     // after the normalization above, so confirming without edits yields the
                     // passed-in text.
-                    return CellValue!.ToString();
+                    return CellValue;
                 }
                 // Assumes the dialog returns its value as a string; a different Data type throws
                 // InvalidCastException.

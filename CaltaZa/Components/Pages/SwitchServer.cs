@@ -188,7 +188,7 @@ namespace CaltaZa.Components.Pages
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudDataGrid<ServerConnectionInfo>>(0);
-            builder.AddComponentParameter(1, "Items", (IEnumerable<ServerConnectionInfo>)_elements);
+            builder.AddComponentParameter(1, "Items", _elements);
             builder.AddComponentParameter(2, "Bordered", true);
             builder.AddComponentParameter(3, "Dense", true);
             builder.AddComponentParameter(4, "Striped", true);
@@ -273,7 +273,7 @@ namespace CaltaZa.Components.Pages
             builder.AddAttribute(60, "ChildContent", (RenderFragment)(overlay =>
             {
                 overlay.OpenComponent<MudStack>(61);
-                overlay.AddComponentParameter(62, "AlignItems", (AlignItems?)AlignItems.Center);
+                overlay.AddComponentParameter(62, "AlignItems", AlignItems.Center);
                 overlay.AddAttribute(63, "ChildContent", (RenderFragment)(stack =>
                 {
                     stack.OpenComponent<MudProgressCircular>(64);
