@@ -29,10 +29,9 @@ namespace CaltaZa.DataProcess
 
         public static TValue Deserialize<TValue>(string json, Type returnType)
         {
-            Object o = JsonSerializer.Deserialize(json, returnType, _globalOptions);
             // Direct cast: throws InvalidCastException when returnType does not match TValue, and
             // gives null, or throws for value types, when the JSON is "null".
-            return (TValue)o;
+            return (TValue)JsonSerializer.Deserialize(json, returnType, _globalOptions);
         }
 
         /// <summary>

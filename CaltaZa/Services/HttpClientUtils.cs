@@ -30,9 +30,7 @@ namespace CaltaZa.Services
             try
             {
                 var uri = new Uri(url);
-                var baseAddress = uri.GetLeftPart(UriPartial.Authority); // scheme + host + port
-
-                return baseAddress;
+                return uri.GetLeftPart(UriPartial.Authority); // scheme + host + port
             }
             catch
             {
@@ -49,19 +47,19 @@ namespace CaltaZa.Services
             var lazy = _clients.GetOrAdd(baseAddress, key =>
                 new Lazy<HttpClient>(() =>
                 {
-                    HttpClient HttpClient = null;
+                    HttpClient client = null;
                     // In the browser the default handler is used, since SocketsHttpHandler
                     // settings do not apply there.
                     if (IsRealBrowserWasm())
                     {
-                        HttpClient = new HttpClient();
+                        client = new HttpClient();
                     }
                     else
                     {
                         // Connections are recycled after five minutes so DNS changes are picked
                         // up; cookies are off because BuildRequest writes the Cookie header
                         // itself.
-                        HttpClient = new HttpClient(new SocketsHttpHandler
+                        client = new HttpClient(new SocketsHttpHandler
                         {
                             PooledConnectionLifetime = TimeSpan.FromMinutes(5),
                             PooledConnectionIdleTimeout = TimeSpan.FromMinutes(1),
@@ -75,21 +73,19 @@ namespace CaltaZa.Services
                     // Zero or negative means the 90-second default.
                     if (timeout > 0)
                     {
-                        HttpClient.Timeout = TimeSpan.FromSeconds(timeout);
+                        client.Timeout = TimeSpan.FromSeconds(timeout);
                     }
                     else
                     {
-                        HttpClient.Timeout = TimeSpan.FromSeconds(90);
+                        client.Timeout = TimeSpan.FromSeconds(90);
                     }
-                    return HttpClient;
+                    return client;
                 }));
 
             return lazy.Value;
         }
         public static bool IsRealBrowserWasm()
         {
-            var dummy = typeof(object).FullName;
-            var modifiable = Environment.GetEnvironmentVariable("DOTNET_MODIFIABLE_ASSEMBLIES");
             var framework = RuntimeInformation.FrameworkDescription;
             if (framework.Contains("WebAssembly", StringComparison.OrdinalIgnoreCase) || framework.Contains("GCHandle", StringComparison.OrdinalIgnoreCase))
             {
@@ -116,12 +112,11 @@ namespace CaltaZa.Services
         {
             try
             {
-                string key = Url;
                 using (var requestMessage = BuildRequest(Url, Method, DataToSend, encoding, cc, referer, ContentType
                     , HeaderString, userAgent, HeaderArr, timeout))
                 {
 
-                    using (var responseMessage = await GetHttpClient(key, timeout).SendAsync(requestMessage))
+                    using (var responseMessage = await GetHttpClient(Url, timeout).SendAsync(requestMessage))
                     {
                         string httpCode = "";
                         if (responseMessage != null)
@@ -167,13 +162,12 @@ namespace CaltaZa.Services
 
             try
             {
-                string key = Url;
                 using (var requestMessage = BuildRequest(Url, Method, DataToSend, encoding, cc, referer, ContentType
                     , HeaderString, userAgent, HeaderArr, timeout))
                 {
 
                     // Blocks the calling thread until the send completes.
-                    using (var responseMessage = GetHttpClient(key, timeout).SendAsync(requestMessage).ConfigureAwait(false).GetAwaiter().GetResult())
+                    using (var responseMessage = GetHttpClient(Url, timeout).SendAsync(requestMessage).ConfigureAwait(false).GetAwaiter().GetResult())
                     {
                         if (responseMessage != null)
                         {

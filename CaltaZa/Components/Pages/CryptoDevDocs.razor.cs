@@ -53,8 +53,7 @@ public class CryptoDevDocs : ProtectedPageBase
         }
         try
         {
-            var mdContent = await JS.InvokeAsync<string>("fileHelper.readTextFile", docPath);
-            markdownContent = mdContent;
+            markdownContent = await JS.InvokeAsync<string>("fileHelper.readTextFile", docPath);
         }
         catch (Exception ex)
         {

@@ -110,16 +110,14 @@ namespace CaltaZa.Components.Pages
                         sciArray = (ServerConnectionInfo[])al.ToArray(typeof(ServerConnectionInfo));
 
                         // Serialize to JSON string and save
-                        string jsonSCIArray = JsonHelper.Serialize(sciArray);
-                        await LocalStorage.SetItemAsync("serverlist", jsonSCIArray);
+                        await LocalStorage.SetItemAsync("serverlist", JsonHelper.Serialize(sciArray));
                     }
                     else if (theSCI.ServerKey != sci.ServerKey)
                     {
                         // Update the key only in same match
                         theSCI.ServerKey = sci.ServerKey;
                         // Serialize to JSON string and save
-                        string jsonSCIArray = JsonHelper.Serialize(sciArray);
-                        await LocalStorage.SetItemAsync("serverlist", jsonSCIArray);
+                        await LocalStorage.SetItemAsync("serverlist", JsonHelper.Serialize(sciArray));
                     }
                     // None needs to update if matched completely
                 }
@@ -128,8 +126,7 @@ namespace CaltaZa.Components.Pages
                     // Create ServerConnectionInfo[] with one record
                     sciArray = [sci];
                     // Serialize to JSON string and save
-                    string jsonSCIArray = JsonHelper.Serialize(sciArray);
-                    await LocalStorage.SetItemAsync("serverlist", jsonSCIArray);
+                    await LocalStorage.SetItemAsync("serverlist", JsonHelper.Serialize(sciArray));
                 }
             }
             catch (Exception ex)
