@@ -17,10 +17,10 @@ public sealed class SocketWebViewManager : WebViewManager
 {
     public const string SocketPath = "/_webview";
 
-    private const string BridgeScript = """
+    private const string BridgeScript = $$"""
         <script>
         (function () {
-            const socket = new WebSocket((location.protocol === "https:" ? "wss://" : "ws://") + location.host + "/_webview");
+            const socket = new WebSocket((location.protocol === "https:" ? "wss://" : "ws://") + location.host + "{{SocketPath}}");
             const queue = [];
             let receive = null;
             socket.onopen = () => queue.splice(0).forEach(m => socket.send(m));
