@@ -91,7 +91,7 @@ namespace CaltaZa.DTO
 
 
         /// <summary>
-        /// 比较值大小，与指数的比较，2025-11-13需求模糊，改为带主K线下单的比较，如果主K为买入时，-1可用于平手判断，1-指数更大，主线被吊，2-主线代表多的深度更大
+        /// 比较值大小，带主K线下单的比较，如果主K为买入时，-1可用于平手判断，1-指数更大，主线被吊，2-主线代表多的深度更大
         /// </summary>
         private decimal _IndicatorValueCompare = -1m;
         /// <summary>

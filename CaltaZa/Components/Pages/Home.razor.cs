@@ -66,7 +66,7 @@ namespace CaltaZa.Components.Pages
 
             try
             {
-                // 6. 메인화면-시스템정보 읽기 API 요청
+                // 메인화면-시스템정보 읽기 API 요청
                 var response = await ApiService.GetAsync<SysInfo>("/api/GetSysInfo");
 
                 if (response.Success)
