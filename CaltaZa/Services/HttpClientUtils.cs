@@ -30,9 +30,7 @@ namespace CaltaZa.Services
             try
             {
                 var uri = new Uri(url);
-                var baseAddress = uri.GetLeftPart(UriPartial.Authority); // scheme + host + port
-
-                return baseAddress;
+                return uri.GetLeftPart(UriPartial.Authority); // scheme + host + port
             }
             catch
             {
@@ -49,19 +47,19 @@ namespace CaltaZa.Services
             var lazy = _clients.GetOrAdd(baseAddress, key =>
                 new Lazy<HttpClient>(() =>
                 {
-                    HttpClient HttpClient = null;
+                    HttpClient client = null;
                     // In the browser the default handler is used, since SocketsHttpHandler
                     // settings do not apply there.
                     if (IsRealBrowserWasm())
                     {
-                        HttpClient = new HttpClient();
+                        client = new HttpClient();
                     }
                     else
                     {
                         // Connections are recycled after five minutes so DNS changes are picked
                         // up; cookies are off because BuildRequest writes the Cookie header
                         // itself.
-                        HttpClient = new HttpClient(new SocketsHttpHandler
+                        client = new HttpClient(new SocketsHttpHandler
                         {
                             PooledConnectionLifetime = TimeSpan.FromMinutes(5),
                             PooledConnectionIdleTimeout = TimeSpan.FromMinutes(1),
@@ -75,21 +73,19 @@ namespace CaltaZa.Services
                     // Zero or negative means the 90-second default.
                     if (timeout > 0)
                     {
-                        HttpClient.Timeout = TimeSpan.FromSeconds(timeout);
+                        client.Timeout = TimeSpan.FromSeconds(timeout);
                     }
                     else
                     {
-                        HttpClient.Timeout = TimeSpan.FromSeconds(90);
+                        client.Timeout = TimeSpan.FromSeconds(90);
                     }
-                    return HttpClient;
+                    return client;
                 }));
 
             return lazy.Value;
         }
         public static bool IsRealBrowserWasm()
         {
-            var dummy = typeof(object).FullName;
-            var modifiable = Environment.GetEnvironmentVariable("DOTNET_MODIFIABLE_ASSEMBLIES");
             var framework = RuntimeInformation.FrameworkDescription;
             if (framework.Contains("WebAssembly", StringComparison.OrdinalIgnoreCase) || framework.Contains("GCHandle", StringComparison.OrdinalIgnoreCase))
             {
@@ -116,12 +112,11 @@ namespace CaltaZa.Services
         {
             try
             {
-                string key = Url;
                 using (var requestMessage = BuildRequest(Url, Method, DataToSend, encoding, cc, referer, ContentType
                     , HeaderString, userAgent, HeaderArr, timeout))
                 {
 
-                    using (var responseMessage = await GetHttpClient(key, timeout).SendAsync(requestMessage))
+                    using (var responseMessage = await GetHttpClient(Url, timeout).SendAsync(requestMessage))
                     {
                         string httpCode = "";
                         if (responseMessage != null)
@@ -167,13 +162,12 @@ namespace CaltaZa.Services
 
             try
             {
-                string key = Url;
                 using (var requestMessage = BuildRequest(Url, Method, DataToSend, encoding, cc, referer, ContentType
                     , HeaderString, userAgent, HeaderArr, timeout))
                 {
 
                     // Blocks the calling thread until the send completes.
-                    using (var responseMessage = GetHttpClient(key, timeout).SendAsync(requestMessage).ConfigureAwait(false).GetAwaiter().GetResult())
+                    using (var responseMessage = GetHttpClient(Url, timeout).SendAsync(requestMessage).ConfigureAwait(false).GetAwaiter().GetResult())
                     {
                         if (responseMessage != null)
                         {
@@ -218,7 +212,7 @@ namespace CaltaZa.Services
             }
             // Encodes before checking the method, so a null DataToSend throws even for a GET and
             // the caller sees it as a "502" error.
-            byte[] vdata = encoding.GetBytes(DataToSend);
+            byte[] bodyBytes = encoding.GetBytes(DataToSend);
             var request = new HttpRequestMessage();
             request.Method = GetMethod(Method);
             request.RequestUri = new Uri(Url);
@@ -230,11 +224,11 @@ namespace CaltaZa.Services
             {
                 // Only a single "name:value" pair is accepted; a value containing another colon
                 // (such as a URL) splits into more than two parts and is dropped.
-                string[] ps = HeaderString.Split(':');
-                if (ps.Length == 2)
+                string[] parts = HeaderString.Split(':');
+                if (parts.Length == 2)
                 {
-                    string hname = ps[0];
-                    string hvalue = ps[1];
+                    string hname = parts[0];
+                    string hvalue = parts[1];
                     hname = hname.Trim();
                     hvalue = hvalue.Trim();
                     if (hname != "" && hvalue != "")
@@ -252,17 +246,17 @@ namespace CaltaZa.Services
             {
                 for (int i = 0; i < HeaderArr.Length; i++)
                 {
-                    string eitem = HeaderArr[i];
-                    string vitem = eitem.Trim();
-                    if (vitem.Trim() != "")
+                    string rawHeader = HeaderArr[i];
+                    string header = rawHeader.Trim();
+                    if (header.Trim() != "")
                     {
-                        int vitemindex = vitem.IndexOf(':');
+                        int colonIndex = header.IndexOf(':');
                         // A leading colon (index 0) or no colon is skipped. The name is not
                         // trimmed, and the value keeps any space after the colon.
-                        if (vitemindex > 0 && vitemindex < vitem.Length)
+                        if (colonIndex > 0 && colonIndex < header.Length)
                         {
-                            string HeaderName = vitem.Substring(0, vitemindex);
-                            string HeaderValue = vitem.Substring(vitemindex + 1, (vitem.Length) - vitemindex - 1);
+                            string HeaderName = header.Substring(0, colonIndex);
+                            string HeaderValue = header.Substring(colonIndex + 1, (header.Length) - colonIndex - 1);
                             if (!request.Headers.Contains(HeaderName))
                             {
                                 request.Headers.Add(HeaderName, HeaderValue);
@@ -295,7 +289,7 @@ namespace CaltaZa.Services
             // Only these methods carry a body; the bytes are sent even when empty.
             if (request.Method == HttpMethod.Post || request.Method == HttpMethod.Put || request.Method == HttpMethod.Patch || request.Method == HttpMethod.Delete)
             {
-                var body = new ByteArrayContent(vdata);
+                var body = new ByteArrayContent(bodyBytes);
                 if (ContentType != null && ContentType.Trim() != "")
                 {
                     body.Headers.ContentType = new MediaTypeHeaderValue(ContentType);
